@@ -1,0 +1,14 @@
+using Zenbera.Shared;
+
+namespace Zenbera.Views;
+
+/// <summary>
+/// Immutable settings for one row; parentRowId is nullable, so a row need not have a parent.
+/// </summary>
+public readonly record struct GanttControl2RowParams(
+    int rowId,
+    GanttControl2RowType rowType,
+    object dataContext,
+    int? parentRowId,
+    bool isSelected,
+    bool isCollapsed);

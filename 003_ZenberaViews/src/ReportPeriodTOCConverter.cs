@@ -1,0 +1,80 @@
+using Zenbera.Shared;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
+
+namespace Zenbera.Views;
+
+/// <summary>
+/// Generates inline text blocks for report table of contents.
+/// </summary>
+internal class ReportPeriodTOCConverter
+{
+    /// <summary>
+    /// Registered as attached so any TextBlock can carry fragments. The default is null, so a block
+    /// that never sets it shows no generated text.
+    /// </summary>
+    public static readonly DependencyProperty FragmentsProperty =
+        DependencyProperty.RegisterAttached("Fragments", typeof(IEnumerable<TextFragment>), typeof(ReportPeriodTOCConverter),
+            new FrameworkPropertyMetadata(null, new PropertyChangedCallback(FragmentsPropertyChanged)));
+
+    // We can use the same brush all the time
+    static Brush lightBrush = BrushCache.GetSolidColorBrush(Color.FromArgb(255, 136, 136, 136));
+    /// <summary>
+    /// Darker than the muted brush, so stressed text stands out by colour as well as weight.
+    /// </summary>
+    static Brush highBrush = BrushCache.GetSolidColorBrush(Color.FromArgb(255, 68, 68, 68));
+
+    public static void SetFragments(DependencyObject textBlock, string value) => textBlock.SetValue(FragmentsProperty, value);
+    public static IEnumerable<TextFragment> GetFragments(DependencyObject textBlock) => (IEnumerable<TextFragment>)textBlock.GetValue(FragmentsProperty);
+
+    private static void FragmentsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    {
+        // We should only ever receive these. It's a custom attached property for exactly this purpose.
+        if (d is not TextBlock t) { return; }
+
+        // Clearing first means a new fragment list replaces the old runs instead of appending to
+        // them. A null or non-fragment value leaves the block empty.
+        var il = t.Inlines;
+        il.Clear();
+
+        if (e.NewValue is IEnumerable<TextFragment> fragments)
+        {
+            // Create all the runs
+            foreach (var f in fragments)
+            {
+                // An emphasis value not listed here adds nothing, so its text is dropped.
+                switch (f.emphasis)
+                {
+                    case TextFragmentEmphasis.Plain:
+                        // A plain string becomes a run that takes the TextBlock's own font and
+                        // colour.
+                        il.Add(f.text);
+                        break;
+
+                    case TextFragmentEmphasis.DeEmphasized:
+                        // A fixed size of 11 does not follow the TextBlock's font size.
+                        il.Add(new Run()
+                        {
+                            Text = f.text,
+                            Foreground = lightBrush,
+                            FontSize = 11,
+                        });
+                        break;
+
+                    case TextFragmentEmphasis.Emphasized:
+                        // Both weight and colour are set here, unlike in the other two converters.
+                        il.Add(new Run()
+                        {
+                            Text = f.text,
+                            FontWeight = FontWeights.Medium,
+                            Foreground = highBrush,
+                        });
+                        break;
+                }
+            }
+        }
+    }
+}
