@@ -41,7 +41,8 @@ public class TaskDebouncer<T>
 
         // RunContinuationsAsynchronously is critical here because processTasks may hang onto the CPU for some time
         // while, by default, F# or Task async/await provide no guarantees about running continuation asynchronously.
-        tcsWaiting = new TaskCompletionSource<Result>(TaskCreationOptions.RunContinuationsAsynchronously);
+        // Kept in a local: cancelling below can run the processing loop inline, which takes and clears tcsWaiting.
+        var tcs = tcsWaiting = new TaskCompletionSource<Result>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         if (isProcessing)
         {
@@ -63,7 +64,7 @@ public class TaskDebouncer<T>
             );
         }
 
-        return tcsWaiting.Task;
+        return tcs.Task;
     }
 
     public Task Processing { get; private set; } = Task.CompletedTask;
