@@ -295,7 +295,7 @@ namespace KeyLibrary.New {
 			}
 			ActiveLicenseKey = key;
 
-			buildLicenseExpirationText(key.RawKey, key.IsTrial, key.Expiration.ToString(), storedActivationId, lines.Length >= 3 ? lines[2] : null, false, "");
+			buildLicenseExpirationText(key.RawKey, key.IsTrial, key.Expiration?.ToString(), storedActivationId, lines.Length >= 4 ? lines[3] : null, false, "");
 		}
 
 		private void enterWorkflow() {
@@ -445,10 +445,12 @@ namespace KeyLibrary.New {
 						if ((key != null) && !key.Products.Contains(productInfo.Product)) {
 							logger.Error("the stored license key is for the wrong product");
 						}
-						oldKey = key;
-						licenseKey = newKey;
-						isTrial = key.IsTrial;
-						expiration = key.Expiration.ToString();
+						if (key != null) {
+							oldKey = key;
+							licenseKey = newKey;
+							isTrial = key.IsTrial;
+							expiration = key.Expiration?.ToString();
+						}
 					}
 					renewUrl = autorenew ? getSubInfoResult.StripeUrl : getSubInfoResult.MyBelrovelUrl;
 					buildLicenseExpirationText(licenseKey, isTrial, expiration, activationId, activatedUser, autorenew, cancelDate);
@@ -686,7 +688,7 @@ namespace KeyLibrary.New {
 					goToAutomaticActivationFailed(unactivatedKey, name, email);
 				} else if (activationResult.ReturnCode == 400) {
 					logger.Error("activationKeys service claims that there is an error in submitted name or email: {errorMsg}", activationResult.APIErrorMessage);
-					goToEnterNameAndEmail(unactivatedKey, storedName, storedEmail, $"The license could not be activated due to a problem with the entered name or email: {activationResult.APIErrorMessage}");
+					goToEnterNameAndEmail(unactivatedKey, name, email, $"The license could not be activated due to a problem with the entered name or email: {activationResult.APIErrorMessage}");
 				} else if (activationResult.ReturnCode == 200) {
 					logger.Error("activation of license returned 200 (success), but the activation id is missing (or empty) in the response");
 					goToPleaseContactBelrovel("There was an unexpected problem when attempting to activate your license.");
