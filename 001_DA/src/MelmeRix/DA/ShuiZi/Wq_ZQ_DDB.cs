@@ -125,16 +125,16 @@ namespace MelmeRix.DA.ShuiZi
 
             SqlDataReader rst = commandAdp.SelectCommand.ExecuteReader(System.Data.CommandBehavior.CloseConnection);  //返回阅读器对象,连同数据库一起关闭
 
-            String[] str=new String[100];
+            System.Collections.Generic.List<String> str=new System.Collections.Generic.List<String>();
             if (rst.HasRows)
             {
                 for (int i = 0; rst.Read(); i++)
                 {
-                    str[i] = System.DateTime.Parse(rst["getm"].ToString().Trim()).Month.ToString();
+                    str.Add(System.DateTime.Parse(rst["getm"].ToString().Trim()).Month.ToString());
                 }
             }
             rst.Close();
-            return str;
+            return str.ToArray();
         }
     }
 }
