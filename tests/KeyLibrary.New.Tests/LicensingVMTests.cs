@@ -1,0 +1,182 @@
+using System;
+using System.Text;
+using Xunit;
+
+namespace KeyLibrary.New.Tests {
+	// No key or code can be verified here, so every test shows the workflow refusing and staying on its entry screens.
+	public class LicensingVMTests {
+		private const string NotAKey = "We're sorry, that is not a valid license key or activation code. Please double check that you pasted the entire key into the box.";
+		private const string NotACode = "We're sorry, that is not a valid activation code. Please double check that you pasted the entire code into the box.";
+		private const string Welcome = "Welcome to Test Product!";
+		private const string SomeKey = "ABCDE-FGHIJ-KLMNO-PQRST"; // shaped like a key; nothing can verify it
+		private readonly FakeHost host = new FakeHost();
+		private readonly LicensingVM vm;
+		private int completed;
+
+		public LicensingVMTests() {
+			vm = new LicensingVM(new ProductInfo { Product = "test", ProductDisplayName = "Test Product" }, host, Serilog.Core.Logger.None, first => completed++);
+		}
+
+		private static string file(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+
+		private void assertNothingLicensed() {
+			Assert.False(vm.IsActiveLicense);
+			Assert.Null(vm.ActiveLicenseKey);
+			Assert.Empty(host.Written);
+			Assert.Equal(0, host.ServerCalls);
+			Assert.Equal(0, completed);
+		}
+
+		[Theory]
+		[InlineData(null, false)] // no licence file
+		[InlineData("%%% not base64", false)] // corrupt file
+		[InlineData(SomeKey + ",A1,Ann,ann@example.com", true)] // a key that can't be verified
+		public void StartUpCheck_WithoutAVerifiedKey_FindsNoActiveLicence(string text, bool encode) {
+			host.LicenceFile = encode ? file(text) : text;
+			vm.Init();
+			assertNothingLicensed();
+			Assert.Null(vm.CurrentLicenseKey);
+		}
+
+		[Fact]
+		public void WorkflowEntry_NoLicenceFile_AsksForAKey() {
+			vm.EnterWorkflow();
+			Assert.Equal(LicensingScreens.EnterAKey, vm.Screen);
+			Assert.Equal(Welcome, vm.EnterAKeyHeader);
+			Assert.Equal("Please enter your license key (or activation code):", vm.EnterAKeyInstructions);
+			Assert.Null(vm.EnterAKeyError);
+			Assert.False(vm.SubmitCommand.CanExecute(null));
+			assertNothingLicensed();
+		}
+
+		[Theory]
+		[InlineData(SomeKey, NotAKey)]
+		[InlineData("", "Please enter a license key or activation code.")]
+		[InlineData(null, null)]
+		public void KeyOrCodeEntry_FromExternalSource_IsSubmittedOnce(string external, string error) {
+			host.External = external;
+			vm.EnterWorkflow();
+			Assert.Equal(1, host.ExternalCalls);
+			Assert.Equal(LicensingScreens.EnterAKey, vm.Screen);
+			Assert.Equal(external, vm.KeyOrCodeEntry);
+			Assert.Equal(error, vm.EnterAKeyError);
+			assertNothingLicensed();
+		}
+
+		[Fact]
+		public void KeyOrCodeEntry_ExternalSourceFails_StillAsksForAKey() {
+			host.ExternalThrows = true;
+			vm.EnterWorkflow();
+			Assert.Equal(LicensingScreens.EnterAKey, vm.Screen);
+			Assert.Null(vm.EnterAKeyError);
+		}
+
+		[Fact]
+		public void KeyOrCodeEntry_FromClipboard_JunkIsNotPreFilled() {
+			host.Clipboard = "  " + SomeKey + "\n";
+			vm.EnterWorkflow();
+			Assert.Null(vm.KeyOrCodeEntry);
+			vm.GoToEnterACodeCommand.Execute(null);
+			Assert.Null(vm.CodeEntry);
+		}
+
+		[Fact]
+		public void Trial_TypedKeyThatCannotBeVerified_StartsNoTrial() {
+			vm.EnterWorkflow();
+			vm.KeyOrCodeEntry = SomeKey;
+			Assert.True(vm.SubmitCommand.CanExecute(null));
+			vm.SubmitCommand.Execute(null);
+			Assert.Equal(LicensingScreens.EnterAKey, vm.Screen);
+			Assert.Equal(NotAKey, vm.EnterAKeyError);
+			Assert.Null(vm.NameEntry);
+			assertNothingLicensed();
+		}
+
+		[Theory]
+		[InlineData(SomeKey)] // never activated: would be activated online
+		[InlineData(SomeKey + ",A1,Ann,ann@example.com")] // activated: would be auto-renewed once expired, or shown
+		public void OnlineActivationAndAutoRenew_StoredKeyThatCannotBeVerified_IsNeitherActivatedNorRenewed(string text) {
+			host.LicenceFile = file(text);
+			vm.EnterWorkflow();
+			Assert.Equal(LicensingScreens.EnterAKey, vm.Screen);
+			Assert.Equal(Welcome, vm.EnterAKeyHeader);
+			Assert.Null(vm.NameEntry);
+			assertNothingLicensed();
+		}
+
+		[Fact]
+		public void OfflineActivationCode_CodeThatCannotBeVerified_IsRefused() {
+			vm.EnterWorkflow();
+			vm.GoToEnterACodeCommand.Execute(null);
+			Assert.Equal(LicensingScreens.EnterACode, vm.Screen);
+			Assert.Equal("License Activation", vm.EnterACodeHeader);
+			Assert.Equal("Please enter the activation code you received:", vm.EnterACodeInstructions);
+			Assert.False(vm.SubmitCommand.CanExecute(null));
+			vm.CodeEntry = SomeKey;
+			vm.SubmitCommand.Execute(null);
+			Assert.Equal(LicensingScreens.EnterACode, vm.Screen);
+			Assert.Equal(NotACode, vm.EnterACodeError);
+			assertNothingLicensed();
+		}
+
+		[Fact]
+		public void CurrentLicenceView_StoredKeyRetyped_IsNotShownAndRenewLinkCarriesNoKey() {
+			host.LicenceFile = file(SomeKey + ",A1,Ann,ann@example.com");
+			vm.Init();
+			vm.EnterWorkflow();
+			vm.KeyOrCodeEntry = SomeKey;
+			vm.SubmitCommand.Execute(null);
+			Assert.Equal(LicensingScreens.EnterAKey, vm.Screen);
+			Assert.Equal(NotAKey, vm.EnterAKeyError);
+			Assert.Null(vm.CurrentLicenseExpirationText);
+			vm.OpenUrlCommand.Execute(vm.RenewLicenseUrl);
+			vm.CopyTextCommand.Execute(null);
+			Assert.Equal(vm.RenewLicenseUrl, Assert.Single(host.Opened));
+			Assert.DoesNotContain(SomeKey, host.Opened[0]);
+			Assert.Equal("", Assert.Single(host.Copied));
+		}
+
+		[Fact]
+		public void Cancel_OnTheEntryScreens_LeavesThem() {
+			vm.EnterWorkflow();
+			vm.KeyOrCodeEntry = SomeKey;
+			vm.CancelCommand.Execute(null);
+			Assert.Equal(LicensingScreens.EnterAKey, vm.Screen);
+			Assert.Equal(SomeKey, vm.KeyOrCodeEntry);
+			vm.GoToEnterACodeCommand.Execute(null);
+			vm.CancelCommand.Execute(null);
+			Assert.Equal(LicensingScreens.EnterACode, vm.Screen);
+		}
+
+		[Fact]
+		public void CompletionCallback_NeverCalledWithoutAVerifiedLicence() {
+			host.External = SomeKey;
+			vm.Init();
+			vm.EnterWorkflow();
+			vm.SubmitCommand.Execute(null);
+			vm.GoToEnterACodeCommand.Execute(null);
+			vm.CodeEntry = SomeKey;
+			vm.SubmitCommand.Execute(null);
+			assertNothingLicensed();
+		}
+
+		[Fact]
+		public void Submit_EmptyEntry_AsksForIt() {
+			vm.EnterWorkflow();
+			vm.SubmitCommand.Execute(null);
+			Assert.Equal("Please enter a license key or activation code.", vm.EnterAKeyError);
+			vm.GoToEnterACodeCommand.Execute(null);
+			vm.SubmitCommand.Execute(null);
+			Assert.Equal("Please enter an activation code.", vm.EnterACodeError);
+		}
+
+		[Theory]
+		[InlineData(null)]
+		[InlineData("")]
+		[InlineData(SomeKey)]
+		public void KeysAndCodes_AreRefusedWithAReason(string raw) {
+			Assert.NotEmpty(Assert.Throws<BadKeyException>(() => new LicenseKey(raw)).Reason);
+			Assert.NotEmpty(Assert.Throws<BadCodeException>(() => new ActivationCode(raw)).Reason);
+		}
+	}
+}
