@@ -14,7 +14,7 @@ namespace DA
 	/// The XML database connection schema file is ".\conf\DatabaseInfo.xml"
 	/// The DAL xml configuration file is "SysConfig.xml".
     /// </summary>
-	public class AppConfig 
+	public partial class AppConfig 
     {
 		#region Inner Class
 
@@ -105,8 +105,6 @@ namespace DA
 				if (m_nConnMax < 0)
 				{
 					ConnectionSetting connSetting = new ConnectionSetting(configPath + xmlDefinitionPath);
-					// loadSettingInfo has already stored PoolMax into m_nConnMax, and this
-					// assignment overwrites it with poolCount, which is always 5.
 					m_nConnMax = connSetting.PoolConnectionCount;
 				}				
 				return m_nConnMax;
@@ -128,9 +126,6 @@ namespace DA
 			{
 				private string databaseConnectionType;
 				private string connectionString;
-				/// <summary>
-				/// Never assigned from the file, so PoolConnectionCount always returns 5.
-				/// </summary>
 				private int    poolCount = 5;
 
 				public ConnectionSetting(string dbConnectionPath)
@@ -154,7 +149,7 @@ namespace DA
 					connectionString	   = defaultNode.GetAttribute("ConnectionString");
 					// A missing PoolMax attribute yields "" and throws FormatException;
 					// Convert.ToInt32 accepts only a null string as 0.
-					m_nConnMax			   = Convert.ToInt32(defaultNode.GetAttribute("PoolMax"));
+					poolCount			   = Convert.ToInt32(defaultNode.GetAttribute("PoolMax"));
 				}
 
 				/// <summary>
@@ -247,7 +242,7 @@ namespace DA
 		{
 			// The config folder defaults to the exe folder; any failure here surfaces as a
 			// TypeInitializationException on first use of AppConfig.
-			configDir = System.Windows.Forms.Application.StartupPath;
+			configDir = System.Windows.Forms.Application.StartupPath + Path.DirectorySeparatorChar;
 
 			//Requires initialization
 			init(configDir);
@@ -259,62 +254,17 @@ namespace DA
 		private static void init(string configPath)
 		{
 			appConfigSetter = new AppConfig.AppConfigInfo(configPath).getConfigInfo();
+			SetAppConfig(appConfigSetter);
 		}
 
 		/// <summary>
-		/// Resets the setter to another folder, but configDir, which XMLDefinitionPath uses, is not
-		/// updated.
+		/// Reloads the settings from SysConfig.xml in another folder (the path must end with a
+		/// separator).
 		/// </summary>
 		public static void InitConfigPath(string parConfigPath)
 		{
 			//Requires initialization
 			init(parConfigPath);
-		}
-
-        /// <summary>
-        /// 返回XML Schema文件的完整路径
-        /// </summary>
-	    static public string XMLDefinitionPath
-		{
-			get
-			{
-				return configDir + appConfigSetter.GetXMLDefinitionPath();
-			}
-		}
-
-
-		/// <summary>
-		/// 获取DatabaseConnectionString的值.
-		/// </summary>
-		static public string DBConnectionString
-		{
-			get
-			{
-				return appConfigSetter.GetDBConnectionString();
-			}
-		}
-
-
-		/// <summary>
-		/// 返回当前的数据库连接个数，由配置文件定义.
-		/// </summary>
-		static public int PooledConnectionCount
-		{
-			get
-			{
-				return appConfigSetter.GetPooledConnectionCount();
-			}
-		}
-
-		/// <summary>
-		/// 返回数据源类型.
-		/// </summary>
-		static public string DBConnectionType
-		{
-			get
-			{
-				return appConfigSetter.GetDBConnectionType();
-			}
 		}
 
         #endregion

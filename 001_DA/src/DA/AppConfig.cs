@@ -4,7 +4,7 @@ namespace DA
  /// Process-wide settings read by DBOperator's static constructor, so they must be set before the
  /// first DBOperator use; later changes do not resize the existing pool.
  /// </summary>
- public sealed class AppConfig
+ public sealed partial class AppConfig
  {
   private static string m_XMLDefinitionPath = "";
   private static string m_DBConnectionString = "";

@@ -10,10 +10,8 @@ namespace DA
     /// 事务处理  TransExec()方法，使用string型数组对字符串传入,多个SQL语句为一个事务性原子操作
     /// 事务控制  BeginTrans()/CommitTrans()/RollbackTrans()
     /// </summary>
-    public abstract class DBOperator
+    public abstract partial class DBOperator
     {
-        protected ArrayList OutParams = new ArrayList();
-
         //连接池为单态实例
         private static DBOperator[] ConnectionPool;
         /// <summary>
@@ -54,7 +52,7 @@ namespace DA
 
             CurrentPosition++;
             // Wraps around, e.g. with 4 slots positions go 0,1,2,3,0.
-            if (CurrentPosition == AppConfig.PooledConnectionCount)
+            if (CurrentPosition == ConnectionPool.Length)
                 CurrentPosition = 0;
 
             if (ConnectionPool[CurrentPosition] == null)
@@ -71,13 +69,14 @@ namespace DA
         }
 
         /// <summary>
-        /// Anything other than "SQL SERVER", including null, gets the OLE DB operator.
+        /// Anything other than "SQL SERVER" or "SqlServer", including null, gets the OLE DB operator.
         /// </summary>
         private static DBOperator CreateNewDBOperator()
         {
             switch (AppConfig.DBConnectionType)
             {
                 case "SQL SERVER":
+                case "SqlServer":
                     return new SqlDBOperator();
                 case "ORACLE8I":
                 case "ACCESS":
@@ -87,34 +86,10 @@ namespace DA
             }
         }
 
-        public abstract System.Data.ConnectionState State { get;}
-        public abstract System.Data.IDbCommand Command { get;}
-        public abstract System.Data.IDbTransaction Transaction { get;}
-        public abstract System.Data.IDbConnection Connection { get;}
-        public abstract bool InTransaction { get;}
-        public abstract bool Pooled { set;}
-
-        public abstract void Open();
-        public abstract void Close();
-        public abstract void BeginTrans();
-        public abstract void CommitTrans();
-        public abstract void RollbackTrans();
-
         public virtual bool ExecQry(string sSQL)
         {
             return ExecQry(sSQL, (string[])null, (object[])null);
         }
-
-        public abstract bool ExecQry(string sSQL, string[] sParams, object[] sValues);
-        public abstract bool ExecQry(string sSQL, string strParam, object objValue);
-        public abstract bool ExecQry(string sSQL, DBParameter[] cmdParams);
-        public abstract bool ExecQry(string sSQL, IDbTransaction DbTrans);
-
-        public abstract bool TransExec(string[] sSQLArray);
-
-        public abstract DataSet QryDataSet(string sSQL);
-        public abstract DataSet QryDataSet(string sSQL, string sTableName);
-        public abstract DataSet QryDataSet(string[] sSQLArray);
 
         public virtual DataTable QryTable(string sSQL)
         {
@@ -158,14 +133,6 @@ namespace DA
             return dt;
         }
 
-        public abstract object QueryScalar(string sSQL);
-
-        public abstract IDataReader QueryReader(string sSQL);
-
-        public abstract bool ExecSto(string sStoName, DBParameter[] cmdParams);
-
-        public abstract IDataReader StoReader(string sStoName, DBParameter[] cmdParams);
-
         public virtual DataTable StoTable(string sStoName, DBParameter[] cmdParams)
         {
             DataTable dt = new DataTable();
@@ -186,8 +153,6 @@ namespace DA
             return dt;
         }
 
-        public abstract DataSet StoDataSet(string sStoName, DBParameter[] cmdParams);
-
         public virtual object StoValue(string sStoName, DBParameter[] cmdParams)
         {
             object[] objRes = StoValues(sStoName, cmdParams);
@@ -195,8 +160,6 @@ namespace DA
                 return objRes[0];
             return null;
         }
-
-        public abstract object[] StoValues(string sStoName, DBParameter[] cmdParams);
 
         public virtual string GetFieldValue(string sSQL, int iIndex)
         {
@@ -210,7 +173,6 @@ namespace DA
             }
             catch (Exception exp)
             {
-                // RaiseException does nothing, so errors only show as an empty return value.
                 RaiseException("执行此SQL语句时出错：" + sSQL + "\n:" + exp.Message);
                 str = "";
             }
@@ -229,21 +191,15 @@ namespace DA
             return GetSvrDayTime(null);
         }
 
-        public abstract string GetSvrDayTime(string sSQL);
-
         public virtual string GetPrevSvrDay()
         {
             return GetPrevSvrDay(null);
         }
 
-        public abstract string GetPrevSvrDay(string sSQL);
-
         public virtual IDataReader ExecuteDataReader(string command, Hashtable parameters)
         {
             return (IDataReader)this.ExecuteQuery(command, parameters, QueryType.DataReader);
         }
-
-        protected abstract object ExecuteQuery(string storedProcedure, Hashtable parameters, QueryType type);
 
         public virtual int ExecuteNonQuery(string command, Hashtable parameters)
         {
@@ -255,8 +211,6 @@ namespace DA
         {
             return GetNextSvrDay(null);
         }
-
-        public abstract string GetNextSvrDay(string sSQL);
 
         public System.Data.DataTable ReaderConvTable(IDataReader _reader)
         {
@@ -298,6 +252,7 @@ namespace DA
 
         public void RaiseException(string strMsg)
         {
+            throw new DBException(strMsg);
         }
 
     }

@@ -19,8 +19,10 @@ namespace DA
 			switch(AppConfig.DBConnectionType)
 			{
                 case "SqlServer":
+                case "SQL SERVER":
                     return new SqlDBOperator();
                 case "OleDB":
+                case "ORACLE8I": case "ACCESS":
                     return new OleDBOperator();
 
 				default:

@@ -11,7 +11,7 @@ namespace DA
 	/// so an instance must not run two statements at once, and each call clears the parameters left
 	/// by the previous one.
 	/// </summary>
-	internal class OleDBOperator : DBOperator
+	internal sealed class OleDBOperator : DBOperator
 	{
 
 		private OleDbCommand oleCmd = new OleDbCommand();
@@ -682,9 +682,8 @@ namespace DA
                             outPutValues.Add(para.ParameterName.Replace("@", ""), para.Value);
 					}
 					parameters.Clear();
-					// This only changes the local variable. The caller's Hashtable has been
-					// cleared and receives none of the values.
-					parameters = outPutValues;
+					foreach(DictionaryEntry en in outPutValues)
+						parameters[en.Key] = en.Value;
 
 				}
 			}
@@ -774,6 +773,9 @@ namespace DA
 		#region Utilities
 		public override string GetSvrDayTime(string sSQL)
 		{
+			if (sSQL == null)
+				sSQL = "select Convert(char(19),getdate(),21)";
+
 			// The reader is not closed here, so the connection stays busy after this returns.
 			OleDbDataReader ds = (OleDbDataReader)QueryReader(sSQL);
 			if(ds.Read())
@@ -789,6 +791,9 @@ namespace DA
 
 		public override string GetPrevSvrDay(string sSQL)
 		{
+			if (sSQL == null)
+				sSQL = "select Convert(char(19),dateadd(month,-1,getdate()),21)";
+
 			// Takes the first ten characters, the date part of a "yyyy-MM-dd HH:mm:ss" string such
 			// as "2000-01-31".
 			return this.GetSvrDayTime(sSQL).Substring(0, 10);
@@ -796,8 +801,9 @@ namespace DA
 
 		public override string GetNextSvrDay(string sSQL)
 		{
-			// Same as GetPrevSvrDay; no day offset is applied here, so the query text decides
-			// which day is returned.
+			if (sSQL == null)
+				sSQL = "select Convert(char(19),dateadd(month,1,getdate()),21)";
+
 			return this.GetSvrDayTime(sSQL).Substring(0, 10);
 		}
 		#endregion
