@@ -295,7 +295,7 @@ namespace KeyLibrary.New {
 			}
 			ActiveLicenseKey = key;
 
-			buildLicenseExpirationText(key.RawKey, key.IsTrial, key.Expiration?.ToString(), storedActivationId, lines.Length >= 4 ? lines[3] : null, false, "");
+			buildLicenseExpirationText(key.RawKey, key.IsTrial, key.Expiration.ToString(), storedActivationId, lines.Length >= 4 ? lines[3] : null, false, "");
 		}
 
 		private void enterWorkflow() {
@@ -373,7 +373,7 @@ namespace KeyLibrary.New {
 			}
 			ActiveLicenseKey = key;
 
-			goToViewCurrentLicense(key.RawKey, key.IsTrial, key.Expiration?.ToString(), currentLicenseRenewUrl ?? "", storedActivationId, storedEmail);
+			goToViewCurrentLicense(key.RawKey, key.IsTrial, key.Expiration.ToString(), currentLicenseRenewUrl ?? "", storedActivationId, storedEmail);
 		}
 
 		private async Task goToGetSubscriptionInfo(string key) {
@@ -449,7 +449,7 @@ namespace KeyLibrary.New {
 							oldKey = key;
 							licenseKey = newKey;
 							isTrial = key.IsTrial;
-							expiration = key.Expiration?.ToString();
+							expiration = key.Expiration.ToString();
 						}
 					}
 					renewUrl = autorenew ? getSubInfoResult.StripeUrl : getSubInfoResult.MyBelrovelUrl;
@@ -755,7 +755,7 @@ namespace KeyLibrary.New {
 		private void goToEndOfWorkflow(LicenseKey key, string activationId, string email) {
 			onWorkflowCompleted(oldKey == null);
 			var renewUrl = $"https://belrovel.com/my_belrovel.php?id={key.RawKey}";
-			goToViewCurrentLicense(key.RawKey, key.IsTrial, key.Expiration?.ToString(), renewUrl, activationId, email);
+			goToViewCurrentLicense(key.RawKey, key.IsTrial, key.Expiration.ToString(), renewUrl, activationId, email);
 		}
 
 		private bool canSubmit(object param) {
