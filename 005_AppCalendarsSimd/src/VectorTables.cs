@@ -27,18 +27,18 @@ namespace App.Calendars.Simd
         {
             // One slot per vector lane.
             IndexScratch = new int[Vector<int>.Count];
-            for (int i = 0; i < Drarotro.Scheduling.Calendars.IndexScratch.Length; i++)
+            for (int i = 0; i < IndexScratch.Length; i++)
             {
-                Drarotro.Scheduling.Calendars.IndexScratch[i] = i;
+                IndexScratch[i] = i;
             }
-            IndexVector = new Vector<int>(Drarotro.Scheduling.Calendars.IndexScratch);
+            IndexVector = new Vector<int>(IndexScratch);
 
             NegatedScratch = new int[Vector<int>.Count];
-            for (int i = 0; i < Drarotro.Scheduling.Calendars.NegatedScratch.Length; i++)
+            for (int i = 0; i < NegatedScratch.Length; i++)
             {
-                Drarotro.Scheduling.Calendars.NegatedScratch[i] = -i;
+                NegatedScratch[i] = -i;
             }
-            NegatedIndexVector = new Vector<int>(Drarotro.Scheduling.Calendars.NegatedScratch);
+            NegatedIndexVector = new Vector<int>(NegatedScratch);
         }
     }
 }

@@ -196,7 +196,7 @@ namespace Drarotro.Scheduling
                 nextExceptions,
                 calendar.StandardShifts,
                 inputDateTime,
-                taskIsWorking: true
+                prevMinWasNonworking: true
             );
             return result;
         }
@@ -356,7 +356,7 @@ namespace Drarotro.Scheduling
                     exceptionsReadonlySpan,
                     calendar.StandardShifts,
                     DateOnly.FromDateTime( computedDate.AddDays(1) ),
-                    lastMinOffset: 0
+                    currOffset: 0
                 );
 
             //
@@ -516,9 +516,9 @@ namespace Drarotro.Scheduling
             // domain.
             newBufferToFill3.Fill( lastRealTimeMinute );
 
-            // special case: if the last seen value (which is the last index of the previous toWorkingTime)
-            // was working, then the first new minute (bufferLen) is a shift finish and maps to itself
-            if ( !lastSeenValue.lastSeenValueWasNonworking ) 
+            // special case: if there were buffers before and their last seen value (which is the last index of
+            // the previous toWorkingTime) was working, then the first new minute (bufferLen) is a shift finish and maps to itself
+            if ( bufferLen > 0 && !lastSeenValue.lastSeenValueWasNonworking ) 
             {
                 shiftToNextStartOrFinish[bufferLen] = bufferLen;
             }
@@ -542,7 +542,7 @@ namespace Drarotro.Scheduling
                 exceptionsReadonlySpan,
                 calendar.StandardShifts,
                 DateOnly.FromDateTime( computedDate.AddDays(1) ),
-                intervalIsWorking: valueAtLastMinute
+                prevMinWasNonworking: valueAtLastMinute
             );
             // A gap of int.MaxValue means the calendar has no later non-working period; this
             // sentinel is kept instead of being added to, which would overflow.

@@ -149,18 +149,16 @@ public static class CalendarHelpers
             switch (exShifts.Length)
             {
                 case 0:
-                    // Here the difference is counted in days, not minutes, unlike the shift ends
-                    // added to it below.
-                    if (!inInterval) maybeDiff = FSharpValueOption<int>.NewValueSome(currExn.date.DayNumber - currDay.DayNumber);
+                    if (!inInterval) maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) * OneDayInMinutes);
                     break;
                 case 1:
-                    if (!inInterval && exShifts[0].start > 0) maybeDiff = FSharpValueOption<int>.NewValueSome(currExn.date.DayNumber - currDay.DayNumber);
+                    if (!inInterval && exShifts[0].start > 0) maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) * OneDayInMinutes);
                     else if (exShifts[0].end < OneDayInMinutes)
-                        maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) + exShifts[0].end);
+                        maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) * OneDayInMinutes + exShifts[0].end);
                     break;
                 default:
-                    if (!inInterval && exShifts[0].start > 0) maybeDiff = FSharpValueOption<int>.NewValueSome(currExn.date.DayNumber - currDay.DayNumber);
-                    else maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) + exShifts[0].end);
+                    if (!inInterval && exShifts[0].start > 0) maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) * OneDayInMinutes);
+                    else maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) * OneDayInMinutes + exShifts[0].end);
                     break;
             }
 
@@ -171,7 +169,7 @@ public static class CalendarHelpers
                 && exI < remExceptions.Length - 1 && remExceptions[exI + 1].date == currExn.date.AddDays(1));
         }
         // int.MaxValue means no later exception interrupts the 24 h calendar.
-        return ValueOption.getOrElse(int.MaxValue, maybeDiff);
+        return ValueOption.DefaultValue(int.MaxValue, maybeDiff);
     }
     public static int getNextNonworkingPeriodOffsetPartial(Span<CalendarException> remExceptions, WorkShift[][] standardShifts, DateTime currDateTime, bool prevMinWasNonworking)
     {
@@ -180,17 +178,24 @@ public static class CalendarHelpers
         WorkShift[] todayShifts = isException ? remExceptions[0].shifts : standardShifts[(int)currDay.DayOfWeek];
         Span<CalendarException> nextEx = isException ? remExceptions.Slice(start: 1) : remExceptions;
 
-        if (todayShifts.Length == 0) // non-working day (0 shifts).
-            return getNextNonworkingPeriodOffset(nextEx, standardShifts, currDay.AddDays(1), prevMinWasNonworking: true);
-
         // Seconds are truncated, e.g. 08:30:45 gives minute 510.
         int minOfCurrDay = (int)currDateTime.TimeOfDay.TotalMinutes;
+        // Offsets found from the next midnight are moved to count from currDateTime, like the
+        // in-day result below; int.MaxValue (no later non-working period) stays as it is.
+        int fromNextMidnight(int offset) => offset == int.MaxValue ? int.MaxValue : offset + (OneDayInMinutes - minOfCurrDay);
+
+        if (todayShifts.Length == 0) // non-working day (0 shifts).
+            return fromNextMidnight(getNextNonworkingPeriodOffset(nextEx, standardShifts, currDay.AddDays(1), prevMinWasNonworking: true));
+
         int shiftIdx = Array.FindIndex(todayShifts, shift => shift.end > minOfCurrDay);
-        if (shiftIdx >= 0) // shifts should be sorted, so the first one ending after now is where the working time ends.
+        // shifts should be sorted, so the first one ending after now is where the working time
+        // ends, unless it runs to midnight and the next day goes on working.
+        if (shiftIdx >= 0 && todayShifts[shiftIdx].end < OneDayInMinutes)
             return (todayShifts[shiftIdx].end - minOfCurrDay);
-        // case where no shift is found because the remaining part of the day is non-working.
-        return getNextNonworkingPeriodOffset(nextEx, standardShifts, currDay.AddDays(1),
-            prevMinWasNonworking: (todayShifts[^1].end < OneDayInMinutes));
+        // case where no shift ends before midnight, so the next non-working period is found from
+        // the next day on.
+        return fromNextMidnight(getNextNonworkingPeriodOffset(nextEx, standardShifts, currDay.AddDays(1),
+            prevMinWasNonworking: (todayShifts[^1].end < OneDayInMinutes)));
     }
     public static DateTime getStartForwardInternal(Span<CalendarException> remExceptions, WorkShift[][] standardShifts, DateOnly currDay, int remMinutes)
     {

@@ -39,12 +39,13 @@ namespace Drarotro
             }
 
             /// <summary>
-            /// Only a positive incoming n is passed through unchanged. Zero or a negative n falls
-            /// through to field comparison. unitVar is never read, and callers here pass null.
+            /// A non-zero incoming n (the comparison of the fields before) is passed through
+            /// unchanged; zero falls through to field comparison. unitVar is never read, and
+            /// callers here pass null.
             /// </summary>
             internal static int CompareActivities(ApiActivity activity, ApiActivity other, int n, Unit unitVar)
             {
-                if (n > 0)
+                if (n != 0)
                     return n;
                 // Ordinal comparison orders by UTF-16 code units, and null sorts before any
                 // non-null string. Numeric text therefore sorts lexically: "100.0" comes before
@@ -218,21 +219,18 @@ namespace Drarotro
             }
 
             /// <summary>
-            /// Key order is ObjectId, Project, Type, User, then Name. Only when all earlier keys
-            /// tie does the calendar name decide.
+            /// Key order is ObjectId, ProjectId, Type, then Name. Only when all earlier keys tie
+            /// does the calendar name decide.
             /// </summary>
             internal static int CompareCalendarKeys(ApiCalendar calendar, ApiCalendar other, Unit unitVar)
             {
                 int result = string.CompareOrdinal(calendar.ObjectId, other.ObjectId);
                 if (result != 0)
                     return result;
-                result = string.CompareOrdinal(calendar.Project, other.Project);
+                result = string.CompareOrdinal(calendar.ProjectId, other.ProjectId);
                 if (result != 0)
                     return result;
                 result = string.CompareOrdinal(calendar.Type, other.Type);
-                if (result != 0)
-                    return result;
-                result = string.CompareOrdinal(calendar.User, other.User);
                 if (result != 0)
                     return result;
                 return string.CompareOrdinal(calendar.Name, other.Name);
@@ -245,22 +243,14 @@ namespace Drarotro
             /// </summary>
             internal static int CompareCalendars(ApiCalendar calendar, ApiCalendar other, int n, Unit unitVar)
             {
-                if (n > 0)
+                if (n != 0)
                     return n;
                 // The arrays are compared element by element through F# generic comparison with
                 // the default comparer.
-                int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<ApiStandardWorkWeek[]>(LanguagePrimitives.GenericComparer, calendar.StandardWorkWeeks, other.StandardWorkWeeks);
+                int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<ApiStandardWorkWeek[]>(LanguagePrimitives.GenericComparer, calendar.StandardWorkWeek, other.StandardWorkWeek);
                 if (result != 0)
                     return result;
                 result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<ApiHolidayOrExceptions[]>(LanguagePrimitives.GenericComparer, calendar.HolidayOrExceptions, other.HolidayOrExceptions);
-                if (result != 0)
-                    return result;
-                // LastChangeDate is compared as raw text. Its order matches chronological order
-                // only if every value uses the same fixed-width format.
-                result = string.CompareOrdinal(calendar.LastChangeDate, other.LastChangeDate);
-                if (result != 0)
-                    return result;
-                result = string.CompareOrdinal(calendar.LastChangeUser, other.LastChangeUser);
                 if (result != 0)
                     return result;
                 return CompareCalendarKeys(calendar, other, null);
@@ -271,13 +261,10 @@ namespace Drarotro
                 int result = string.CompareOrdinal(calendar.ObjectId, other.ObjectId);
                 if (result != 0)
                     return result;
-                result = string.CompareOrdinal(calendar.Project, other.Project);
+                result = string.CompareOrdinal(calendar.ProjectId, other.ProjectId);
                 if (result != 0)
                     return result;
                 result = string.CompareOrdinal(calendar.Type, other.Type);
-                if (result != 0)
-                    return result;
-                result = string.CompareOrdinal(calendar.User, other.User);
                 if (result != 0)
                     return result;
                 return string.CompareOrdinal(calendar.Name, other.Name);
@@ -289,99 +276,80 @@ namespace Drarotro
             /// </summary>
             internal static int CompareCalendarsWithComparer(IComparer comp, ApiCalendar calendar, ApiCalendar other, int n, Unit unitVar)
             {
-                if (n > 0)
+                if (n != 0)
                     return n;
-                int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<ApiStandardWorkWeek[]>(comp, calendar.StandardWorkWeeks, other.StandardWorkWeeks);
+                int result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<ApiStandardWorkWeek[]>(comp, calendar.StandardWorkWeek, other.StandardWorkWeek);
                 if (result != 0)
                     return result;
                 result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<ApiHolidayOrExceptions[]>(comp, calendar.HolidayOrExceptions, other.HolidayOrExceptions);
-                if (result != 0)
-                    return result;
-                result = string.CompareOrdinal(calendar.LastChangeDate, other.LastChangeDate);
-                if (result != 0)
-                    return result;
-                result = string.CompareOrdinal(calendar.LastChangeUser, other.LastChangeUser);
                 if (result != 0)
                     return result;
                 return CompareCalendarKeysOrdinal(calendar, other, null);
             }
 
             /// <summary>
-            /// Fields are mixed from Name back to BaselineProjectObjectId. comp is applied only to
-            /// the two nested arrays.
+            /// Fields are mixed from Name back to ProjectObjectId. comp is applied only to the two
+            /// nested arrays.
             /// </summary>
             internal static int HashCalendar(IEqualityComparer comp, ApiCalendar calendar, Unit unitVar)
             {
                 int hash = 0;
                 hash = MixFieldHash(hash, calendar.Name);
-                hash = MixFieldHash(hash, calendar.User);
                 hash = MixFieldHash(hash, calendar.Type);
-                hash = MixFieldHash(hash, calendar.Project);
+                hash = MixFieldHash(hash, calendar.ProjectId);
                 hash = MixFieldHash(hash, calendar.ObjectId);
-                hash = MixFieldHash(hash, calendar.LastChangeUser);
-                hash = MixFieldHash(hash, calendar.LastChangeDate);
                 // Holiday or exception entries are hashed through comp, so the array hash follows
                 // the same rules that comp uses for equality.
                 hash = MixFieldHash(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiHolidayOrExceptions[]>(comp, calendar.HolidayOrExceptions));
-                hash = MixFieldHash(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiStandardWorkWeek[]>(comp, calendar.StandardWorkWeeks));
-                hash = MixFieldHash(hash, calendar.ClndrOid);
-                hash = MixFieldHash(hash, calendar.CalendarType);
-                hash = MixFieldHash(hash, calendar.BaselineProjectObjectId);
+                hash = MixFieldHash(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ApiStandardWorkWeek[]>(comp, calendar.StandardWorkWeek));
+                hash = MixFieldHash(hash, calendar.ProjectObjectId);
                 return hash;
             }
 
             /// <summary>
             /// Nested arrays are compared first through comp, then the string fields ordinally.
-            /// ClndrOid, CalendarType and BaselineProjectObjectId are not compared here.
+            /// ProjectObjectId is not compared here.
             /// </summary>
             internal static bool CalendarsEqualWithComparer(ApiCalendar calendar, ApiCalendar other, IEqualityComparer comp, Unit unitVar)
             {
-                return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ApiStandardWorkWeek[]>(comp, calendar.StandardWorkWeeks, other.StandardWorkWeeks)
+                return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ApiStandardWorkWeek[]>(comp, calendar.StandardWorkWeek, other.StandardWorkWeek)
                     && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ApiHolidayOrExceptions[]>(comp, calendar.HolidayOrExceptions, other.HolidayOrExceptions)
-                    && string.Equals(calendar.LastChangeDate, other.LastChangeDate)
-                    && string.Equals(calendar.LastChangeUser, other.LastChangeUser)
                     && string.Equals(calendar.ObjectId, other.ObjectId)
-                    && string.Equals(calendar.Project, other.Project)
+                    && string.Equals(calendar.ProjectId, other.ProjectId)
                     && string.Equals(calendar.Type, other.Type)
-                    && string.Equals(calendar.User, other.User)
                     && string.Equals(calendar.Name, other.Name);
             }
 
             /// <summary>
-            /// It uses F# ER equality for the nested arrays, under which NaN equals NaN. Unlike
-            /// CalendarsEqualWithComparer, it also requires ClndrOid to match.
+            /// It uses F# ER equality for the nested arrays, under which NaN equals NaN.
             /// </summary>
             internal static bool CalendarsEqual(ApiCalendar calendar, ApiCalendar other, Unit unitVar)
             {
-                return string.Equals(calendar.ClndrOid, other.ClndrOid)
-                    && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ApiStandardWorkWeek[]>(calendar.StandardWorkWeeks, other.StandardWorkWeeks)
+                return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ApiStandardWorkWeek[]>(calendar.StandardWorkWeek, other.StandardWorkWeek)
                     && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<ApiHolidayOrExceptions[]>(calendar.HolidayOrExceptions, other.HolidayOrExceptions)
-                    && string.Equals(calendar.LastChangeDate, other.LastChangeDate)
-                    && string.Equals(calendar.LastChangeUser, other.LastChangeUser)
                     && string.Equals(calendar.ObjectId, other.ObjectId)
-                    && string.Equals(calendar.Project, other.Project)
+                    && string.Equals(calendar.ProjectId, other.ProjectId)
                     && string.Equals(calendar.Type, other.Type)
-                    && string.Equals(calendar.User, other.User)
                     && string.Equals(calendar.Name, other.Name);
             }
 
             /// <summary>
             /// Links sort by predecessor activity, then predecessor project, then successor
-            /// activity and project. ObjectId only breaks ties. LinkType and Lag are not compared,
-            /// so links differing only there compare as 0.
+            /// activity and project. ObjectId only breaks ties. Type and Lag are not compared, so
+            /// links differing only there compare as 0.
             /// </summary>
             internal static int CompareRelationships(ApiRelationship relationship, ApiRelationship other, Unit unitVar)
             {
                 int result = string.CompareOrdinal(relationship.PredecessorActivityObjectId, other.PredecessorActivityObjectId);
                 if (result != 0)
                     return result;
-                result = string.CompareOrdinal(relationship.PredecessorProjectId, other.PredecessorProjectId);
+                result = string.CompareOrdinal(relationship.PredecessorProjectObjectId, other.PredecessorProjectObjectId);
                 if (result != 0)
                     return result;
                 result = string.CompareOrdinal(relationship.SuccessorActivityObjectId, other.SuccessorActivityObjectId);
                 if (result != 0)
                     return result;
-                result = string.CompareOrdinal(relationship.SuccessorProjectId, other.SuccessorProjectId);
+                result = string.CompareOrdinal(relationship.SuccessorProjectObjectId, other.SuccessorProjectObjectId);
                 if (result != 0)
                     return result;
                 return string.CompareOrdinal(relationship.ObjectId, other.ObjectId);
@@ -392,39 +360,39 @@ namespace Drarotro
                 int result = string.CompareOrdinal(relationship.PredecessorActivityObjectId, other.PredecessorActivityObjectId);
                 if (result != 0)
                     return result;
-                result = string.CompareOrdinal(relationship.PredecessorProjectId, other.PredecessorProjectId);
+                result = string.CompareOrdinal(relationship.PredecessorProjectObjectId, other.PredecessorProjectObjectId);
                 if (result != 0)
                     return result;
                 result = string.CompareOrdinal(relationship.SuccessorActivityObjectId, other.SuccessorActivityObjectId);
                 if (result != 0)
                     return result;
-                result = string.CompareOrdinal(relationship.SuccessorProjectId, other.SuccessorProjectId);
+                result = string.CompareOrdinal(relationship.SuccessorProjectObjectId, other.SuccessorProjectObjectId);
                 if (result != 0)
                     return result;
                 return string.CompareOrdinal(relationship.ObjectId, other.ObjectId);
             }
 
             /// <summary>
-            /// Mixing starts at ObjectId and ends with Lag. The hash includes LinkType and Lag,
+            /// Mixing starts at ObjectId and ends with Lag. The hash includes Type and Lag,
             /// which CompareRelationships ignores.
             /// </summary>
             internal static int HashRelationship(ApiRelationship relationship, Unit unitVar)
             {
                 int hash = 0;
                 hash = MixFieldHash(hash, relationship.ObjectId);
-                hash = MixFieldHash(hash, relationship.SuccessorProjectId);
+                hash = MixFieldHash(hash, relationship.SuccessorProjectObjectId);
                 hash = MixFieldHash(hash, relationship.SuccessorActivityObjectId);
-                hash = MixFieldHash(hash, relationship.PredecessorProjectId);
+                hash = MixFieldHash(hash, relationship.PredecessorProjectObjectId);
                 hash = MixFieldHash(hash, relationship.PredecessorActivityObjectId);
-                hash = MixFieldHash(hash, relationship.LinkType);
+                hash = MixFieldHash(hash, relationship.Type);
                 hash = MixFieldHash(hash, relationship.Lag);
                 return hash;
             }
 
             /// <summary>
             /// Elements sort by Name first, so items with the same name from different projects sit
-            /// together. ObjectId, ParentObjectId, ProjectId and SpreadMethod break ties in that
-            /// order, all ordinal with null first.
+            /// together. ObjectId, ParentObjectId and ProjectObjectId break ties in that order, all
+            /// ordinal with null first.
             /// </summary>
             internal static int CompareWbs(ApiWbs wbs, ApiWbs other, Unit unitVar)
             {
@@ -437,10 +405,7 @@ namespace Drarotro
                 result = string.CompareOrdinal(wbs.ParentObjectId, other.ParentObjectId);
                 if (result != 0)
                     return result;
-                result = string.CompareOrdinal(wbs.ProjectId, other.ProjectId);
-                if (result != 0)
-                    return result;
-                return string.CompareOrdinal(wbs.SpreadMethod, other.SpreadMethod);
+                return string.CompareOrdinal(wbs.ProjectObjectId, other.ProjectObjectId);
             }
         }
     }

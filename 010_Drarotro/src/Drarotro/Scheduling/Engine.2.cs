@@ -10,7 +10,7 @@ public static partial class Engine
     /// from logicalFinish; the returned finish is never earlier than the calendar shift of
     /// logicalFinish.
     /// </summary>
-    internal static ValueTuple<int, int> dp(int dataDate, ActivityInputs activity, int logicalStart, int logicalFinish, Calendars.ProcessedCalendar calendar, int remDuration, bool hasBackwardImpulse, Unit unitVar)
+    internal static ValueTuple<int, int> dp(int dataDate, ActivityInputs activity, int logicalStart, int logicalFinish, ReferenceProcessedCalendar calendar, int remDuration, bool hasBackwardImpulse, Unit unitVar)
     {
         int num = calendar.ToWorkingTime(logicalFinish);
         int realIndex = num - remDuration;

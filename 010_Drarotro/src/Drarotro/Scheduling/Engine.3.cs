@@ -10,7 +10,7 @@ namespace Drarotro.Scheduling
         /// never earlier than the status date; returns (start, finish) in calendar time.
         /// </summary>
         internal static (int, int) ds(int dataDate,
-            ActivityInputs activity, Calendars.ProcessedCalendar calendar,
+            ActivityInputs activity, ReferenceProcessedCalendar calendar,
             int remDuration, bool hasBackwardImpulse, int inputLogicalStart, int inputLogicalFinish)
         {
             int finishMark = calendar.ToWorkingTime(inputLogicalFinish);

@@ -11,7 +11,7 @@ public static partial class Engine
   internal static (int, int) dw(
     int dataDate,
     ActivityInputs activity,
-    Calendars.ProcessedCalendar calendar,
+    ReferenceProcessedCalendar calendar,
     int remDuration,
     bool hasBackwardImpulse,
     int inputLogicalStart,

@@ -46,7 +46,7 @@ namespace Drarotro.Scheduling
         /// This is identical to getLagCalendar; both must stay in step when lag calendar modes
         /// change.
         /// </summary>
-        public static Calendars.ProcessedCalendar getLagCalendarInline<T>(ScheduleInputs<T> schedule, ActivityInputs pred, ActivityInputs succ)
+        public static ReferenceProcessedCalendar getLagCalendarInline<T>(ScheduleInputs<T> schedule, ActivityInputs pred, ActivityInputs succ)
         {
             switch (schedule.lagCalendarMode)
             {
@@ -66,7 +66,7 @@ namespace Drarotro.Scheduling
             }
         }
 
-        public static Calendars.ProcessedCalendar getLagCalendar<T>(ScheduleInputs<T> schedule, ActivityInputs pred, ActivityInputs succ)
+        public static ReferenceProcessedCalendar getLagCalendar<T>(ScheduleInputs<T> schedule, ActivityInputs pred, ActivityInputs succ)
         {
             switch (schedule.lagCalendarMode)
             {
@@ -98,7 +98,7 @@ namespace Drarotro.Scheduling
             var relType = relTypeOf(predRelationship);
             var calendar = getLagCalendar(schedule, pred, activity);
 
-            if (relType == RelationshipType.FinishToStart)
+            if (relType == RelationshipType.FinishStart)
             {
                 // When both sides have finished, int.MaxValue meaning "no actual finish", nothing
                 // of the lag remains to be waited out.
@@ -154,15 +154,15 @@ namespace Drarotro.Scheduling
                 case ActivityType.StartMilestone:
                     switch (relType)
                     {
-                        case RelationshipType.FinishToStart: return RelationshipType.StartToStart;
-                        case RelationshipType.FinishToFinish: return RelationshipType.StartToFinish;
+                        case RelationshipType.FinishStart: return RelationshipType.StartStart;
+                        case RelationshipType.FinishFinish: return RelationshipType.StartFinish;
                         default: return relType;
                     }
                 case ActivityType.FinishMilestone:
                     switch (relType)
                     {
-                        case RelationshipType.StartToStart: return RelationshipType.FinishToStart;
-                        case RelationshipType.StartToFinish: return RelationshipType.FinishToFinish;
+                        case RelationshipType.StartStart: return RelationshipType.FinishStart;
+                        case RelationshipType.StartFinish: return RelationshipType.FinishFinish;
                         default: return relType;
                     }
                 default:
@@ -213,7 +213,7 @@ namespace Drarotro.Scheduling
                     int date;
                     bool isActive;
                     int remLag;
-                    if (relType == RelationshipType.FinishToStart || relType == RelationshipType.FinishToFinish)
+                    if (relType == RelationshipType.FinishStart || relType == RelationshipType.FinishFinish)
                     {
                         var predFinish = output.actRemEarlyFinishes.rawArrayUnsafe[predId];
                         if (relHasLag(rel))
@@ -283,7 +283,7 @@ namespace Drarotro.Scheduling
 
                     // Start-driving types raise the start bound and finish-driving types raise the
                     // finish bound. Each bound is the maximum over all active predecessors.
-                    if (relType == RelationshipType.FinishToStart || relType == RelationshipType.StartToStart)
+                    if (relType == RelationshipType.FinishStart || relType == RelationshipType.StartStart)
                         startBound = Math.Max(startBound, date);
                     else
                         finishBound = Math.Max(finishBound, date);
