@@ -240,9 +240,9 @@ namespace DA
 
 		static AppConfig()
 		{
-			// The config folder defaults to the exe folder; any failure here surfaces as a
-			// TypeInitializationException on first use of AppConfig.
-			configDir = System.Windows.Forms.Application.StartupPath + Path.DirectorySeparatorChar;
+			// The config folder defaults to the program's base folder, which ends with a separator;
+			// any failure here surfaces as a TypeInitializationException on first use of AppConfig.
+			configDir = AppDomain.CurrentDomain.BaseDirectory;
 
 			//Requires initialization
 			init(configDir);
