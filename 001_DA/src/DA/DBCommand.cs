@@ -222,8 +222,7 @@ namespace DA
 
             try
             {
-                // The cast fails for any operator that is not SQL Server based; the reader is not
-                // closed here.
+                // The cast fails for any operator that is not SQL Server based.
                 dr = (SqlDataReader)this.dbOperator.ExecuteDataReader(StoredProcedure, commandParams);
                 if (dr.HasRows)
                 {
@@ -252,6 +251,7 @@ namespace DA
                 {
                     IsSuccess = false;
                 }
+                dr.Close();
             }
             catch (Exception ex)
             {
@@ -305,9 +305,7 @@ namespace DA
         public void Dispose()
         {
             Dispose(true);
-            // Passes the boxed integer 1, not this object, so this object's finalization is not
-            // suppressed.
-            GC.SuppressFinalize(1);
+            GC.SuppressFinalize(this);
         }
         public void Dispose(bool disposing)
         {

@@ -166,10 +166,10 @@ namespace DA
             string str = "";
             try
             {
-                // The reader is never closed here, which keeps it open on the shared connection.
                 IDataReader rdr = QueryReader(sSQL);
                 if (rdr.Read())
                     str = rdr[iIndex].ToString();
+                rdr.Close();
             }
             catch (Exception exp)
             {

@@ -73,7 +73,7 @@ namespace DA
                  if( InnerException is SqlException )
                     return ((SqlException)InnerException).Number;
                  else
-                    return   (int)InnerException.GetType().InvokeMember("HResult", BindingFlags.GetProperty | BindingFlags.NonPublic | BindingFlags.Instance, null, InnerException, null);
+                    return   InnerException.HResult;
              } 
         }
 

@@ -58,6 +58,7 @@ namespace DA
             // The first access to Queue already triggers Init, so on a fresh pool, Reset fills the
             // queue twice.
             Queue.Clear();
+            Quantity = 0;
             Init();
         }
 

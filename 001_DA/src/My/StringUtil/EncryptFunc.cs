@@ -20,13 +20,7 @@ namespace My.StringUtil
             // For the empty string returns a fixed 16-character value instead of hashing.
             if (strInput != "")
             {
-                // ByteToHex drops leading zeros per byte, so the 32-character form can be shorter;
-                // this only handles one missing digit, and only by inserting "0" at offset 8 of
-                // the result.
-                if (MD5Encrypt32(strInput).Length == 31)
-                    return MD5Encrypt32(strInput).Substring(8, 8) + "0" + MD5Encrypt32(strInput).Substring(16, 7);
-                else 
-                    return MD5Encrypt32(strInput).Substring(8, 16);
+                return MD5Encrypt32(strInput).Substring(8, 16);
             }
             else
                 return "8f00b204e9800998";
@@ -45,7 +39,7 @@ namespace My.StringUtil
         {
             StringBuilder sb = new StringBuilder(b.Length * 2);
             foreach (byte bb in b)
-                sb.Append(bb.ToString("x"));
+                sb.Append(bb.ToString("x2"));
             return sb.ToString();
         }
 		#endregion
