@@ -192,8 +192,8 @@ public static class CalendarHelpers
         // ends, unless it runs to midnight and the next day goes on working.
         if (shiftIdx >= 0 && todayShifts[shiftIdx].end < OneDayInMinutes)
             return (todayShifts[shiftIdx].end - minOfCurrDay);
-        // case where no shift ends before midnight, so the next non-working period is found from
-        // the next day on.
+        // case where the working time runs to midnight or the remaining part of the day is
+        // non-working: the next non-working period is found from the next day on.
         return fromNextMidnight(getNextNonworkingPeriodOffset(nextEx, standardShifts, currDay.AddDays(1),
             prevMinWasNonworking: (todayShifts[^1].end < OneDayInMinutes)));
     }
