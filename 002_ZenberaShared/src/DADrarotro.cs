@@ -7,7 +7,7 @@ namespace Zenbera.Shared
     using Drarotro;
 
     /// <summary>
-    /// Members take implicit values in declaration order, Push = 0 through Other = 10. Inserting or
+    /// Members take implicit values in declaration order, PullToForced = 0 through NonCriticalCompletion = 10. Inserting or
     /// reordering members renumbers the later ones, which changes the meaning of any value already
     /// serialized or stored as an int.
     /// </summary>
@@ -15,17 +15,17 @@ namespace Zenbera.Shared
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public enum PushPullType : int
     {
-        Push,
-        NearCriticalPush,
-        NonCriticalPush,
-        ParallelPush,
-        ParallelNearCriticalPush,
-        Pull,
-        NearCriticalPull,
+        PullToForced,
+        PushToForced,
         NonCriticalPull,
-        ParallelPull,
-        ParallelNearCriticalPull,
-        Other
+        NonCriticalForced,
+        NonCriticalPush,
+        Pull,
+        PushToPull,
+        NonCriticalPushToPull,
+        NonCriticalPullToForced,
+        NonCriticalPushToForced,
+        NonCriticalCompletion
     }
 
     /// <summary>
@@ -63,10 +63,10 @@ namespace Zenbera.Shared
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public enum TimelineEventDurationType : int
     {
-        Instant,
-        Day,
+        Instantaneous,
+        ExactDay,
         PartialDay,
-        Week,
+        ExactWeek,
         PartialWeek,
         Interval
     }
@@ -79,9 +79,9 @@ namespace Zenbera.Shared
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public enum CalendarDiffShiftLabelType : byte
     {
-        Neutral,
-        Addition,
-        Removal
+        normal,
+        added,
+        removed
     }
 
 
@@ -92,11 +92,12 @@ namespace Zenbera.Shared
         Delay,
         Acceleration,
         Execution,
-        OutOfSequence,
-        IrregularActualDelay,
-        IrregularActualRecovery,
-        DurationAdjustmentDelay,
-        DurationAdjustmentRecovery
+        OutOfSequenceExecution,
+        TimelineStartConstraint,
+        TimelineFinishConstraint,
+        InterruptionStart,
+        InterruptionFinish,
+        ActivityActual
     }
 
     [Serializable]
@@ -104,7 +105,7 @@ namespace Zenbera.Shared
     public enum ActivityEventCriticality : byte
     {
         NonCritical,
-        NearCritical,
+        Recovery,
         Critical
     }
 
@@ -112,12 +113,12 @@ namespace Zenbera.Shared
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public enum EdgeStyle : byte
     {
-        Plain,
+        Normal,
         Dotted,
-        Xray,
+        XRay,
         Added,
         Highlighted,
-        HighlightedDotted
+        DottedHighlighted
     }
 
     [Serializable]
@@ -127,8 +128,8 @@ namespace Zenbera.Shared
         Plain,
         LargeHole,
         SmallHole,
-        Invisible,
-        Xray
+        Extra,
+        XRay
     }
 
     [Serializable]
@@ -158,12 +159,12 @@ namespace Zenbera.Shared
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public enum PathImpactType : int
     {
-        NonImpactfulDelay,
-        ImpactfulDelay,
-        NearImpactfulDelay,
-        NonImpactfulRecovery,
-        ImpactfulRecovery,
-        NearImpactfulRecovery
+        NonImpactful,
+        ImpactfulDelayCritPath,
+        ImpactfulDelayBfCritPath,
+        NonImpactfulDelayCritPath,
+        ImpactfulRecoveryCritPath,
+        ImpactfulRecoveryBfCritPath
     }
 
 
@@ -183,21 +184,21 @@ namespace Zenbera.Shared
     }
 
     /// <summary>
-    /// None is 0, so default(ArrowImpactType) means no impact rather than an unknown one.
+    /// DelayBlankPossiblyImpactful is 0, so default(ArrowImpactType) means no impact rather than an unknown one.
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public enum ArrowImpactType : int
     {
-        None,
-        UnknownDelay,
-        ImpactfulDelay,
-        NearImpactfulDelay,
-        NonImpactfulDelay,
-        UnknownRecovery,
-        ImpactfulRecovery,
-        NearImpactfulRecovery,
-        NonImpactfulRecovery
+        DelayBlankPossiblyImpactful,
+        DelayPossiblyImpactful,
+        DelayImpactful,
+        DelayBfImpactful,
+        DelayNonImpactful,
+        RecoveryPossiblyImpactful,
+        RecoveryImpactful,
+        RecoveryBfImpactful,
+        RecoveryNonImpactful
     }
 
     [Serializable]
@@ -222,8 +223,8 @@ namespace Zenbera.Shared
     public enum ArrowClickType : int
     {
         Primary,
-        Secondary,
-        Tertiary
+        Right,
+        Middle
     }
 
     [Serializable]
@@ -270,8 +271,8 @@ namespace Zenbera.Shared
     {
         InactiveDotted,
         Dotted,
-        ThinSolid,
-        ThickSolid
+        Light,
+        Dark
     }
 
     [Serializable]
@@ -311,11 +312,11 @@ namespace Zenbera.Shared
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public enum ActivityHistogramsTableColumnKind : int
     {
-        Id,
-        Name,
-        HistogramValue,
-        Histogram,
-        SeriesName
+        ID,
+        ActivityName,
+        ControlLine,
+        Series,
+        Sum
     }
 
     [Serializable]
@@ -323,17 +324,21 @@ namespace Zenbera.Shared
     public enum GanttColumnKind : int
     {
         Id,
-        Name,
-        RemDuration,
-        RemEarlyStart,
-        RemEarlyFinish,
-        RemLateStart,
-        RemLateFinish,
+        Title,
+        RemainingDuration,
+        EarlyStart,
+        EarlyFinish,
+        LateStart,
+        LateFinish,
         TotalStartFloat,
         TotalFinishFloat,
         TotalFloat,
         Start,
-        Finish
+        Finish,
+        BarChart,
+        Description,
+        Duration,
+        OriginalDuration
     }
 
     [Serializable]
@@ -349,9 +354,11 @@ namespace Zenbera.Shared
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public enum TextFragmentEmphasis : int
     {
-        Low,
-        Medium,
-        High
+        DeEmphasized,
+        Plain,
+        Emphasized,
+        added,
+        removed
     }
 
     /// <summary>

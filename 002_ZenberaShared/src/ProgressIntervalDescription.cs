@@ -12,7 +12,7 @@ namespace Zenbera.Shared
     /// </summary>
     [global::System.Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
-    public sealed class ProgressDescription : global::System.IEquatable<ProgressDescription>, global::System.Collections.IStructuralEquatable, global::System.IComparable<ProgressDescription>, global::System.IComparable, global::System.Collections.IStructuralComparable, ITimelineEventDescription
+    public sealed class ProgressIntervalDescription : global::System.IEquatable<ProgressIntervalDescription>, global::System.Collections.IStructuralEquatable, global::System.IComparable<ProgressIntervalDescription>, global::System.IComparable, global::System.Collections.IStructuralComparable, ITimelineEventDescription
     {
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         internal TimelineEventDurationType _durationType;
@@ -44,6 +44,18 @@ namespace Zenbera.Shared
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         internal string _targetDateDeltaLabel;
 
+        // Rendering.ViewModelComparers reads the fields under these names.
+        internal TimelineEventDurationType nb => _durationType;
+        internal int nc => _numPushPullActivities;
+        internal int nd => _numCriticalPushActivities;
+        internal int ne => _numCriticalPullActivities;
+        internal int nf => _totalPush;
+        internal int ng => _totalPull;
+        internal int nh => _netPushPull;
+        internal string ni => _targetDateTerm;
+        internal int nj => _targetDateDeltaMin;
+        internal string nk => _targetDateDeltaLabel;
+
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
         public TimelineEventDurationType durationType => _durationType;
 
@@ -74,7 +86,7 @@ namespace Zenbera.Shared
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 9)]
         public string targetDateDeltaLabel => _targetDateDeltaLabel;
 
-        public ProgressDescription(TimelineEventDurationType durationType, int numPushPullActivities, int numCriticalPushActivities, int numCriticalPullActivities, int totalPush, int totalPull, int netPushPull, string targetDateTerm, int targetDateDeltaMin, string targetDateDeltaLabel)
+        public ProgressIntervalDescription(TimelineEventDurationType durationType, int numPushPullActivities, int numCriticalPushActivities, int numCriticalPullActivities, int totalPush, int totalPull, int netPushPull, string targetDateTerm, int targetDateDeltaMin, string targetDateDeltaLabel)
         {
             _durationType = durationType;
             _numPushPullActivities = numPushPullActivities;
@@ -90,7 +102,7 @@ namespace Zenbera.Shared
 
         public override string ToString()
         {
-            return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<ProgressDescription, string>, Unit, string, string, ProgressDescription>("%+A")).Invoke(this);
+            return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<ProgressIntervalDescription, string>, Unit, string, string, ProgressIntervalDescription>("%+A")).Invoke(this);
         }
 
         /// <summary>
@@ -106,7 +118,7 @@ namespace Zenbera.Shared
         /// Sort keys in order: duration type, the three activity counts, total push, total pull,
         /// net, then term, delta minutes and label. The first non-zero result decides.
         /// </summary>
-        private int CompareFields(ProgressDescription other)
+        private int CompareFields(ProgressIntervalDescription other)
         {
             // Enum members order by their underlying numbers, not by name. Renumbering
             // TimelineEventDurationType members changes how these records sort.
@@ -158,7 +170,7 @@ namespace Zenbera.Shared
             return string.CompareOrdinal(_targetDateDeltaLabel, other._targetDateDeltaLabel);
         }
 
-        public int CompareTo(ProgressDescription obj)
+        public int CompareTo(ProgressIntervalDescription obj)
         {
             if (this != null)
             {
@@ -171,12 +183,12 @@ namespace Zenbera.Shared
         {
             // A non-null argument of another type throws InvalidCastException. A null argument
             // gives 1, so null sorts first.
-            return CompareTo((ProgressDescription)obj);
+            return CompareTo((ProgressIntervalDescription)obj);
         }
 
         public int CompareTo(object obj, IComparer comp)
         {
-            ProgressDescription other = (ProgressDescription)obj;
+            ProgressIntervalDescription other = (ProgressIntervalDescription)obj;
             if (this != null)
             {
                 return (other != null) ? CompareFields(other) : 1;
@@ -216,7 +228,7 @@ namespace Zenbera.Shared
         /// Both typed Equals overloads use this one check, so equality covers exactly the ten
         /// fields CompareFields and GetHashCode use. A new field belongs in all three.
         /// </summary>
-        private bool FieldsEqual(ProgressDescription other)
+        private bool FieldsEqual(ProgressIntervalDescription other)
         {
             return _durationType == other._durationType
                 && _numPushPullActivities == other._numPushPullActivities
@@ -234,13 +246,13 @@ namespace Zenbera.Shared
         {
             if (this != null)
             {
-                ProgressDescription progressDescription = obj as ProgressDescription;
+                ProgressIntervalDescription progressDescription = obj as ProgressIntervalDescription;
                 return progressDescription != null && FieldsEqual(progressDescription);
             }
             return obj == null;
         }
 
-        public bool Equals(ProgressDescription obj)
+        public bool Equals(ProgressIntervalDescription obj)
         {
             if (this != null)
             {
@@ -251,8 +263,8 @@ namespace Zenbera.Shared
 
         public sealed override bool Equals(object obj)
         {
-            ProgressDescription progressDescription = obj as ProgressDescription;
-            // This returns false for null or for any object that is not a ProgressDescription.
+            ProgressIntervalDescription progressDescription = obj as ProgressIntervalDescription;
+            // This returns false for null or for any object that is not a ProgressIntervalDescription.
             return (progressDescription != null && Equals(progressDescription)) ? true : false;
         }
     }

@@ -38,7 +38,7 @@ namespace Zenbera.Shared
       }}
 
       [CompilationMapping(SourceConstructFlags.Field, 1)]
-      public int reportSectionId { get {
+      public int periodId { get {
         return this._reportSectionId;
       }}
 
@@ -102,9 +102,9 @@ namespace Zenbera.Shared
       /// reads them by reflection.
       /// </summary>
       [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(CurCumIntervalValues))]
-      public CurCumIntervalValues(TextFragment[] periodFragments, int reportSectionId, int tStart, int tFinish, int cumStart, int cumFinish, int? xerCumStart, int? xerCumFinish, CurDeltaBreakdown curPositiveDelta, CurDeltaBreakdown curNegativeDelta, int curNetDelta, string errorMsgOrNull, bool errorAppliesToInterval) {
+      public CurCumIntervalValues(TextFragment[] periodFragments, int periodId, int tStart, int tFinish, int cumStart, int cumFinish, int? xerCumStart, int? xerCumFinish, CurDeltaBreakdown curPositiveDelta, CurDeltaBreakdown curNegativeDelta, int curNetDelta, string errorMsgOrNull, bool errorAppliesToInterval) {
         this._periodFragments = periodFragments;
-        this._reportSectionId = reportSectionId;
+        this._reportSectionId = periodId;
         this._tStart = tStart;
         this._tFinish = tFinish;
         this._cumStart = cumStart;
@@ -278,7 +278,7 @@ namespace Zenbera.Shared
     /// every interval record.
     /// </summary>
     [Serializable] [CompilationMapping(SourceConstructFlags.RecordType)]
-    public sealed class CurCumChartData : IEquatable<CurCumChartData>, IStructuralEquatable	{
+    public sealed class ProjectFinishChartData : IEquatable<ProjectFinishChartData>, IStructuralEquatable	{
       internal DateTime _baseDate;
       internal bool _isProjectFinish;
       internal string _targetActivityId;
@@ -313,8 +313,8 @@ namespace Zenbera.Shared
         return this._intervalValues;
       }}
 
-      [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(CurCumChartData))]
-      public CurCumChartData(DateTime baseDate, bool isProjectFinish, string targetActivityId, int cumValueOffset, CurCumIntervalValues[] intervalValues) {
+      [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(ProjectFinishChartData))]
+      public ProjectFinishChartData(DateTime baseDate, bool isProjectFinish, string targetActivityId, int cumValueOffset, CurCumIntervalValues[] intervalValues) {
         this._baseDate = baseDate;
         this._isProjectFinish = isProjectFinish;
         this._targetActivityId = targetActivityId;
@@ -323,7 +323,7 @@ namespace Zenbera.Shared
       }
 
       public override string ToString() {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<CurCumChartData, string>>(new PrintfFormat<FSharpFunc<CurCumChartData, string>, Unit, string, string, CurCumChartData>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<ProjectFinishChartData, string>>(new PrintfFormat<FSharpFunc<ProjectFinishChartData, string>, Unit, string, string, ProjectFinishChartData>("%+A")).Invoke(this);
       }
 
       public int GetHashCode(IEqualityComparer comp) {
@@ -357,7 +357,7 @@ namespace Zenbera.Shared
 
       public bool Equals(object obj, IEqualityComparer comp) {
         if (this != null) {
-          CurCumChartData other = obj as CurCumChartData;
+          ProjectFinishChartData other = obj as ProjectFinishChartData;
           if (other != null) {
             // Compares ticks only, so local, UTC and unspecified dates with the same ticks are
             // equal.
@@ -378,7 +378,7 @@ namespace Zenbera.Shared
         return obj == null;
       }
 
-      public bool Equals(CurCumChartData obj) {
+      public bool Equals(ProjectFinishChartData obj) {
         if (this != null) {
           if (obj != null) {
             if (DateTime.Equals(this._baseDate, obj._baseDate)) {
@@ -397,7 +397,7 @@ namespace Zenbera.Shared
       }
 
       public sealed override bool Equals(object obj) {
-        CurCumChartData other = obj as CurCumChartData;
+        ProjectFinishChartData other = obj as ProjectFinishChartData;
         if (other != null) {
           return this.Equals(other);
         }

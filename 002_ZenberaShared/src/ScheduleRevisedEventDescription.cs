@@ -10,31 +10,31 @@ namespace Zenbera.Shared
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
-    public sealed class EditBatchDescription :
-        IEquatable<EditBatchDescription>,
+    public sealed class ScheduleRevisedEventDescription :
+        IEquatable<ScheduleRevisedEventDescription>,
         IStructuralEquatable,
-        IComparable<EditBatchDescription>,
+        IComparable<ScheduleRevisedEventDescription>,
         IComparable,
         IStructuralComparable,
         ITimelineEventDescription
     {
         private const int HashSeed = -1640531527;
 
-        internal int numEditsField;
+        internal int numEventsField;
         internal string targetDateTermField;
         internal int targetDateDeltaMinField;
         internal string targetDateDeltaLabelField;
 
-        public EditBatchDescription(int numEdits, string targetDateTerm, int targetDateDeltaMin, string targetDateDeltaLabel)
+        public ScheduleRevisedEventDescription(int numEvents, string targetDateTerm, int targetDateDeltaMin, string targetDateDeltaLabel)
         {
-            numEditsField = numEdits;
+            numEventsField = numEvents;
             targetDateTermField = targetDateTerm;
             targetDateDeltaMinField = targetDateDeltaMin;
             targetDateDeltaLabelField = targetDateDeltaLabel;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public int numEdits => numEditsField;
+        public int numEvents => numEventsField;
 
         [CompilationMapping(SourceConstructFlags.Field, 1)]
         public string targetDateTerm => targetDateTermField;
@@ -48,11 +48,11 @@ namespace Zenbera.Shared
         public override string ToString()
         {
             // "%+A" prints the record structurally, field by field.
-            var format = new PrintfFormat<FSharpFunc<EditBatchDescription, string>, Unit, string, string, EditBatchDescription>("%+A");
-            return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<EditBatchDescription, string>>(format).Invoke(this);
+            var format = new PrintfFormat<FSharpFunc<ScheduleRevisedEventDescription, string>, Unit, string, string, ScheduleRevisedEventDescription>("%+A");
+            return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<ScheduleRevisedEventDescription, string>>(format).Invoke(this);
         }
 
-        public int CompareTo(EditBatchDescription obj)
+        public int CompareTo(ScheduleRevisedEventDescription obj)
         {
             // A null argument sorts before every instance.
             if (obj == null)
@@ -60,10 +60,10 @@ namespace Zenbera.Shared
                 return 1;
             }
 
-            // Order: numEdits, then targetDateTerm, then targetDateDeltaMin, then
+            // Order: numEvents, then targetDateTerm, then targetDateDeltaMin, then
             // targetDateDeltaLabel. Strings compare ordinally, matching the ordinal string.Equals
             // in Equals.
-            int result = numEditsField.CompareTo(obj.numEditsField);
+            int result = numEventsField.CompareTo(obj.numEventsField);
             if (result != 0)
             {
                 return result;
@@ -86,14 +86,14 @@ namespace Zenbera.Shared
 
         public int CompareTo(object obj)
         {
-            // Any argument that is neither null nor an EditBatchDescription throws
+            // Any argument that is neither null nor an ScheduleRevisedEventDescription throws
             // InvalidCastException.
-            return CompareTo((EditBatchDescription)obj);
+            return CompareTo((ScheduleRevisedEventDescription)obj);
         }
 
         public int CompareTo(object obj, IComparer comp)
         {
-            return CompareTo((EditBatchDescription)obj);
+            return CompareTo((ScheduleRevisedEventDescription)obj);
         }
 
         public int GetHashCode(IEqualityComparer comp)
@@ -103,7 +103,7 @@ namespace Zenbera.Shared
             hash = Mix(hash, targetDateDeltaLabelField != null ? targetDateDeltaLabelField.GetHashCode() : 0);
             hash = Mix(hash, targetDateDeltaMinField);
             hash = Mix(hash, targetDateTermField != null ? targetDateTermField.GetHashCode() : 0);
-            hash = Mix(hash, numEditsField);
+            hash = Mix(hash, numEventsField);
             return hash;
         }
 
@@ -120,10 +120,10 @@ namespace Zenbera.Shared
 
         public bool Equals(object obj, IEqualityComparer comp)
         {
-            return Equals(obj as EditBatchDescription);
+            return Equals(obj as ScheduleRevisedEventDescription);
         }
 
-        public bool Equals(EditBatchDescription obj)
+        public bool Equals(ScheduleRevisedEventDescription obj)
         {
             if (obj == null)
             {
@@ -131,7 +131,7 @@ namespace Zenbera.Shared
             }
 
             // A null string equals only another null string.
-            return numEditsField == obj.numEditsField
+            return numEventsField == obj.numEventsField
                 && string.Equals(targetDateTermField, obj.targetDateTermField)
                 && targetDateDeltaMinField == obj.targetDateDeltaMinField
                 && string.Equals(targetDateDeltaLabelField, obj.targetDateDeltaLabelField);
@@ -139,7 +139,7 @@ namespace Zenbera.Shared
 
         public override bool Equals(object obj)
         {
-            EditBatchDescription other = obj as EditBatchDescription;
+            ScheduleRevisedEventDescription other = obj as ScheduleRevisedEventDescription;
             if (other != null)
             {
                 return Equals(other);

@@ -11,7 +11,7 @@ namespace Zenbera.Shared
     /// </summary>
     [global::System.Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
-    public sealed class ScheduleEditGroupDescription : global::System.IEquatable<ScheduleEditGroupDescription>, global::System.Collections.IStructuralEquatable, global::System.IComparable<ScheduleEditGroupDescription>, global::System.IComparable, global::System.Collections.IStructuralComparable, ITimelineEventDescription
+    public sealed class ScheduleRevisionGroupDescription : global::System.IEquatable<ScheduleRevisionGroupDescription>, global::System.Collections.IStructuralEquatable, global::System.IComparable<ScheduleRevisionGroupDescription>, global::System.IComparable, global::System.Collections.IStructuralComparable, ITimelineEventDescription
     {
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         internal int _numEvents;
@@ -37,7 +37,7 @@ namespace Zenbera.Shared
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
         public string targetDateDeltaLabel => _targetDateDeltaLabel;
 
-        public ScheduleEditGroupDescription(int numEvents, string targetDateTerm, int targetDateDeltaMin, string targetDateDeltaLabel)
+        public ScheduleRevisionGroupDescription(int numEvents, string targetDateTerm, int targetDateDeltaMin, string targetDateDeltaLabel)
         {
             _numEvents = numEvents;
             _targetDateTerm = targetDateTerm;
@@ -47,14 +47,14 @@ namespace Zenbera.Shared
 
         public override string ToString()
         {
-            return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<ScheduleEditGroupDescription, string>, Unit, string, string, ScheduleEditGroupDescription>("%+A")).Invoke(this);
+            return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<ScheduleRevisionGroupDescription, string>, Unit, string, string, ScheduleRevisionGroupDescription>("%+A")).Invoke(this);
         }
 
         /// <summary>
         /// Orders by event count, then term, delta minutes and label, all compared as values.
         /// Strings compare ordinally, with null lowest.
         /// </summary>
-        private int CompareFields(ScheduleEditGroupDescription other)
+        private int CompareFields(ScheduleRevisionGroupDescription other)
         {
             int result = (_numEvents < other._numEvents) ? (-1) : ((_numEvents > other._numEvents) ? 1 : 0);
             if (result != 0)
@@ -74,7 +74,7 @@ namespace Zenbera.Shared
             return string.CompareOrdinal(_targetDateDeltaLabel, other._targetDateDeltaLabel);
         }
 
-        public int CompareTo(ScheduleEditGroupDescription obj)
+        public int CompareTo(ScheduleRevisionGroupDescription obj)
         {
             return (this != null) ? ((obj != null) ? CompareFields(obj) : 1) : ((obj != null) ? (-1) : 0);
         }
@@ -83,12 +83,12 @@ namespace Zenbera.Shared
         {
             // A non-null argument of another type throws InvalidCastException. A null argument
             // gives 1.
-            return CompareTo((ScheduleEditGroupDescription)obj);
+            return CompareTo((ScheduleRevisionGroupDescription)obj);
         }
 
         public int CompareTo(object obj, IComparer comp)
         {
-            ScheduleEditGroupDescription other = (ScheduleEditGroupDescription)obj;
+            ScheduleRevisionGroupDescription other = (ScheduleRevisionGroupDescription)obj;
             return (this != null) ? ((other != null) ? CompareFields(other) : 1) : ((other != null) ? (-1) : 0);
         }
 
@@ -118,7 +118,7 @@ namespace Zenbera.Shared
         {
             if (this != null)
             {
-                ScheduleEditGroupDescription scheduleEditGroupDescription = obj as ScheduleEditGroupDescription;
+                ScheduleRevisionGroupDescription scheduleEditGroupDescription = obj as ScheduleRevisionGroupDescription;
                 // Ordinal string equality agrees with CompareOrdinal returning 0, so equality and
                 // ordering stay consistent. Keep both on the same fields.
                 return scheduleEditGroupDescription != null && _numEvents == scheduleEditGroupDescription._numEvents && string.Equals(_targetDateTerm, scheduleEditGroupDescription._targetDateTerm) && _targetDateDeltaMin == scheduleEditGroupDescription._targetDateDeltaMin && string.Equals(_targetDateDeltaLabel, scheduleEditGroupDescription._targetDateDeltaLabel);
@@ -126,7 +126,7 @@ namespace Zenbera.Shared
             return obj == null;
         }
 
-        public bool Equals(ScheduleEditGroupDescription obj)
+        public bool Equals(ScheduleRevisionGroupDescription obj)
         {
             if (this != null)
             {
@@ -137,7 +137,7 @@ namespace Zenbera.Shared
 
         public sealed override bool Equals(object obj)
         {
-            ScheduleEditGroupDescription scheduleEditGroupDescription = obj as ScheduleEditGroupDescription;
+            ScheduleRevisionGroupDescription scheduleEditGroupDescription = obj as ScheduleRevisionGroupDescription;
             return (scheduleEditGroupDescription != null && Equals(scheduleEditGroupDescription)) ? true : false;
         }
     }

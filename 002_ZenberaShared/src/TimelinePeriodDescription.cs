@@ -12,7 +12,7 @@ namespace Zenbera.Shared
     /// </summary>
     [global::System.Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
-    public sealed class PeriodDescription : global::System.IEquatable<PeriodDescription>, global::System.Collections.IStructuralEquatable, global::System.IComparable<PeriodDescription>, global::System.IComparable, global::System.Collections.IStructuralComparable, ITimelineEventDescription
+    public sealed class TimelinePeriodDescription : global::System.IEquatable<TimelinePeriodDescription>, global::System.Collections.IStructuralEquatable, global::System.IComparable<TimelinePeriodDescription>, global::System.IComparable, global::System.Collections.IStructuralComparable, ITimelineEventDescription
     {
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         internal DateTime _startDate;
@@ -28,6 +28,13 @@ namespace Zenbera.Shared
 
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         internal string _targetDateDeltaLabel;
+
+        // Rendering.ViewModelComparers reads the fields under these names.
+        internal DateTime mw => _startDate;
+        internal DateTime mx => _finishDate;
+        internal string my => _targetDateTerm;
+        internal int mz => _targetDateDeltaMin;
+        internal string na => _targetDateDeltaLabel;
 
         /// <summary>
         /// This index sets the order in which F# reflection and printing see the record fields.
@@ -48,7 +55,7 @@ namespace Zenbera.Shared
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
         public string targetDateDeltaLabel => _targetDateDeltaLabel;
 
-        public PeriodDescription(DateTime startDate, DateTime finishDate, string targetDateTerm, int targetDateDeltaMin, string targetDateDeltaLabel)
+        public TimelinePeriodDescription(DateTime startDate, DateTime finishDate, string targetDateTerm, int targetDateDeltaMin, string targetDateDeltaLabel)
         {
             _startDate = startDate;
             _finishDate = finishDate;
@@ -61,7 +68,7 @@ namespace Zenbera.Shared
         {
             // The %+A format prints the fields by name, so this text changes whenever a field is
             // added or renamed.
-            return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<PeriodDescription, string>, Unit, string, string, PeriodDescription>("%+A")).Invoke(this);
+            return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<TimelinePeriodDescription, string>, Unit, string, string, TimelinePeriodDescription>("%+A")).Invoke(this);
         }
 
         /// <summary>
@@ -69,7 +76,7 @@ namespace Zenbera.Shared
         /// non-zero result wins. DateTime comparison uses ticks only and ignores Kind. Strings
         /// compare ordinally, with null before any non-null value.
         /// </summary>
-        private int CompareFields(PeriodDescription other)
+        private int CompareFields(TimelinePeriodDescription other)
         {
             int result = DateTime.Compare(_startDate, other._startDate);
             if (result != 0)
@@ -94,7 +101,7 @@ namespace Zenbera.Shared
             return string.CompareOrdinal(_targetDateDeltaLabel, other._targetDateDeltaLabel);
         }
 
-        public int CompareTo(PeriodDescription obj)
+        public int CompareTo(TimelinePeriodDescription obj)
         {
             if (this != null)
             {
@@ -107,12 +114,12 @@ namespace Zenbera.Shared
         {
             // A non-null argument of another type throws InvalidCastException. A null argument
             // yields 1.
-            return CompareTo((PeriodDescription)obj);
+            return CompareTo((TimelinePeriodDescription)obj);
         }
 
         public int CompareTo(object obj, IComparer comp)
         {
-            PeriodDescription other = (PeriodDescription)obj;
+            TimelinePeriodDescription other = (TimelinePeriodDescription)obj;
             if (this != null)
             {
                 return other != null ? CompareFields(other) : 1;
@@ -147,7 +154,7 @@ namespace Zenbera.Shared
         {
             if (this != null)
             {
-                PeriodDescription periodDescription = obj as PeriodDescription;
+                TimelinePeriodDescription periodDescription = obj as TimelinePeriodDescription;
                 // Dates match by ticks and strings match ordinally and case-sensitively, so
                 // records equal here also compare as 0 in CompareFields.
                 return periodDescription != null && DateTime.Equals(_startDate, periodDescription._startDate) && DateTime.Equals(_finishDate, periodDescription._finishDate) && string.Equals(_targetDateTerm, periodDescription._targetDateTerm) && _targetDateDeltaMin == periodDescription._targetDateDeltaMin && string.Equals(_targetDateDeltaLabel, periodDescription._targetDateDeltaLabel);
@@ -155,7 +162,7 @@ namespace Zenbera.Shared
             return obj == null;
         }
 
-        public bool Equals(PeriodDescription obj)
+        public bool Equals(TimelinePeriodDescription obj)
         {
             if (this != null)
             {
@@ -166,7 +173,7 @@ namespace Zenbera.Shared
 
         public sealed override bool Equals(object obj)
         {
-            PeriodDescription periodDescription = obj as PeriodDescription;
+            TimelinePeriodDescription periodDescription = obj as TimelinePeriodDescription;
             return (periodDescription != null && Equals(periodDescription)) ? true : false;
         }
     }
