@@ -238,7 +238,9 @@ public class SuperListBox : Panel {
 			_ => new[] { item },
 		};
 		var changed = new List<int>();
+		var done = new HashSet<SuperListBoxItem>();
 		void apply(SuperListBoxItem target, int levels) {
+			if (!done.Add(target)) return;
 			if (target.HasChildren || target == item) {
 				if (target.IsCollapsed == expand) changed.Add(target.id);
 				target.SetCollapsed(!expand);
@@ -260,14 +262,14 @@ public class SuperListBox : Panel {
 		this.ItemSetChanged?.Invoke(this.ItemSetId);
 	}
 
+	/// <summary>
+	/// refresh rebuilds the shown rows at once; otherwise that waits for the next query or layout.
+	/// </summary>
 	private void onStructureChanged(bool refresh) {
 		this.isStructureDirty = true;
-		if (refresh) {
-			this.ensureStructure();
-			this.InvalidateMeasure();
-			this.InvalidateArrange();
-			this.InvalidateVisual();
-		}
+		if (refresh) this.ensureStructure();
+		this.InvalidateMeasure();
+		this.InvalidateVisual();
 	}
 
 	private void selectCore(int? id, SuperListBoxSelectionOffsetMode mode, SuperListBoxInteractionSource source) {
@@ -392,7 +394,8 @@ public class SuperListBox : Panel {
 
 	protected override Size ArrangeOverride(Size finalSize) {
 		foreach (SuperListBoxItem item in this.realized) {
-			double top = this.shownIndexById[item.id] * RowHeight - this.ViewportTopY;
+			// A row hidden since the last measure stays out of view until the next one drops it.
+			double top = this.shownIndexById.TryGetValue(item.id, out int index) ? index * RowHeight - this.ViewportTopY : -RowHeight;
 			item.Arrange(new Rect(0, top, finalSize.Width, RowHeight));
 		}
 		return finalSize;
@@ -408,8 +411,7 @@ public class SuperListBox : Panel {
 		base.OnRender(dc);
 		if (this.OddRowZoneBackground == null) return;
 		foreach (SuperListBoxItem item in this.realized) {
-			int index = this.shownIndexById[item.id];
-			if (index % 2 == 1) {
+			if (this.shownIndexById.TryGetValue(item.id, out int index) && index % 2 == 1) {
 				dc.DrawRectangle(this.OddRowZoneBackground, null,
 						new Rect(0, index * RowHeight - this.ViewportTopY, this.ActualWidth, RowHeight));
 			}

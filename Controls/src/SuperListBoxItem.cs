@@ -141,7 +141,10 @@ public class SuperListBoxItem : ContentControl, ISuperListBoxItem, INotifyProper
 	private static ControlTemplate createTemplate() {
 		var border = new FrameworkElementFactory(typeof(Border));
 		border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
-		border.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+		var presenter = new FrameworkElementFactory(typeof(ContentPresenter));
+		presenter.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ContentProperty));
+		presenter.SetValue(ContentPresenter.ContentTemplateProperty, new TemplateBindingExtension(ContentTemplateProperty));
+		border.AppendChild(presenter);
 		var template = new ControlTemplate(typeof(SuperListBoxItem)) { VisualTree = border };
 		template.Seal();
 		return template;
