@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using NUnit.Framework;
 
@@ -38,13 +39,17 @@ public class StandInServer
 		ProcessStartInfo psi = new ProcessStartInfo("dotnet", args);
 		psi.UseShellExecute = false;
 		psi.RedirectStandardOutput = true;
+		psi.RedirectStandardError = true;
+		StringBuilder errors = new StringBuilder();
 		ManualResetEvent ready = new ManualResetEvent(false);
 		server = Process.Start(psi);
 		server.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Trim() == "READY") ready.Set(); };
+		server.ErrorDataReceived += (s, e) => { lock (errors) errors.AppendLine(e.Data); };
 		server.BeginOutputReadLine();
+		server.BeginErrorReadLine();
 		for (int i = 0; i < 600 && !ready.WaitOne(100); i++)
 			if (server.HasExited)
-				Assert.Fail("the SQL Server stand-in exited with code " + server.ExitCode);
+				Assert.Fail("the SQL Server stand-in exited with code " + server.ExitCode + ":\n" + errors);
 		if (!ready.WaitOne(0))
 			Assert.Fail("the SQL Server stand-in did not report READY");
 	}
