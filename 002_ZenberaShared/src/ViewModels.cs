@@ -167,17 +167,6 @@ public sealed record ArrowClickedArgs(int arrowId, int? rowId, ArrowClickType cl
 /// </summary>
 public sealed class BarFocusArgs { }
 
-/// <summary>
-/// An opaque RGB colour.
-/// </summary>
-[Serializable]
-public readonly record struct Color(byte red, byte green, byte blue) {
-  /// <summary>
-  /// Packed as opaque ARGB, 0xFFRRGGBB.
-  /// </summary>
-  public int AsInt32() => unchecked((int)0xFF000000) | (red << 16) | (green << 8) | blue;
-}
-
 public enum SuperSearchProvidedHandleTypes { ItemIds, OrderIndices }
 
 /// <summary>
@@ -237,21 +226,14 @@ public sealed record LaneShadingProfile(CoordinateInterval[][] regularDailyShade
 public readonly record struct CriticalInterval(int Start, int Finish, bool IsNearCritical);
 
 /// <summary>
-/// Shared geometry of a timeline callout: the annotations drawn beside it.
+/// One annotation drawn beside a timeline callout.
 /// </summary>
 public sealed class GeometryAnnotation { }
 
-[AllowNullLiteral]
-public sealed class GeometryCalloutData {
-  public GeometryCalloutData(Guid id, Guid targetId, int index, double scale, GeometryAnnotation[] annotations) {
-    Id = id; TargetId = targetId; Index = index; Scale = scale; Annotations = annotations;
-  }
-  internal Guid Id { get; }
-  internal Guid TargetId { get; }
-  internal int Index { get; }
-  internal double Scale { get; }
-  internal GeometryAnnotation[] Annotations { get; }
-}
+/// <summary>
+/// A callout drawn on the timeline for a node, with its annotations.
+/// </summary>
+public sealed record GeometryCalloutData(Guid id, Guid targetId, int index, double scale, GeometryAnnotation[] annotations);
 
 /// <summary>
 /// Formatting helpers shared by the views.
