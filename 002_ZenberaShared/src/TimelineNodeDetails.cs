@@ -6,7 +6,7 @@ using Microsoft.FSharp.Core;
 using Rendering;
 
 // The details behind a selected timeline node. Each one carries the callout that the timeline draws
-// for it (ValueNone when there is none); the callout takes no part in equality.
+// for it (ValueNone when there is none).
 
 public sealed record TimelinePeriodDetails(int periodNumber, FSharpValueOption<GeometryCalloutData> CalloutData) : ITimelineNodeDetails;
 public sealed record ProgressIntervalEventDetails(IEnumerable<TextFragment> title, FSharpValueOption<GeometryCalloutData> CalloutData) : ITimelineNodeDetails;
@@ -39,7 +39,7 @@ public sealed record WbsNodeNameRevisedGroupDetails(FSharpValueOption<GeometryCa
 public sealed record WbsNodeNameRevisedDetails(FSharpValueOption<GeometryCalloutData> CalloutData) : ITimelineNodeDetails;
 
 // The records below are ordered and compared by Rendering.ViewModelComparers, which reads their
-// fields under the short names.
+// fields under the short names; their callout takes no part in that.
 
 [Serializable]
 public sealed class PeriodBeginInstantDetails : IEquatable<PeriodBeginInstantDetails>, IComparable<PeriodBeginInstantDetails>, IComparable, ITimelineNodeDetails {

@@ -261,6 +261,6 @@ public static class Helpers {
 }
 
 /// <summary>
-/// Imported by the views with `using static`; holds nothing they call yet.
+/// The views import it with `using static`; they call none of its members.
 /// </summary>
 public static class ProgressUtils { }
