@@ -93,10 +93,10 @@ namespace SqlServerStandIn {
 			string idCol = null;
 			foreach (var it in items) {
 				if (IsConstraint(it)) {
-					int k = it.FindIndex(x => x.Is("key"));
-					if (it.Any(x => x.Is("primary")) && k >= 0 && k + 1 < it.Count && it[k + 1].Sym("(")) {
+					int k = it.FindIndex(x => x.Sym("("));
+					if (it.Any(x => x.Is("primary")) && k > 0) {
 						pkItem = it;
-						pkCols.AddRange(it.GetRange(k + 2, Parser.Match(it, k + 1) - k - 2).Where(x => x.K == K.Word && !x.Is("asc") && !x.Is("desc")).Select(Parser.Name));
+						pkCols.AddRange(it.GetRange(k + 1, Parser.Match(it, k) - k - 1).Where(x => x.K == K.Word && !x.Is("asc") && !x.Is("desc")).Select(Parser.Name));
 					}
 				} else {
 					if (it.Any(x => x.Is("primary"))) pkCols.Add(Parser.Name(it[0]));
@@ -152,6 +152,7 @@ namespace SqlServerStandIn {
 						if (seed != 1) triggers.Add("INSERT INTO sqlite_sequence (name, seq) VALUES ('" + name + "', " + (seed - 1) + ")");
 						continue;
 					}
+					rest.Replace(" NOT NULL", ""); // the trigger numbers the row after the insert
 					triggers.Add("CREATE TRIGGER [" + name + "_" + col + "_identity] AFTER INSERT ON [" + name + "] WHEN NEW.[" + col + "] IS NULL BEGIN UPDATE [" + name +
 						"] SET [" + col + "] = (SELECT ifnull(max([" + col + "]), " + (seed - 1) + ") + 1 FROM [" + name + "]) WHERE rowid = NEW.rowid; END");
 				}
@@ -203,6 +204,7 @@ namespace SqlServerStandIn {
 			int i => i,
 			double d => (long)Math.Truncate(d),
 			bool b => b ? 1 : 0,
+			string s when s.Trim() == "" => 0,
 			string s when long.TryParse(s.Trim(), NumberStyles.Integer, Inv, out var l) => l,
 			string s when double.TryParse(s.Trim(), NumberStyles.Float, Inv, out var d) => (long)Math.Truncate(d),
 			_ => throw new TsqlError(245, "Conversion failed when converting the value '" + Str(x) + "' to data type int.")
@@ -212,6 +214,7 @@ namespace SqlServerStandIn {
 			int i => i,
 			double d => d,
 			decimal m => (double)m,
+			string s when s.Trim() == "" => 0,
 			string s when double.TryParse(s.Trim(), NumberStyles.Float, Inv, out var d) => d,
 			_ => throw new TsqlError(8114, "Error converting data type varchar to float: '" + Str(x) + "'.")
 		};
@@ -219,6 +222,7 @@ namespace SqlServerStandIn {
 		public static DateTime? Date(object x) {
 			if (x is string s) {
 				s = s.Trim();
+				if (s == "") return new DateTime(1900, 1, 1);
 				if (DateTime.TryParseExact(s, DateFormats, Inv, DateTimeStyles.None, out var d)) return d;
 				if (DateTime.TryParse(s, Inv, DateTimeStyles.None, out d)) return d;
 				if (DateTime.TryParse(s, CultureInfo.CurrentCulture, DateTimeStyles.None, out d)) return d;

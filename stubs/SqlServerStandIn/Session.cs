@@ -35,7 +35,7 @@ namespace SqlServerStandIn {
 		// sp_executesql: the statement runs with the RPC's parameters as its variables
 		public Scope RunWith(string text, IEnumerable<Arg> args) {
 			var sc = new Scope();
-			foreach (var a in args) sc.Vars[a.Name] = new Var { Type = a.Type, Value = a.Value };
+			foreach (var a in args) sc.Vars[a.Name] = new Var { Type = a.Type, Value = Coerce(a.Value, a.Type) };
 			Depth++;
 			try { RunList(Parser.Parse(text), sc); } finally { Depth--; }
 			return sc;
@@ -394,9 +394,7 @@ namespace SqlServerStandIn {
 			if (!IsStringType(type)) return v;
 			var s = Database.Str(v);
 			int n = Parser.TypeLength(type);
-			if (n > 0 && s.Length > n) s = s.Substring(0, n);
-			if (n > 0 && (b == "char" || b == "nchar")) s = s.PadRight(n);
-			return s;
+			return n > 0 && s.Length > n ? s.Substring(0, n) : s; // char(n) is not padded: T-SQL compares without trailing spaces, SQLite would not
 		}
 
 		static string Format(string msg, List<object> args) {
