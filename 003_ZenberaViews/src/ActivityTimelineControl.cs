@@ -294,8 +294,8 @@ public class ActivityTimelineControl : FrameworkElement
 
             var newTranslation =
                 Math.Max(
-                    Math.Min(mousePos.X - newZoom * mouseAbsNorm, (1 - CurrentTransform.zoom) * x0),
-                    (1 - CurrentTransform.zoom) * x1);
+                    Math.Min(mousePos.X - newZoom * mouseAbsNorm, (1 - newZoom) * x0),
+                    (1 - newZoom) * x1);
 
             // Unzoomed x at the two visible edges, stored as fractions of the strip width. With
             // zoom 2, x0 76, width 100 and translation -76, the visible window is 0 to 0.5 of the

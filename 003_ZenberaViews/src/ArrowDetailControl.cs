@@ -74,22 +74,22 @@ namespace Zenbera.Views
 
             // These kinds point right, with the head glyph at x2; all other kinds get the tail
             // glyph at x1, which points left.
-            bool showReverseArrow = arrow.impactType == ArrowImpactType.FlowDetection
-                                 || arrow.impactType == ArrowImpactType.NameSearch
-                                 || arrow.impactType == ArrowImpactType.Visit
-                                 || arrow.impactType == ArrowImpactType.ExternalUserActivity;
+            bool showReverseArrow = arrow.impactType == ArrowImpactType.DelayPossiblyImpactful
+                                 || arrow.impactType == ArrowImpactType.DelayImpactful
+                                 || arrow.impactType == ArrowImpactType.DelayBfImpactful
+                                 || arrow.impactType == ArrowImpactType.DelayNonImpactful;
 
             // Kinds without an entry fall back to gray so new enum values still render.
             var penAndBrush = arrow.impactType switch
             {
-                ArrowImpactType.FlowDetection => (grayBrush, grayPen),
-                ArrowImpactType.NameSearch => (redBrush, redPen),
-                ArrowImpactType.Visit => (yellowBrush, yellowPen),
-                ArrowImpactType.ExternalUserActivity => (grayBrush, grayPen),
-                ArrowImpactType.SuspectedModification => (grayBrush, grayPen),
-                ArrowImpactType.InternalUserActivity => (blueBrush, bluePen),
-                ArrowImpactType.SourceDocumentAddition => (purpleBrush, purplePen),
-                ArrowImpactType.SourceDocumentRetrieval => (grayBrush, grayPen),
+                ArrowImpactType.DelayPossiblyImpactful => (grayBrush, grayPen),
+                ArrowImpactType.DelayImpactful => (redBrush, redPen),
+                ArrowImpactType.DelayBfImpactful => (yellowBrush, yellowPen),
+                ArrowImpactType.DelayNonImpactful => (grayBrush, grayPen),
+                ArrowImpactType.RecoveryPossiblyImpactful => (grayBrush, grayPen),
+                ArrowImpactType.RecoveryImpactful => (blueBrush, bluePen),
+                ArrowImpactType.RecoveryBfImpactful => (purpleBrush, purplePen),
+                ArrowImpactType.RecoveryNonImpactful => (grayBrush, grayPen),
                 _ => (Brushes.Gray, grayPen)
             };
 

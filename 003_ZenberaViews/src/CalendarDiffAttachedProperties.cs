@@ -89,7 +89,7 @@ internal class CalendarDayDiffDescriptionFormatter
 {
     public static readonly DependencyProperty FragmentsProperty = DependencyProperty.RegisterAttached("Fragments", typeof(IEnumerable<TextFragment>), typeof(CalendarDayDiffDescriptionFormatter),new FrameworkPropertyMetadata(null,FragmentsPropertyChanged));
 
-    public static void SetFragments(DependencyObject textBlock, string value)
+    public static void SetFragments(DependencyObject textBlock, IEnumerable<TextFragment> value)
     {
         textBlock.SetValue(FragmentsProperty, value);
     }
@@ -108,9 +108,9 @@ internal class CalendarDayDiffDescriptionFormatter
         inlines.Clear();
         if (e.NewValue is IEnumerable<TextFragment> text) {
             foreach (var fragment in text) {
-                // Emphasis values without a case here, such as light or high, add nothing.
+                // Emphasis values without a case here, such as DeEmphasized or Emphasized, add nothing.
                 switch (fragment.emphasis) {
-                    case TextFragmentEmphasis.normal : {
+                    case TextFragmentEmphasis.Plain : {
                         inlines.Add(fragment.text);
                         break;
                     }
@@ -151,7 +151,7 @@ internal class TimelinePeriodTitleConverter
 {
     public static readonly DependencyProperty FragmentsProperty = DependencyProperty.RegisterAttached("Fragments", typeof(IEnumerable<TextFragment>), typeof(TimelinePeriodTitleConverter),new FrameworkPropertyMetadata(null,FragmentsPropertyChanged));
 
-    public static void SetFragments(DependencyObject textBlock, string value)
+    public static void SetFragments(DependencyObject textBlock, IEnumerable<TextFragment> value)
     {
         textBlock.SetValue(FragmentsProperty, value);
     }
@@ -170,15 +170,15 @@ internal class TimelinePeriodTitleConverter
             foreach (var fragment in text) {
                 // Emphasis values without a case here, such as added or removed, add nothing.
                 switch (fragment.emphasis) {
-                    case TextFragmentEmphasis.normal: {
+                    case TextFragmentEmphasis.Plain: {
                         inlines.Add(fragment.text);
                         break;
                     }
-                    case TextFragmentEmphasis.light: {
+                    case TextFragmentEmphasis.DeEmphasized: {
                         inlines.Add(new Run() { Text = fragment.text , Foreground = lightBrush, FontSize = 10});
                         break;
                     }
-                    case TextFragmentEmphasis.high: {
+                    case TextFragmentEmphasis.Emphasized: {
                         inlines.Add(new Run() { Text = fragment.text, FontWeight = FontWeights.Medium, Foreground = highBrush});
                         break;
                     }
@@ -201,7 +201,7 @@ internal class TimelineEventTitleNormalConverter
 {
     public static readonly DependencyProperty FragmentsProperty = DependencyProperty.RegisterAttached("Fragments", typeof(IEnumerable<TextFragment>), typeof(TimelineEventTitleNormalConverter),new FrameworkPropertyMetadata(null,FragmentsPropertyChanged));
 
-    public static void SetFragments(DependencyObject textBlock, string value)
+    public static void SetFragments(DependencyObject textBlock, IEnumerable<TextFragment> value)
     {
         textBlock.SetValue(FragmentsProperty, value);
     }
@@ -220,15 +220,15 @@ internal class TimelineEventTitleNormalConverter
             foreach (var fragment in text) {
                 // Emphasis values without a case here, such as added or removed, add nothing.
                 switch (fragment.emphasis) {
-                    case TextFragmentEmphasis.normal: {
+                    case TextFragmentEmphasis.Plain: {
                         inlines.Add(fragment.text);
                         break;
                     }
-                    case TextFragmentEmphasis.light: {
+                    case TextFragmentEmphasis.DeEmphasized: {
                         inlines.Add(new Run() { Text = fragment.text , Foreground = lightBrush, FontSize = 11});
                         break;
                     }
-                    case TextFragmentEmphasis.high: {
+                    case TextFragmentEmphasis.Emphasized: {
                         inlines.Add(new Run() { Text = fragment.text, FontWeight = FontWeights.Medium,Foreground = highBrush});
                         break;
                     }

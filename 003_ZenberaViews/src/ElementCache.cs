@@ -32,21 +32,6 @@ namespace Zenbera.Views {
             return newBrush;
         }
 
-        public static Brush GetSolidColorBrush(Zenbera.Shared.Color color) {
-            var colorKey = color.AsInt32();
-
-            if (cache.TryGetValue(colorKey, out var brush)) {
-                return brush;
-            }
-
-            var newBrush = new SolidColorBrush(Color.FromRgb(color.red, color.green, color.blue));
-            newBrush.Freeze();
-
-            cache.Add(colorKey, newBrush);
-
-            return newBrush;
-        }
-
         public static Brush GetSolidColorBrush(System.Windows.Media.Color color) {
             // Packs A, R, G and B into non-overlapping bytes, so + acts like |. When A is 128 or
             // more the result is negative, but it still equals the key the int overload uses.
@@ -100,35 +85,18 @@ namespace Zenbera.Views {
             return newPen;
         }
 
-        public static Pen GetPen(Zenbera.Shared.Color color, double thickness, DashStyle style = null) {
-            var colorKey = color.AsInt32();
-
-            if (cache.TryGetValue((colorKey, thickness, style ?? DashStyles.Solid), out var pen)) {
-                return pen;
-            }
-
-            // The brush is looked up by the packed int, so its alpha is decoded from the key.
-            var brush = BrushCache.GetSolidColorBrush(colorKey);
-            var newPen = new Pen(brush, thickness) { DashStyle = style ?? DashStyles.Solid };
-            newPen.Freeze();
-
-            cache.Add((colorKey, thickness, style ?? DashStyles.Solid), newPen);
-
-            return newPen;
-        }
-
-        public static Pen GetPen(System.Windows.Media.Color color, double thickness, DashStyle style = null) {
+        public static Pen GetPen(System.Windows.Media.Color color, double thickness = 1, DashStyle dashStyle = null) {
             var colorKey = (color.A << 24) + (color.R << 16) + (color.G << 8) + color.B;
 
-            if (cache.TryGetValue((colorKey, thickness, style ?? DashStyles.Solid), out var pen)) {
+            if (cache.TryGetValue((colorKey, thickness, dashStyle ?? DashStyles.Solid), out var pen)) {
                 return pen;
             }
 
             var brush = BrushCache.GetSolidColorBrush(colorKey);
-            System.Windows.Media.Pen newPen = new(brush, thickness) { DashStyle = style ?? DashStyles.Solid };
+            System.Windows.Media.Pen newPen = new(brush, thickness) { DashStyle = dashStyle ?? DashStyles.Solid };
             newPen.Freeze();
 
-            cache.Add((colorKey, thickness, style ?? DashStyles.Solid), newPen);
+            cache.Add((colorKey, thickness, dashStyle ?? DashStyles.Solid), newPen);
 
             return newPen;
         }

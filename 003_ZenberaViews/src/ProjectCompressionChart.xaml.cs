@@ -84,7 +84,7 @@ namespace Zenbera.Views
                 "XAxisMode",
                 typeof(CurCumChartXAxisMode),
                 typeof(ProjectCompressionChart),
-                new FrameworkPropertyMetadata(CurCumChartXAxisMode.CycleRange, onXAxisModeChanged)
+                new FrameworkPropertyMetadata(CurCumChartXAxisMode.Numbers, onXAxisModeChanged)
             );
 
         public CurCumChartXAxisMode XAxisMode
@@ -284,15 +284,15 @@ namespace Zenbera.Views
                 // value is not clipped.
                 chartStartY = 0.5 * firstCompressionText.Height;
                 // Each mode reserves space below the chart: 30 pixels in every mode, plus half the
-                // last label in Standard, 20 more in CycleRange and 54 more in MatchGantt. The
+                // last label in Dates, 20 more in Numbers and 54 more in HoverStats. The
                 // outer Math.Max keeps chartHeight from going negative on a small control.
                 chartFinishY = XAxisMode switch
                 {
-                    CurCumChartXAxisMode.Standard
+                    CurCumChartXAxisMode.Dates
                         => Math.Max(chartStartY, Math.Max(0, ActualHeight - 30) - 0.5 * lastCompressionText.Height),
-                    CurCumChartXAxisMode.CycleRange
+                    CurCumChartXAxisMode.Numbers
                         => Math.Max(chartStartY, Math.Max(0, ActualHeight - 30 - 20)),
-                    CurCumChartXAxisMode.MatchGantt
+                    CurCumChartXAxisMode.HoverStats
                         => Math.Max(chartStartY, Math.Max(0, ActualHeight - 30 - 54)),
                     _ => 0.0,
                 };
@@ -335,8 +335,8 @@ namespace Zenbera.Views
                 return;
             }
 
-            bool centerText = XAxisMode == CurCumChartXAxisMode.MatchGantt;
-            // In MatchGantt mode the baseline moves 8 pixels below the chart and lands on a half
+            bool centerText = XAxisMode == CurCumChartXAxisMode.HoverStats;
+            // In HoverStats mode the baseline moves 8 pixels below the chart and lands on a half
             // pixel. For example, chartFinishY 120.3 gives Round(128.3) + 0.5 = 128.5. The axis
             // and the downward ticks then run to this line rather than to chartFinishY.
             double verticalCenter = centerText ? Math.Round(chartFinishY + 8.0) + 0.5 : chartFinishY;
@@ -396,7 +396,7 @@ namespace Zenbera.Views
                     // Go downwards
                     y = transformYLeft(data.values[0].compressionPrimary) + snappedYAxisTickSpacing;
                     compression = data.values[0].compressionPrimary - yAxisTickSpacing;
-                    // The downward pass stops at verticalCenter, so in MatchGantt mode ticks can
+                    // The downward pass stops at verticalCenter, so in HoverStats mode ticks can
                     // reach into the 8-pixel gap below the chart.
                     while (y <= verticalCenter)
                     {

@@ -88,7 +88,7 @@ public partial class ProjectRemDurChart : UserControl
             nameof(XAxisMode),
             typeof(CurCumChartXAxisMode),
             typeof(ProjectRemDurChart),
-            new FrameworkPropertyMetadata(CurCumChartXAxisMode.PeriodBin, onXAxisModeChanged));
+            new FrameworkPropertyMetadata(CurCumChartXAxisMode.Numbers, onXAxisModeChanged));
 
     private static void onXAxisModeChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
     {
@@ -342,9 +342,9 @@ public partial class ProjectRemDurChart : UserControl
             // mode reserves half of the last label instead.
             chartFinishY = XAxisMode switch
             {
-                CurCumChartXAxisMode.Time => Math.Max(chartStartY, Math.Max(0, ActualHeight - 30) - 0.5 * lastRemDurText.Height),
-                CurCumChartXAxisMode.PeriodBin => Math.Max(chartStartY, Math.Max(0, ActualHeight - 30 - 20)),
-                CurCumChartXAxisMode.PeriodDate => Math.Max(chartStartY, Math.Max(0, ActualHeight - 30 - 54)),
+                CurCumChartXAxisMode.Dates => Math.Max(chartStartY, Math.Max(0, ActualHeight - 30) - 0.5 * lastRemDurText.Height),
+                CurCumChartXAxisMode.Numbers => Math.Max(chartStartY, Math.Max(0, ActualHeight - 30 - 20)),
+                CurCumChartXAxisMode.HoverStats => Math.Max(chartStartY, Math.Max(0, ActualHeight - 30 - 54)),
                 _ => 0,
             };
             chartHeight = chartFinishY - chartStartY;
@@ -510,9 +510,9 @@ public partial class ProjectRemDurChart : UserControl
         // Pixel row of zero change on the right axis. Every bar grows from it.
         double anchorY = transformYRight(0);
 
-        // In PeriodDate mode the axes stop on a separate x-axis line a few pixels below the plot,
+        // In HoverStats mode the axes stop on a separate x-axis line a few pixels below the plot,
         // set on a pixel centre.
-        double chartFinishYOrAxisAnchorY = XAxisMode == CurCumChartXAxisMode.PeriodDate ? Math.Round(chartFinishY + YAxisLabelLeftMargin + 3) + 0.5 : chartFinishY;
+        double chartFinishYOrAxisAnchorY = XAxisMode == CurCumChartXAxisMode.HoverStats ? Math.Round(chartFinishY + YAxisLabelLeftMargin + 3) + 0.5 : chartFinishY;
 
         double yLeftPixelsPerDay = chartHeight / ((yMaxLeft - yMinLeft) / 1440.0);
         // Smallest multiple of 5 days whose pixel spacing fits one label plus the minimum gap.
@@ -618,7 +618,7 @@ public partial class ProjectRemDurChart : UserControl
             }
             dc.DrawLine(axisPen, new Point(chartFinishX, chartStartY), new Point(chartFinishX, chartFinishYOrAxisAnchorY));
         }
-        if (XAxisMode == CurCumChartXAxisMode.PeriodDate)
+        if (XAxisMode == CurCumChartXAxisMode.HoverStats)
         {
             dc.DrawLine(axisPen, new Point(chartStartX, chartFinishYOrAxisAnchorY), new Point(chartFinishX, chartFinishYOrAxisAnchorY));
         }
@@ -672,7 +672,7 @@ public partial class ProjectRemDurChart : UserControl
             {
                 double y1 = transformYRight(-values.curNegativeDelta.primary);
                 dc.DrawRectangle(curPrimaryNegativeDeltaBrush, null, new Rect(xh - dx, anchorY, 2 * dx, y1 - anchorY));
-                if (SeriesMode == CurCumChartSeriesMode.Primary)
+                if (SeriesMode == CurCumChartSeriesMode.Default)
                 {
                     double y2 = transformYRight(-values.curNegativeDelta.Total);
                     dc.DrawLine(curSecondaryNegativeDeltaPen, new Point(xh, y1), new Point(xh, y2));
@@ -687,7 +687,7 @@ public partial class ProjectRemDurChart : UserControl
             {
                 double y1 = transformYRight(values.curPositiveDelta.primary);
                 dc.DrawRectangle(curPrimaryPositiveDeltaBrush, null, new Rect(xh - dx, y1, 2 * dx, anchorY - y1));
-                if (SeriesMode == CurCumChartSeriesMode.Primary)
+                if (SeriesMode == CurCumChartSeriesMode.Default)
                 {
                     double y2 = transformYRight(values.curPositiveDelta.Total);
                     dc.DrawLine(curSecondaryPositiveDeltaPen, new Point(xh, y1), new Point(xh, y2));
@@ -702,7 +702,7 @@ public partial class ProjectRemDurChart : UserControl
             double yMid = transformYLeft(values.cumFinish - values.curPositiveDelta.secondary + values.curNegativeDelta.secondary);
             double yFinish = transformYLeft(values.cumFinish);
             // HighFrequency draws the secondary change as a vertical step at the end of the period
-            // on the line. Primary mode instead shows it as a dotted extension of the bars.
+            // on the line. Default mode instead shows it as a dotted extension of the bars.
             if (SeriesMode == CurCumChartSeriesMode.HighFrequency)
             {
                 dc.DrawLine(pen3, new Point(x1, yStart), new Point(x2, yMid));
@@ -718,7 +718,7 @@ public partial class ProjectRemDurChart : UserControl
                 dc.DrawLine(pen3, new Point(x1, yStart), new Point(x2, yFinish));
             }
 
-            if (XAxisMode == CurCumChartXAxisMode.PeriodBin)
+            if (XAxisMode == CurCumChartXAxisMode.Numbers)
             {
                 FormattedText formattedText = new($"{i + 1}", CultureInfo.CurrentCulture, FlowDirection.LeftToRight, titillium, TextSize, yAxisLabelBrush, pixelsPerDip);
                 double labelCoordStart1 = 0.5 * (x1 + x2) - 0.5 * formattedText.Width;
@@ -740,7 +740,7 @@ public partial class ProjectRemDurChart : UserControl
                     previousLabelCoordsEnd = labelCoordStart1 + formattedText.Width + 2;
                 }
             }
-            else if (XAxisMode == CurCumChartXAxisMode.PeriodDate)
+            else if (XAxisMode == CurCumChartXAxisMode.HoverStats)
             {
                 double dateLabelY = chartFinishYOrAxisAnchorY + YAxisTickWidth + 2;
                 // Start dates are drawn only for the first period and for the highlighted one.

@@ -5,9 +5,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 using Zenbera.Cs;
-using Da.Controls;
+using Controls;
 using Zenbera.Shared;
-using Zenbera.Views.Report;
 
 namespace Zenbera.Views
 {

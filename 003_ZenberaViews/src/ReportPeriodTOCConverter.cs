@@ -27,7 +27,7 @@ internal class ReportPeriodTOCConverter
     /// </summary>
     static Brush highBrush = BrushCache.GetSolidColorBrush(Color.FromArgb(255, 68, 68, 68));
 
-    public static void SetFragments(DependencyObject textBlock, string value) => textBlock.SetValue(FragmentsProperty, value);
+    public static void SetFragments(DependencyObject textBlock, IEnumerable<TextFragment> value) => textBlock.SetValue(FragmentsProperty, value);
     public static IEnumerable<TextFragment> GetFragments(DependencyObject textBlock) => (IEnumerable<TextFragment>)textBlock.GetValue(FragmentsProperty);
 
     private static void FragmentsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
 using Zenbera.Cs;
-using Da.Controls;
+using Controls;
 
 namespace Zenbera.Views
 {

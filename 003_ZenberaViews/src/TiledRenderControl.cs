@@ -444,7 +444,7 @@ public partial class TiledRenderControl : UserControl
     public void SetViewportRS(Rect viewportRS)
     {
         // This converts with the current RSToIS, before setViewportIS rebuilds the transforms.
-        setViewportIS(RectHelpers.TransformIfRectPreserving(RSToIS, viewportRS));
+        setViewportIS(GeometryHelpers.TransformIfRectPreserving(RSToIS, viewportRS));
     }
 
     /// <summary>
@@ -499,11 +499,11 @@ public partial class TiledRenderControl : UserControl
         // viewportRS is rounded to whole pixels while viewportIS keeps the unrounded constrained
         // value, so the two can differ by under a pixel after this call. A pan instead derives
         // viewportIS back from the rounded RS rectangle.
-        viewportRS = IntRect.Round(RectHelpers.TransformIfRectPreserving(IStoRS, constrainedViewportIS));
+        viewportRS = IntRect.Round(GeometryHelpers.TransformIfRectPreserving(IStoRS, constrainedViewportIS));
         this.viewportIS = constrainedViewportIS;
         // This reads the ISToRS property, which returns the IStoRS built above, so it has to stay
         // after that matrix is rebuilt.
-        boundsRS = IntRect.Round(RectHelpers.TransformIfRectPreserving(ISToRS, boundsIS));
+        boundsRS = IntRect.Round(GeometryHelpers.TransformIfRectPreserving(ISToRS, boundsIS));
 
         // RStoSS is a pure translation that puts the viewport's top-left RS pixel at the visible
         // region's top-left, so one render pixel is one screen pixel.

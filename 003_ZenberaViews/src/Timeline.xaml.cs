@@ -90,10 +90,10 @@ namespace Zenbera.Views
 
             // Alt takes precedence over Shift when both are held.
             SuperListBoxExpandCollapseTargets targets = Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt)
-            ? SuperListBoxExpandCollapseTargets.Items
+            ? SuperListBoxExpandCollapseTargets.AllNodes
             : Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)
-            ? SuperListBoxExpandCollapseTargets.Groups
-            : SuperListBoxExpandCollapseTargets.None;
+            ? SuperListBoxExpandCollapseTargets.RelatedTrees
+            : SuperListBoxExpandCollapseTargets.OnlySelf;
             // Ctrl makes the depth unbounded; otherwise it is 0.
             Int32 depth = Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)
             ? Int32.MaxValue

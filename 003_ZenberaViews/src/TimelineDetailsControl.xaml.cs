@@ -86,15 +86,15 @@ namespace Zenbera.Views
             // depth.
             if (Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt))
             {
-                targets = SuperListBoxExpandCollapseTargets.Data;
+                targets = SuperListBoxExpandCollapseTargets.AllNodes;
             }
             else if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                targets = SuperListBoxExpandCollapseTargets.Subitems;
+                targets = SuperListBoxExpandCollapseTargets.RelatedTrees;
             }
             else
             {
-                targets = SuperListBoxExpandCollapseTargets.All;
+                targets = SuperListBoxExpandCollapseTargets.OnlySelf;
             }
             // Int32.MaxValue applies the change at every nested level. Without Ctrl the depth is
             // 0.
@@ -145,7 +145,7 @@ namespace Zenbera.Views
                 // removed relationships, in that order.
                 int? newIndex = Enumerable.Range(tabControl.SelectedIndex + 1, 3 - tabControl.SelectedIndex)
                     .Concat(Enumerable.Range(0, tabControl.SelectedIndex))
-                    .FirstOrDefault(n => count(details, n) > 0);
+                    .Where(n => count(details, n) > 0).Select(n => (int?)n).FirstOrDefault();
                 if (newIndex is var idx && idx.HasValue)
                     tabControl.SelectedIndex = idx.Value;
             }

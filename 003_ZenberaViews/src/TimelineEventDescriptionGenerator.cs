@@ -23,14 +23,14 @@ namespace Zenbera.Views
                                                                     typeof(TimelineEventDescriptionGenerator),
                                                                     new FrameworkPropertyMetadata(null, DescriptionPropertyChanged));
 
-        public static void SetDescription(DependencyObject textBlock, string value)
+        public static void SetDescription(DependencyObject textBlock, ITimelineEventDescription value)
         {
             textBlock.SetValue(DescriptionProperty, value);
         }
 
-        public static string GetDescription(DependencyObject textBlock)
+        public static ITimelineEventDescription GetDescription(DependencyObject textBlock)
         {
-            return (string)textBlock.GetValue(DescriptionProperty);
+            return (ITimelineEventDescription)textBlock.GetValue(DescriptionProperty);
         }
 
         /// <summary>

@@ -9,12 +9,12 @@ class TimelineEventDurationTypeConv : OneWayConv<TimelineEventDurationType, stri
   /// bound text presumably continues with the event description.
   /// </summary>
   protected override string Convert(TimelineEventDurationType input) => input switch{
-    TimelineEventDurationType.At => "At this time,",
-    TimelineEventDurationType.DayFull => "On this day,",
-    TimelineEventDurationType.DayPartial => "On this (partial) day,",
-    TimelineEventDurationType.WeekFull => "During this week,",
-    TimelineEventDurationType.WeekPartial => "During this (partial) week,",
-    TimelineEventDurationType.Arbitrary => "During this interval,",
+    TimelineEventDurationType.Instantaneous => "At this time,",
+    TimelineEventDurationType.ExactDay => "On this day,",
+    TimelineEventDurationType.PartialDay => "On this (partial) day,",
+    TimelineEventDurationType.ExactWeek => "During this week,",
+    TimelineEventDurationType.PartialWeek => "During this (partial) week,",
+    TimelineEventDurationType.Interval => "During this interval,",
     _ => throw new InvalidEnumArgumentException()
   };
 }

@@ -23,7 +23,7 @@ internal class TimelineEventTitleDetailConverter
     // We can use the same brush all the time
     static Brush lightBrush = BrushCache.GetSolidColorBrush(Color.FromArgb(255, 80, 80, 80));
 
-    public static void SetFragments(DependencyObject textBlock, string value) => textBlock.SetValue(FragmentsProperty, value);
+    public static void SetFragments(DependencyObject textBlock, IEnumerable<TextFragment> value) => textBlock.SetValue(FragmentsProperty, value);
     public static IEnumerable<TextFragment> GetFragments(DependencyObject textBlock) => (IEnumerable<TextFragment>)textBlock.GetValue(FragmentsProperty);
 
     private static void FragmentsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -29,14 +29,14 @@ internal class TimelineNodeDetailsDescriptionGenerator
                 null,
                 DescriptionPropertyChanged));
 
-    public static void SetDescription(DependencyObject textBlock, string value)
+    public static void SetDescription(DependencyObject textBlock, ITimelineNodeDetails value)
     {
         textBlock.SetValue(DescriptionProperty, value);
     }
 
-    public static string GetDescription(DependencyObject textBlock)
+    public static ITimelineNodeDetails GetDescription(DependencyObject textBlock)
     {
-        return (string)textBlock.GetValue(DescriptionProperty);
+        return (ITimelineNodeDetails)textBlock.GetValue(DescriptionProperty);
     }
     #endregion
 

@@ -1,5 +1,4 @@
 using Zenbera.Shared;
-using Zenbera.Shared.Utility;
 
 using System;
 using System.Collections.Generic;
@@ -582,7 +581,7 @@ namespace Zenbera.Views {
             // the bottom one from right to left. The joining and closing lines form the straight
             // sides, which are 6 px long for a 10 × 16 rect.
             path.AddArc(new GdiRectangleF(rect.Location, ellSize), 180, 180);
-            path.AddArc(new(new(rect.X, rect.Bottom - width), ellSize), 0, 180);
+            path.AddArc(new GdiRectangleF(new GdiPointF(rect.X, rect.Bottom - width), ellSize), 0, 180);
             path.CloseFigure();
             return path;
         }
@@ -602,7 +601,7 @@ namespace Zenbera.Views {
             GdiSizeF ellSize = new(width, width);
             var path = new GdiDrawing2DPath();
             path.AddLine(rect.Left, rect.Top + 0.5f * rect.Height - 1, rect.Right, rect.Top + 0.5f * rect.Height - 1);
-            path.AddArc(new(new(rect.X, rect.Bottom - width), ellSize), 0, 180);
+            path.AddArc(new GdiRectangleF(new GdiPointF(rect.X, rect.Bottom - width), ellSize), 0, 180);
             path.CloseFigure();
             return path;
         }
