@@ -24,6 +24,7 @@ namespace SqlServerStandIn {
 				Console.Error.WriteLine("usage: SqlServerStandIn --port <n> --schema <file.sql> [--schema <file2.sql> ...]");
 				return 2;
 			}
+			System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 			var db = new Database();
 			AppDomain.CurrentDomain.ProcessExit += (s, e) => db.Dispose();
 			foreach (var f in schemas) db.LoadSchema(f);

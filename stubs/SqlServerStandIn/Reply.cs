@@ -15,7 +15,7 @@ namespace SqlServerStandIn {
 		public int MaxLen;
 		public byte Prec, Scale;
 		public byte[] Coll;
-		public static readonly byte[] ServerCollation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+		public static readonly byte[] ServerCollation = { 0x04, 0x08, 0xD0, 0x00, 0x00 };
 
 		public bool Plp => MaxLen == 0xFFFF && Type is 0xA7 or 0xAF or 0xE7 or 0xEF or 0xA5 or 0xAD;
 		public bool ShortLen => Type is 0xA7 or 0xAF or 0xE7 or 0xEF or 0xA5 or 0xAD;

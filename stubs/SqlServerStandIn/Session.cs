@@ -17,6 +17,7 @@ namespace SqlServerStandIn {
 		readonly Database db;
 		public readonly SqliteConnection Cn;
 		public Reply Out;
+		public Func<bool> Cancelled; // an attention (cancel) from the client arrived
 		public int Depth;
 		int tranCount, status;
 		long tranId;
@@ -80,6 +81,7 @@ namespace SqlServerStandIn {
 		}
 
 		Flow Run(St st, Scope sc) {
+			if (Cancelled != null && Cancelled()) throw new OperationCanceledException();
 			cur = sc;
 			switch (st) {
 			case Block b: return RunList(b.Body, sc);

@@ -58,6 +58,15 @@ namespace SqlServerStandIn {
 			return true;
 		}
 
+		// polled between statements: an ATTENTION packet that came in while a request runs
+		bool Attention() {
+			if (!net.DataAvailable) return false;
+			var h = new byte[8];
+			if (!Fill(h)) throw new IOException("closed");
+			Fill(new byte[(h[2] << 8 | h[3]) - 8]);
+			return h[0] == 0x06;
+		}
+
 		void Send(Reply r) {
 			var data = r.Buf.ToArray();
 			int max = packetSize - 8, off = 0;
@@ -107,6 +116,8 @@ namespace SqlServerStandIn {
 				}
 				default: throw new TsqlError(50000, "TDS message type " + type + " is not supported by the stand-in.");
 				}
+			} catch (OperationCanceledException) {
+				reply.Done(0xFD, 0x20, 0, 0);
 			} catch (Exception e) when (e is TsqlError or SqliteException) {
 				var t = e as TsqlError ?? Session.Map((SqliteException)e, null);
 				reply.Error(t.Number, t.Message, t.Class, t.State);
@@ -186,7 +197,7 @@ namespace SqlServerStandIn {
 			string Field(int at) => Encoding.Unicode.GetString(d, BitConverter.ToUInt16(d, at), 2 * BitConverter.ToUInt16(d, at + 2));
 			var database = Field(68);
 			if (database == "") database = "master";
-			sql = new Session(db, r);
+			sql = new Session(db, r) { Cancelled = Attention };
 			r.EnvChange(1, database, "master");
 			r.EnvChange(7, TdsType.ServerCollation, new byte[0]);
 			r.EnvChange(4, packetSize.ToString(), "4096");
