@@ -9,25 +9,21 @@ using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn {
-	// The SQLite database of one run (a temp file, so that each client connection gets its own SQLite connection
-	// and transaction), what the stand-in knows of its tables, and the stored procedures loaded into it.
+	// The SQLite database of one run (in memory, shared by the SQLite connections of the client connections, each
+	// with its own transaction), what the stand-in knows of its tables, and the stored procedures loaded into it.
 	class Database : IDisposable {
 		public class Table { public string Name, Identity; public Dictionary<string, string> Types = new(StringComparer.OrdinalIgnoreCase); }
 		public readonly ConcurrentDictionary<string, Table> Tables = new(StringComparer.OrdinalIgnoreCase);
 		public readonly ConcurrentDictionary<string, Proc> Procs = new(StringComparer.OrdinalIgnoreCase);
 		public readonly ConcurrentDictionary<string, bool> StringColumns = new(StringComparer.OrdinalIgnoreCase);
-		readonly string path = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N") + ".db");
+		readonly string name = "sqlstandin-" + Guid.NewGuid().ToString("N");
+		readonly SqliteConnection keeper; // the in-memory database lives while one connection to it is open
 		static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-		public Database() {
-			using var cn = Open();
-			using var c = cn.CreateCommand();
-			c.CommandText = "PRAGMA journal_mode=WAL";
-			c.ExecuteNonQuery();
-		}
+		public Database() { keeper = Open(); }
 
 		public SqliteConnection Open() {
-			var cn = new SqliteConnection("Data Source=" + path + ";Pooling=False;Default Timeout=10");
+			var cn = new SqliteConnection("Data Source=" + name + ";Mode=Memory;Cache=Shared;Pooling=False;Default Timeout=10");
 			cn.Open();
 			cn.CreateCollation("TSQL", (a, b) => string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), StringComparison.OrdinalIgnoreCase));
 			cn.CreateFunction("getdate", () => Fmt(DateTime.Now), false);
@@ -181,11 +177,7 @@ namespace SqlServerStandIn {
 			c.ExecuteNonQuery();
 		}
 
-		public void Dispose() {
-			SqliteConnection.ClearAllPools();
-			foreach (var f in new[] { path, path + "-wal", path + "-shm" })
-				try { File.Delete(f); } catch { }
-		}
+		public void Dispose() => keeper.Dispose();
 
 		// ---- values and the T-SQL functions that SQLite lacks ----
 		public static string Fmt(DateTime d) => d.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv);
