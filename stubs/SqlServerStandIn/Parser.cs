@@ -137,7 +137,7 @@ namespace SqlServerStandIn {
 				if (l[i].Sym("(")) d++;
 				else if (l[i].Sym(")") && --d == 0) return i;
 			}
-			throw new TsqlError(102, "Incorrect syntax: missing ')'.", 15);
+			throw new TsqlError(102, "Incorrect syntax: missing ')'.");
 		}
 
 		public static List<List<Tok>> Split(List<Tok> l, int s, int e) {
@@ -193,7 +193,7 @@ namespace SqlServerStandIn {
 		// ---- statements ----
 		bool Is(string w) => p < t.Count && t[p].Is(w);
 		bool AtSym(string s) => p < t.Count && t[p].Sym(s);
-		TsqlError Syntax() => new TsqlError(102, p < t.Count ? "Incorrect syntax near '" + t[p].T + "'." : "Incorrect syntax near the end of the batch.", 15);
+		TsqlError Syntax() => new TsqlError(102, p < t.Count ? "Incorrect syntax near '" + t[p].T + "'." : "Incorrect syntax near the end of the batch.");
 
 		// the tokens from here to the end of the current statement (or the next top-level comma, or a stop word)
 		List<Tok> Scan(bool comma = false, params string[] stops) {
@@ -254,7 +254,7 @@ namespace SqlServerStandIn {
 					if (p >= t.Count || t[p].K != K.Var) throw Syntax();
 					var name = t[p++].T;
 					if (Is("as")) p++;
-					if (Is("table") || Is("cursor")) throw new TsqlError(102, "DECLARE of a table or cursor variable is not supported by the stand-in.", 15);
+					if (Is("table") || Is("cursor")) throw new TsqlError(102, "DECLARE of a table or cursor variable is not supported by the stand-in.");
 					var type = TypeText(t, ref p);
 					List<Tok> e = null;
 					if (AtSym("=")) { p++; e = Scan(true); }
@@ -311,7 +311,7 @@ namespace SqlServerStandIn {
 				var table = Name(t[p++]);
 				if (AtSym("(")) p = Match(t, p) + 1;
 				if (Is("select")) p++;
-				else if (Is("exec") || Is("execute")) throw new TsqlError(102, "INSERT ... EXEC is not supported by the stand-in.", 15);
+				else if (Is("exec") || Is("execute")) throw new TsqlError(102, "INSERT ... EXEC is not supported by the stand-in.");
 				Scan();
 				var toks = t.GetRange(start, p - start);
 				if (!toks[1].Is("into")) toks.Insert(1, new Tok(K.Word, "INTO"));

@@ -197,13 +197,15 @@ namespace SqlServerStandIn {
 		public static TsqlError Map(SqliteException e, string table) {
 			var m = e.Message;
 			int k = m.IndexOf(": '", StringComparison.Ordinal);
-			var inner = k >= 0 ? m.Substring(k + 3).TrimEnd('.', '\'') : m;
+			var inner = k >= 0 ? m.Substring(k + 3) : m;
+			if (inner.EndsWith("'.")) inner = inner.Substring(0, inner.Length - 2);
 			switch (e.SqliteExtendedErrorCode) {
-			case 1555: case 2067: return new TsqlError(2627, "Violation of PRIMARY KEY or UNIQUE KEY constraint. Cannot insert duplicate key in object 'dbo." + table + "'. (" + inner + ")", 14);
+			case 1555: case 2067: return new TsqlError(2627, "Violation of PRIMARY KEY or UNIQUE KEY constraint. Cannot insert duplicate key in object 'dbo." + table + "'. (" + inner + ")");
 			case 1299: return new TsqlError(515, "Cannot insert the value NULL into column '" + inner.Substring(inner.LastIndexOf('.') + 1) + "', table 'dbo." + table + "'; column does not allow nulls. (" + inner + ")");
 			case 787: case 275: return new TsqlError(547, "The statement conflicted with a FOREIGN KEY or CHECK constraint on table 'dbo." + table + "'. (" + inner + ")");
 			}
-			return new TsqlError(e.SqliteErrorCode == 1 ? 102 : 50000, inner, e.SqliteErrorCode == 1 ? (byte)15 : (byte)16);
+			if (inner.StartsWith("Conversion failed") || inner.StartsWith("Error converting")) return new TsqlError(inner.Contains("date") ? 241 : 245, inner); // from a stand-in function
+			return new TsqlError(e.SqliteErrorCode == 1 ? 102 : 50000, inner);
 		}
 
 		// ---- transactions: the client's begin/commit/rollback (TM requests or T-SQL text) ----
@@ -240,7 +242,7 @@ namespace SqlServerStandIn {
 		// ---- expressions ----
 		Var Get(Scope sc, string name) {
 			if (sc.Vars.TryGetValue(name, out var v)) return v;
-			throw new TsqlError(137, "Must declare the scalar variable \"" + name + "\".", 15);
+			throw new TsqlError(137, "Must declare the scalar variable \"" + name + "\".");
 		}
 
 		object Eval(List<Tok> e, Scope sc) {
@@ -297,7 +299,7 @@ namespace SqlServerStandIn {
 						"@@trancount" => tranCount.ToString(),
 						"@@spid" => "52",
 						"@@version" => "'SQL Server stand-in (SQLite " + Cn.ServerVersion + ")'",
-						_ => throw new TsqlError(137, "Must declare the scalar variable \"" + k.T + "\".", 15)
+						_ => throw new TsqlError(137, "Must declare the scalar variable \"" + k.T + "\".")
 					}, false, false));
 					break;
 				case K.Sym:
@@ -316,7 +318,7 @@ namespace SqlServerStandIn {
 							i += 2;
 							if (l[i].Sym("(")) { int j = Parser.Match(l, i); limit = Tr(l, i + 1, j).Sql; i = j; }
 							else limit = Tr(l, i, i + 1).Sql;
-							if (i + 1 < e && l[i + 1].Is("percent")) throw new TsqlError(102, "TOP ... PERCENT is not supported by the stand-in.", 15);
+							if (i + 1 < e && l[i + 1].Is("percent")) throw new TsqlError(102, "TOP ... PERCENT is not supported by the stand-in.");
 						}
 						break;
 					}
