@@ -238,6 +238,10 @@ namespace DA.Tests
 			}
 			Assert.AreEqual(1, db.delete(801));
 			CollectionAssert.IsEmpty(Col(db.selectByAssetsID(801), "equipmentCheckupMan"));
+			// fields left unset go as default parameters: the columns stay NULL
+			Assert.AreEqual(1, db.insert(new EquipmentCheckupData { assetsID = 803 }));
+			using (SqlDataReader r = db.selectByAssetsID(803))
+				Assert.IsTrue(r.Read() && r["equipmentCheckupMan"] is System.DBNull);
 		}
 
 		[Test]
