@@ -156,6 +156,7 @@ namespace DA.Tests
 			Assert.AreEqual("SC1", e.SCID);
 			Assert.AreEqual(inner.HResult, e.NativeErrorCode);
 			Assert.AreEqual("a<b", e.NativeErrorDescription);
+			Assert.IsNotNull(System.Configuration.ConfigurationManager.AppSettings["ConnStr"], "the program's settings stay readable");
 		}
 
 		[Test]

@@ -46,8 +46,9 @@ namespace DA
 
         private static DBOperator GetDBOperator()
         {
-            // A pool size of 0 or less disables pooling: each call gets a new, unshared operator.
-            if (AppConfig.PooledConnectionCount < 1)
+            // A pool size of 0 or less, now or when the pool was built, disables pooling: each call
+            // gets a new, unshared operator.
+            if (AppConfig.PooledConnectionCount < 1 || ConnectionPool.Length < 1)
                 return CreateNewDBOperator();
 
             CurrentPosition++;

@@ -1,5 +1,5 @@
 using System;
-using System.Web;
+using System.Net;
 using System.Text;
 using System.Data.SqlClient;
 using System.Reflection;
@@ -39,6 +39,10 @@ namespace DA
             this.scid          = scid;
             appErrorCode       = appErr;
         }
+        /// <summary>
+        /// Encodes with WebUtility: under Mono, HttpUtility switches the process to web
+        /// configuration, after which the program's own app settings can no longer be read.
+        /// </summary>
         protected static string GetAppErrMsgFromParams(string[] list, Exception e)
         {
             StringBuilder sb = new StringBuilder();
@@ -51,13 +55,13 @@ namespace DA
                     len--;
                 for (int i = 0; i < len; i += 2)
                     sb.AppendFormat("<{0}>{1}</{0}>",
-                        HttpUtility.HtmlEncode(list[i].ToString()),
-                        HttpUtility.HtmlEncode(list[i + 1]));
+                        WebUtility.HtmlEncode(list[i].ToString()),
+                        WebUtility.HtmlEncode(list[i + 1]));
             }
             if( e != null)
                 sb.AppendFormat("<{0}>{1}</{0}>",
-                        HttpUtility.HtmlEncode("inner"),
-                        HttpUtility.HtmlEncode(e.ToString()));
+                        WebUtility.HtmlEncode("inner"),
+                        WebUtility.HtmlEncode(e.ToString()));
             sb.Append("</apperr>");
 
             return sb.ToString();

@@ -116,7 +116,9 @@ namespace DA
             if (!objRet.InTransaction)
             {
                 // Close disposes the command and adapter, so an operator taken from the queue
-                // again reuses disposed objects.
+                // again reuses disposed objects. Pooled is turned off so that Close really closes
+                // the connection, which dequeue needs before it sets the connection string.
+                objRet.Pooled = false;
                 objRet.Close();
 
                 //Make sure the queue doesn't overflow
@@ -164,7 +166,6 @@ namespace DA
                 SqlDBOperator obj = (SqlDBOperator)(Activator.CreateInstance(ObjectType));
                 obj.Connection.ConnectionString = AppConfig.DBConnectionString;
                 obj.Open();
-                obj.Pooled = true;
                 // Pooled is off for the Close call that follows, so the connection is really
                 // closed before queuing; each queued operator holds a closed connection.
                 obj.Close();
