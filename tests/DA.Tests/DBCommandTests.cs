@@ -23,6 +23,7 @@ namespace DA.Tests
 BEGIN
 SELECT @total = isnull(sum(qty), 0) FROM da_item WHERE qty >= @minqty
 SELECT id, name, qty FROM da_item WHERE qty >= @minqty ORDER BY id
+RETURN 9
 END");
 			db.ExecQry(@"CREATE PROCEDURE da_item_add @id int, @name varchar(20), @Flag varchar(1) OUTPUT, @count int OUTPUT AS
 BEGIN
@@ -132,10 +133,11 @@ SELECT id, name FROM da_item WHERE name LIKE @name ORDER BY id");
 			db.TransExec(new[] { "insert into da_item (id, name, qty) values (31, 's1', 100)",
 				"insert into da_item (id, name, qty) values (32, 's2', 200)" });
 			DBParameter[] args = { Param("@minqty", DBParameterType.Int, DBParameterDirection.Input, "100"),
-				Param("@total", DBParameterType.Int, DBParameterDirection.Output, 0) };
+				Param("@total", DBParameterType.Int, DBParameterDirection.Output, 0),
+				Param("@return", DBParameterType.Int, DBParameterDirection.ReturnValue, 0) };
 
 			Assert.AreEqual(300, db.StoValue("da_item_stock", args));
-			Assert.AreEqual(new object[] { 300 }, db.StoValues("da_item_stock", args));
+			Assert.AreEqual(new object[] { 300, 9 }, db.StoValues("da_item_stock", args));
 			Assert.IsTrue(db.ExecSto("da_item_stock", args));
 			DataTable table = db.StoTable("da_item_stock", args);
 			Assert.AreEqual(2, table.Rows.Count);

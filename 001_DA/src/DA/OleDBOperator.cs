@@ -776,17 +776,15 @@ namespace DA
 			if (sSQL == null)
 				sSQL = "select Convert(char(19),getdate(),21)";
 
-			// The reader is not closed here, so the connection stays busy after this returns.
 			OleDbDataReader ds = (OleDbDataReader)QueryReader(sSQL);
+			string sDayTime = "0000-00-00 00:00:00";
 			if(ds.Read())
 			{
 				// The first column must be a string; a date-typed column makes GetString throw.
-				return ds.GetString(0);
+				sDayTime = ds.GetString(0);
 			}
-			else
-			{
-				return "0000-00-00 00:00:00";
-			}
+			ds.Close();
+			return sDayTime;
 		}
 
 		public override string GetPrevSvrDay(string sSQL)
