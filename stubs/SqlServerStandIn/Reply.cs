@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -267,8 +268,9 @@ namespace SqlServerStandIn {
 				if (decl[i] is "INTEGER" or "REAL" or "TEXT" or "BLOB") decl[i] = "";
 			}
 			if (decl.Any(x => x is "decimal" or "numeric")) { // SQLite's reader drops (p,s): take them from the table
-				var schema = r.GetSchemaTable();
-				for (int i = 0; i < n; i++)
+				DataTable schema = null;
+				try { schema = r.GetSchemaTable(); } catch (SqliteException) { }
+				for (int i = 0; i < n && schema != null; i++)
 					if (decl[i] is "decimal" or "numeric" && schema.Rows[i]["BaseTableName"] is string tn && db.Tables.TryGetValue(tn, out var tb)
 						&& schema.Rows[i]["BaseColumnName"] is string cn && tb.Types.TryGetValue(cn, out var full)) decl[i] = full;
 			}

@@ -288,7 +288,8 @@ namespace SqlServerStandIn {
 				case K.Bin: parts.Add(("X'" + (k.T.Length % 2 == 1 ? "0" : "") + k.T + "'", false, false)); break;
 				case K.Var: {
 					var v = Get(cur, k.T);
-					parts.Add((Bind(k.T, v.Value), IsStringType(v.Type), false));
+					bool str = IsStringType(v.Type); // compared as T-SQL does: ignoring case and trailing spaces
+					parts.Add((Bind(k.T, v.Value) + (str ? " COLLATE TSQL" : ""), str, false));
 					break;
 				}
 				case K.Sys:
