@@ -98,6 +98,13 @@ namespace DA.Tests
 		}
 
 		[Test]
+		public void A_server_that_cannot_be_reached_raises_DBException()
+		{
+			AppConfig.SetAppConfig(new Setter { Conn = "Data Source=127.0.0.1,1;User ID=sa;Password=sa;Connect Timeout=2;Pooling=false", Type = "SQL SERVER", Pool = 0 });
+			StringAssert.Contains("数据库连接出错", Assert.Throws<DBException>(() => DBOperator.Instance().Open()).Message);
+		}
+
+		[Test]
 		public void Shared_operators_are_handed_out_in_turn_whatever_the_pool_size_says_later()
 		{
 			new DBCommand();
