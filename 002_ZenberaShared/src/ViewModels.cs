@@ -163,9 +163,9 @@ public sealed record Elision(bool isInitialElision);
 public sealed record ArrowClickedArgs(int arrowId, int? rowId, ArrowClickType clickType);
 
 /// <summary>
-/// Asks the Gantt to bring a bar into view.
+/// Asks the Gantt to bring the bar of a row into view.
 /// </summary>
-public sealed class BarFocusArgs { }
+public sealed record BarFocusArgs(int rowId);
 
 public enum SuperSearchProvidedHandleTypes { ItemIds, OrderIndices }
 
@@ -194,13 +194,60 @@ public interface IActivityHistogramsDataRepository {
 public sealed record ActivityTimeSeriesReorderedEventArgs(int oldIndex, int newIndex);
 
 /// <summary>
-/// What the Gantt draws for one row; the geometry pass reads it.
+/// A link from a row's bar to another row's bar; fromFinish and toFinish name the bar ends it
+/// joins. A null successorRowId is a successor outside the schedule.
 /// </summary>
-public sealed class RowGeometry { }
+public readonly record struct GanttLink(int? successorRowId, bool fromFinish, bool toFinish, LinkStyle style);
+
+/// <summary>
+/// What the Gantt draws for one row; the geometry pass reads it. X values are minutes from the
+/// session's base date (XIS); an interval whose Start is past its Finish is absent. An inactive
+/// row stands where its activity was, and activeRowId is the row where it is now.
+/// </summary>
+public sealed record RowGeometry(
+  int rowId,
+  RowType rowType,
+  int laneShadingProfileIdx,
+  BarType barType,
+  BarShade shade,
+  IntCoordinateInterval actualXIS,
+  IntCoordinateInterval forecastXIS,
+  bool isPhantom,
+  bool isDrivingTarget,
+  bool isSplit,
+  bool isDoubleBounder,
+  int? futureActualStartXIS,
+  int? futureActualFinishXIS,
+  string label,
+  bool hasExternalPredecessor,
+  int? activeRowId,
+  GanttLink[] links,
+  List<CriticalInterval> forecastCriticalIntervals,
+  ActivityTimelineInterval[] historyIntervals,
+  ActivityTimelineInstant[] historyInstants);
 
 public interface IGanttDataRepository {
   IReadOnlyList<RowGeometry> GetRowGeometry(IReadOnlyList<int> rowIds);
+  IEnumerable<GanttTableCell> GetTableCells(IReadOnlyList<int> rows, IReadOnlyList<GanttColumnKind> columns);
 }
+
+/// <summary>
+/// One bar, diamond or anchor of the arrows-analysis Gantt, in minutes from the base date.
+/// </summary>
+public readonly record struct GanttBar2(int startXIS, int finishXIS, bool isActual, BarType2 barType, ColorScheme colorScheme, bool isTransparent);
+
+/// <summary>
+/// An impact arrow drawn in a row. It points right when finish is at or after start, and
+/// styleIntervalXIS (empty for none) is the part drawn in the style's colour.
+/// </summary>
+public readonly record struct GanttArrow2(int arrowId, int startXIS, int finishXIS, ArrowAlignment alignment, ArrowStyle style, CoordinateInterval styleIntervalXIS, bool isDimmed);
+
+/// <summary>
+/// A dependency line from this row at fromXIS to the bar of toRowId at toXIS.
+/// </summary>
+public readonly record struct GanttLink2(int fromXIS, int toRowId, int toXIS, LinkStyle2 style);
+
+public sealed record GanttRowGeometry2(int rowId, int laneShadingProfileIdx, GanttBar2[] bars, GanttArrow2[] arrows, GanttLink2[] links, string label);
 
 public readonly record struct GanttTableCell(int rowId, GanttColumnKind column, object data);
 
@@ -209,6 +256,13 @@ public interface IGanttDataRepository2 {
   CoordinateInterval GetViewportX();
   double GetViewportTopY();
   IEnumerable<GanttTableCell> GetTableCells(IReadOnlyList<int> rows, IReadOnlyList<GanttColumnKind> columns);
+  IReadOnlyList<GanttRowGeometry2> GetRowGeometry(IReadOnlyList<int> rowIds);
+  /// <summary>
+  /// The instants, in minutes from the base date, of the previous and the current data date;
+  /// null when there is none.
+  /// </summary>
+  int? GetPreviousInstant();
+  int? GetCurrentInstant();
 }
 
 /// <summary>

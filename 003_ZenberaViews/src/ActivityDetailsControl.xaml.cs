@@ -41,7 +41,7 @@ namespace Zenbera.Views
         );
 
         public static readonly DependencyProperty ganttSlimControllerProperty = DependencyProperty.Register(
-            nameof(GanttSlimController), typeof(GanttSlimController),
+            nameof(GanttSlimController), typeof(GanttController2),
             typeof(ActivityDetailsControl),
             new FrameworkPropertyMetadata(propertyChangedCallback: onGanttSlimControllerChanged)
         );
@@ -54,7 +54,7 @@ namespace Zenbera.Views
 
         private static void onGanttSuccessorsControllerChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) => ((ActivityDetailsControl)sender).SuccessorsTable.Controller = args.NewValue as Controls.SuperGridBoxController;
 
-        private static void onGanttSlimControllerChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) => ((ActivityDetailsControl)sender).GanttSlimControl.Controller = args.NewValue as GanttSlimController;
+        private static void onGanttSlimControllerChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) => ((ActivityDetailsControl)sender).GanttSlimControl.Controller = args.NewValue as GanttController2;
 
         public Controls.SuperGridBoxController GanttPredecessorsController
         {
@@ -68,9 +68,9 @@ namespace Zenbera.Views
             set => SetValue(ganttSuccessorsControllerProperty, value);
         }
 
-        public GanttSlimController GanttSlimController
+        public GanttController2 GanttSlimController
         {
-            get => (GanttSlimController)GetValue(ganttSlimControllerProperty);
+            get => (GanttController2)GetValue(ganttSlimControllerProperty);
             set => SetValue(ganttSlimControllerProperty, value);
         }
 
@@ -91,12 +91,12 @@ namespace Zenbera.Views
         /// </summary>
         private void PredecessorsTable_ViewportTopYChanged(double viewportTopY)
         {
-            GanttSlimControl.SetViewportTopY(viewportTopY);
+            GanttSlimControl.SetViewportTopY(viewportTopY, false);
         }
 
         private void SuccessorsTable_ViewportTopYChanged(double viewportTopY)
         {
-            GanttSlimControl.SetViewportTopY(viewportTopY);
+            GanttSlimControl.SetViewportTopY(viewportTopY, false);
         }
 
         #region Events

@@ -13,7 +13,6 @@ using Controls;
 using Zenbera.Shared;
 using Brush = System.Drawing.Brush;
 using Color = System.Drawing.Color;
-using ColorVector = System.Windows.Media.Media3D.Vector;
 using DashStyle = System.Drawing.Drawing2D.DashStyle;
 using DpiScale = System.Windows.DpiScale;
 using FontFamily = System.Drawing.FontFamily;
@@ -439,8 +438,8 @@ namespace Zenbera.Views {
 			this.tileControl = new TiledRenderControl(
 					"gantt",
 					TileWidth, TileHeight,
-					renderAheadBufferWidth: TileWidth / 8,
-					renderAheadBufferHeight: 0,
+					tileActivationRegionSizeX: TileWidth / 8,
+					tileActivationRegionSizeY: 0,
 					BoundsEnforcementMode.ViewportFullyContained,
 					this.render
 			) {
@@ -582,7 +581,7 @@ namespace Zenbera.Views {
 		public int? GetTopRowId() => this.Table.Rows.GetIdAtYRS(this.Table.Rows.ViewportTopY);
 		public int? GetVisibleIndexById(int id) => this.Table.Rows.GetVisibleIndex(id);
 		public int GetIdByVisibleIndex(int visibleIndex) => this.Table.Rows.GetIdByVisibleIndex(visibleIndex);
-		public CoordinateInterval GetRowExtentY(int id) => this.Table.Rows.GetRowExtentY(id);
+		public CoordinateInterval GetRowExtentY(int id) { var (start, finish) = this.Table.Rows.GetRowExtentY(id); return new(start, finish); }
 		public void SetViewportTopY(double topY, bool force) => this.Table.Rows.SetViewportTopY(topY, ensureFullRowIsVisible: force);
 		public bool IsRowVisible(int id) => this.Table.Rows.GetIsVisible(id);
 		public void SelectRow(int? rowId) {
@@ -1060,6 +1059,198 @@ namespace Zenbera.Views {
 			return this.collidedGeoms;
 		}
 
+		/// <summary>
+		/// The render callback of the tile control. Every tile of the request gets fresh geometry
+		/// from the session's repository, in RS, and is then drawn. Tiles outside the request keep
+		/// their last geometry, which arrow hover and clicks search. Rows are one IS unit (ScaleY
+		/// pixels) tall, in visible order. The rows read reach one viewport height beyond the
+		/// request, so that links from rows just out of view still cross it.
+		/// </summary>
+		private void render(TiledRenderControl.RenderRequest request) {
+			if (!this.SessionParams.HasValue || request.TileRows.Count == 0) return;
+			GanttControl2SessionParams session = this.SessionParams.Value;
+			Matrix ISToRS = request.ISToRS;
+			int xRS(double xIS) => (int)Math.Round(ISToRS.M11 * xIS + ISToRS.OffsetX);
+			int? previousInstant = session.repository.GetPreviousInstant();
+			int? currentInstant = session.repository.GetCurrentInstant();
+
+			foreach (var tileRow in request.TileRows) {
+				foreach (var gridTile in tileRow.Tiles) {
+					int tileId = gridTile.Tile.Resources.Id;
+					if (this.tileGeometryByTileId.TryGetValue(tileId, out TileGeometry geom)) {
+						geom.Clear();
+					} else {
+						geom = this.tileGeometryPool.Count == 0 ? new TileGeometry() : this.tileGeometryPool.Pop();
+						this.tileGeometryByTileId.Add(tileId, geom);
+					}
+					geom.ExtentRS = gridTile.Tile.ExtentRS;
+					geom.PreviousInstant = previousInstant.HasValue ? xRS(previousInstant.Value) : null;
+					geom.CurrentInstant = currentInstant.HasValue ? xRS(currentInstant.Value) : null;
+				}
+			}
+
+			// The shading of the previous request is no longer drawn, so it goes back to the pool.
+			foreach (var shadingGeom in this.laneShadingGeometryByProfileId.Values) {
+				shadingGeom.Clear();
+				this.laneShadingGeometryPool.Push(shadingGeom);
+			}
+			this.laneShadingGeometryByProfileId.Clear();
+			int fullRowIndex = 0;
+			for (int i = 1; i < request.TileRows.Count; i++) {
+				if (request.TileRows[i].Tiles.Count > request.TileRows[fullRowIndex].Tiles.Count) fullRowIndex = i;
+			}
+			var shadingParams = GanttControlGeometry.getLaneShadingParams(request, request.TileRows[fullRowIndex], session.baseDate);
+			GanttControlGeometry.LaneShadingGeometry shadingFor(int profileIdx) => GanttControlGeometry.getLaneShadingGeometry(
+					profileIdx, session.laneShadingProfiles, shadingParams,
+					this.laneShadingGeometryByProfileId, this.laneShadingGeometryPool, this.culledDemarcatedIntervalsIS);
+
+			int numRows = this.Table.Rows.NumVisible;
+			int lanesInOneExtent = (int)Math.Ceiling(request.ViewportIS.Height);
+			int topLane = Math.Max(0, (int)Math.Floor(request.TileRows[0].Tiles[0].Tile.ExtentIS.Top) - lanesInOneExtent);
+			int bottomLane = Math.Min(numRows - 1, (int)Math.Floor(request.TileRows[^1].Tiles[0].Tile.ExtentIS.Bottom) + lanesInOneExtent);
+			this.regionRowIdsBuffer.Clear();
+			for (int i = topLane; i <= bottomLane; i++) {
+				this.regionRowIdsBuffer.Add(this.Table.Rows.GetIdByVisibleIndex(i));
+			}
+			var rowGeoms = this.regionRowIdsBuffer.Count == 0
+					? Array.Empty<GanttRowGeometry2>()
+					: session.repository.GetRowGeometry(this.regionRowIdsBuffer);
+
+			int laneHeightRS = (int)Math.Round(ISToRS.M22);
+			int barMarginRS = (int)Math.Round(GanttControlGeometry.BarMarginYIS * laneHeightRS);
+			int barHeightRS = (int)Math.Round(GanttControlGeometry.BarHeightIS * laneHeightRS);
+			int laneTopRS(int laneIS) => (int)Math.Round(ISToRS.M22 * laneIS + ISToRS.OffsetY);
+			void addToRect(IntRect rectRS, Action<TileGeometry> add) {
+				foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, rectRS)) add(geom);
+			}
+
+			// Lanes, in tile space, for the rows crossing each tile.
+			foreach (var tileRow in request.TileRows) {
+				foreach (var gridTile in tileRow.Tiles) {
+					var tile = gridTile.Tile;
+					var lanes = this.tileGeometryByTileId[tile.Resources.Id].Lanes;
+					int firstLane = Math.Max(0, (int)Math.Floor(tile.ExtentIS.Top));
+					int lastLane = Math.Min(numRows - 1, (int)Math.Floor(tile.ExtentIS.Bottom));
+					foreach (var rowGeom in rowGeoms) {
+						int lane = this.Table.Rows.GetVisibleIndex(rowGeom.rowId) ?? -1;
+						if (lane < firstLane || lane > lastLane) continue;
+						int startYTS = laneTopRS(lane) + tile.RSToTSOffset.Y;
+						lanes.Add(new GanttControlGeometry.LaneGeometry(startYTS, startYTS + laneHeightRS, shadingFor(rowGeom.laneShadingProfileIdx)));
+					}
+					lanes.Sort((a, b) => a.StartYTS.CompareTo(b.StartYTS));
+					GanttControlGeometry.fillLaneGaps(lanes, tile.TileHeight, shadingFor(-1));
+				}
+			}
+
+			foreach (var rowGeom in rowGeoms) {
+				int? lane = this.Table.Rows.GetVisibleIndex(rowGeom.rowId);
+				if (!lane.HasValue) continue;
+				int topRS = laneTopRS(lane.Value);
+				int centerYRS = topRS + laneHeightRS / 2;
+				var barBandRS = new IntRect(0, topRS + barMarginRS, 0, barHeightRS);
+				int labelXRS = int.MinValue;
+
+				// Arrow backgrounds come first in Rects, so the row's bars are drawn over them.
+				foreach (var arrow in rowGeom.arrows) {
+					int x1 = xRS(arrow.startXIS);
+					int x2 = xRS(arrow.finishXIS);
+					int y = arrow.alignment switch {
+						ArrowAlignment.Top => topRS + laneHeightRS / 4,
+						ArrowAlignment.Bottom => topRS + 3 * laneHeightRS / 4,
+						_ => centerYRS,
+					};
+					IntInterval styleIntervalRS = arrow.styleIntervalXIS.IsEmpty
+							? IntInterval.Empty
+							: new IntInterval(xRS(arrow.styleIntervalXIS.Start), xRS(arrow.styleIntervalXIS.Finish));
+					var arrowGeom = new ArrowGeometry(
+							arrow.arrowId, x1, x2, y, styleIntervalRS, arrow.style, arrow.finishXIS >= arrow.startXIS,
+							arrow.isDimmed ? ArrowOpactity.Medium : ArrowOpactity.Full);
+					addToRect(arrowGeom.BoundingBoxRS, geom => geom.Arrows.Add(arrowGeom));
+					var backgroundRS = new IntRect(Math.Min(x1, x2), barBandRS.Top, Math.Abs(x2 - x1) + 1, barBandRS.Height);
+					int? backgroundColor = arrow.style switch {
+						ArrowStyle.Red => RedArrowBackground,
+						ArrowStyle.Gold => GoldArrowBackground,
+						ArrowStyle.Gray => GrayArrowBackground,
+						_ => null,
+					};
+					int? borderColor = arrow.style switch {
+						ArrowStyle.Blue => BlueArrowDottedBorder,
+						ArrowStyle.Purple => PurpleArrowDottedBorder,
+						_ => null,
+					};
+					if (backgroundColor.HasValue) addToRect(backgroundRS, geom => geom.Rects.Add((backgroundRS, backgroundColor.Value)));
+					if (borderColor.HasValue) addToRect(backgroundRS, geom => geom.ArrowDottedBackgroundRects.Add((backgroundRS, borderColor.Value)));
+				}
+
+				foreach (var bar in rowGeom.bars) {
+					int x1 = xRS(bar.startXIS);
+					int x2 = xRS(bar.finishXIS);
+					labelXRS = Math.Max(labelXRS, x2);
+					var centerRS = new Point(x1, centerYRS);
+					// The diamond and anchor paths are 23 pixels high, centred on the point.
+					var markRS = new IntRect(x1 - 12, centerYRS - 12, 25, 25);
+					switch (bar.barType) {
+					case BarType2.Bar:
+						var rectRS = new IntRect(x1, barBandRS.Top, Math.Max(1, x2 - x1), barBandRS.Height);
+						bool alternate = bar.colorScheme == ColorScheme.AlternateColors;
+						int color = !bar.isActual
+								? (alternate ? ForecastPartAlternateBackground : ForecastPartBackground)
+								: bar.isTransparent
+										? (alternate ? ActualPartTransparentAlternateBackground : ActualPartTransparentBackground)
+										: (alternate ? ActualPartAlternateBackground : ActualPartBackground);
+						addToRect(rectRS, geom => geom.Rects.Add((rectRS, color)));
+						break;
+					case BarType2.LeftDiamond:
+						int diamondColor = bar.colorScheme == ColorScheme.AlternateColors ? ActualPartAlternateBackground : ActualPartBackground;
+						if (bar.isActual) addToRect(markRS, geom => geom.ActualDiamonds.Add((centerRS, diamondColor)));
+						else addToRect(markRS, geom => geom.ForecastDiamonds.Add(centerRS));
+						break;
+					case BarType2.Anchor:
+						if (bar.isActual) addToRect(markRS, geom => geom.ActualAnchors.Add(centerRS));
+						else addToRect(markRS, geom => geom.ForecastAnchors.Add(centerRS));
+						break;
+					}
+				}
+
+				if (!string.IsNullOrEmpty(rowGeom.label) && labelXRS != int.MinValue) {
+					var labelPosRS = new IntPoint(labelXRS, centerYRS);
+					// Wide enough for a typical label, which is drawn from 5 pixels right of the bar.
+					addToRect(new IntRect(labelXRS, centerYRS - 10, 400, 20), geom => geom.Labels.Add((labelPosRS, rowGeom.label)));
+				}
+
+				// A link runs along this row from fromX to toX, then down or up to the target bar's
+				// edge, where its arrowhead is. Links to rows that are not shown are left out.
+				foreach (var link in rowGeom.links) {
+					int? toLane = this.Table.Rows.GetVisibleIndex(link.toRowId);
+					if (!toLane.HasValue || toLane.Value == lane.Value) continue;
+					LineStyle lineStyle = link.style switch {
+						LinkStyle2.DarkSolid => LineStyle.SolidPrimary,
+						LinkStyle2.Solid => LineStyle.SolidSecondary,
+						_ => LineStyle.Broken,
+					};
+					bool isDown = toLane.Value > lane.Value;
+					int toTopRS = laneTopRS(toLane.Value);
+					var p1 = new IntPoint(xRS(link.fromXIS), centerYRS);
+					var p2 = new IntPoint(xRS(link.toXIS), centerYRS);
+					var tip = new IntPoint(p2.X, isDown ? toTopRS + barMarginRS - 1 : toTopRS + barMarginRS + barHeightRS);
+					foreach (TileGeometry geom in this.getCollidedGeomsHorizontalRegionRS(request, new IntInterval(p1.Y, p1.Y))) {
+						geom.HorizontalLines(lineStyle).Add((p1, p2));
+					}
+					foreach (TileGeometry geom in this.getCollidedGeomsVerticalRegionRS(request, new IntInterval(p2.X - 4, p2.X + 4))) {
+						geom.VerticalLines(lineStyle).Add((p2, tip));
+						(isDown ? geom.DownLeftArrowHeads : geom.UpLeftArrowHeads).Add((tip, lineStyle == LineStyle.SolidPrimary));
+						(isDown ? geom.DownRightArrowHeads : geom.UpRightArrowHeads).Add((tip, lineStyle == LineStyle.SolidPrimary));
+					}
+				}
+			}
+
+			foreach (var tileRow in request.TileRows) {
+				foreach (var gridTile in tileRow.Tiles) {
+					this.drawTile(gridTile, this.tileGeometryByTileId[gridTile.Tile.Resources.Id], ISToRS, request.ShowDebug);
+				}
+			}
+		}
+
 		private readonly Dictionary<int, (int firstColor, int secondColor)> laneShadingCache = new();
 
 		private readonly Dictionary<int, SolidBrush> brushCache = new();
@@ -1454,9 +1645,9 @@ namespace Zenbera.Views {
 			ISuperListBoxItem superListBoxItem = (ISuperListBoxItem)parent;
 			// Alt takes precedence over Shift. With neither pressed, no extra targets are used.
 			// Ctrl makes the depth unlimited; without it the depth is 0.
-			SuperListBoxExpandCollapseTargets targets = (Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt)) ? SuperListBoxExpandCollapseTargets.All
-					: (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)) ? SuperListBoxExpandCollapseTargets.ExpandableOnly
-					: SuperListBoxExpandCollapseTargets.None;
+			SuperListBoxExpandCollapseTargets targets = (Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt)) ? SuperListBoxExpandCollapseTargets.AllNodes
+					: (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)) ? SuperListBoxExpandCollapseTargets.RelatedTrees
+					: SuperListBoxExpandCollapseTargets.OnlySelf;
 			int depth = (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)) ? int.MaxValue : 0;
 			if (superListBoxItem.IsCollapsed) {
 				superListBoxItem.Expand(targets, depth);

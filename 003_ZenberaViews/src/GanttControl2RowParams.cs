@@ -12,3 +12,15 @@ public readonly record struct GanttControl2RowParams(
     int? parentRowId,
     bool isSelected,
     bool isCollapsed);
+
+/// <summary>
+/// The kinds of row GanttControl2 shows: a path heading, an activity, an elision standing for rows
+/// left out, and an empty spacer.
+/// </summary>
+public enum GanttControl2RowType
+{
+    Path,
+    Activity,
+    Elision,
+    Empty
+}

@@ -4,7 +4,7 @@ using Controls;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Media;
-using TiledRenderControl;
+using static Zenbera.Views.TiledRenderControl;
 using static Zenbera.Cs.DataProcessing;
 namespace Zenbera.Views;
 
@@ -383,6 +383,71 @@ public static partial class GanttControlGeometry
 
         // Leaves the caller's buffer empty for the next profile.
         culledDemarcatedIntervalsIS.Clear();
+    }
+
+    /// <summary>
+    /// A profile with no shaded intervals. It paints the parts of a tile that no row covers.
+    /// </summary>
+    internal static readonly LaneShadingProfile EmptyLaneShadingProfile = new(
+        Enumerable.Repeat(Array.Empty<CoordinateInterval>(), 7).ToArray(),
+        Array.Empty<LaneShadingExceptionalDay>(),
+        Array.Empty<CoordinateInterval>());
+
+    /// <summary>
+    /// The render extent is the full row's span. Days are counted from baseDate, as IS x values are
+    /// minutes from it, and the narrowest interval kept is one render pixel wide.
+    /// </summary>
+    internal static LaneShadingParams getLaneShadingParams(RenderRequest request, Row fullRow, DateTime baseDate)
+    {
+        var renderExtentXIS = new CoordinateInterval(fullRow.Tiles[0].Tile.ExtentIS.Left, fullRow.Tiles[^1].Tile.ExtentIS.Right);
+        var firstRenderExtentDay = baseDate.AddMinutes(renderExtentXIS.Start).Date;
+        return new LaneShadingParams(
+            renderExtentXIS,
+            1440 * request.ISToRS.M11,
+            fullRow,
+            firstRenderExtentDay,
+            (int)Math.Floor((firstRenderExtentDay - baseDate).TotalMinutes),
+            request.RSToIS.M11);
+    }
+
+    /// <summary>
+    /// Each profile is computed once per request. An index outside the profiles gives the empty
+    /// profile, under ProfileId -1.
+    /// </summary>
+    internal static LaneShadingGeometry getLaneShadingGeometry(
+        int profileIdx,
+        LaneShadingProfile[] profiles,
+        LaneShadingParams shadingParams,
+        Dictionary<int, LaneShadingGeometry> geometryByProfileIdx,
+        Stack<LaneShadingGeometry> pool,
+        List<CoordinateInterval> culledDemarcatedIntervalsIS)
+    {
+        if (profiles == null || profileIdx < 0 || profileIdx >= profiles.Length)
+            profileIdx = -1;
+        if (geometryByProfileIdx.TryGetValue(profileIdx, out var shadingGeom))
+            return shadingGeom;
+        shadingGeom = pool.Count == 0 ? new LaneShadingGeometry() : pool.Pop();
+        computeProfileGeometry(profileIdx < 0 ? EmptyLaneShadingProfile : profiles[profileIdx], shadingParams, shadingGeom, culledDemarcatedIntervalsIS);
+        shadingGeom.ProfileId = profileIdx;
+        geometryByProfileIdx.Add(profileIdx, shadingGeom);
+        return shadingGeom;
+    }
+
+    /// <summary>
+    /// Lanes are sorted by Y. The parts of the tile above the first lane and below the last get
+    /// blank lanes, so that every pixel row is painted and the lane list is never empty.
+    /// </summary>
+    internal static void fillLaneGaps(List<LaneGeometry> lanes, int tileHeight, LaneShadingGeometry blankShading)
+    {
+        if (lanes.Count == 0)
+        {
+            lanes.Add(new LaneGeometry(0, tileHeight, blankShading));
+            return;
+        }
+        if (lanes[0].StartYTS > 0)
+            lanes.Insert(0, new LaneGeometry(0, lanes[0].StartYTS, blankShading));
+        if (lanes[^1].FinishYTS < tileHeight)
+            lanes.Add(new LaneGeometry(lanes[^1].FinishYTS, tileHeight, blankShading));
     }
 
     public readonly record struct LaneGeometry(
@@ -886,9 +951,9 @@ public static partial class GanttControlGeometry
         // Levels 2 and 3 mark near-critical and critical. Any level outside 0 to 3 throws.
         var relCriticality = level switch
         {
-            0 => ActivityEventCriticality.None,
-            1 => ActivityEventCriticality.None,
-            2 => ActivityEventCriticality.Near,
+            0 => ActivityEventCriticality.NonCritical,
+            1 => ActivityEventCriticality.NonCritical,
+            2 => ActivityEventCriticality.Recovery,
             3 => ActivityEventCriticality.Critical,
             var _ => throw new ArgumentOutOfRangeException()
         };
@@ -896,5 +961,339 @@ public static partial class GanttControlGeometry
         var type = level == 0 ? ActivityEventType.ActivityActual : mergeState;
         return ActivityTimelineInterval.Create(
             interval.Start, interval.Finish, type, relCriticality);
+    }
+
+    /// <summary>
+    /// Turns the region's row geometry into the display lists of the request's tiles, in RS (lanes
+    /// in TS). The region row at index i sits in lane RegionTopLaneIS + i, and a lane is one IS
+    /// unit tall. Bars are computed first, so that links can find both of their ends; rows outside
+    /// the region are culled, and links to them are shown as nubs on the bar end they leave.
+    /// </summary>
+    internal static void ComputeTileGeometry(ComputeTileGeometryArgs args, RenderRequest request)
+    {
+        var ISToRS = request.ISToRS;
+        var tileGeometryByTileId = args.TileGeometryByTileId;
+        var laneHeightRS = (int)Math.Round(ISToRS.M22);
+        var barMarginRS = (int)Math.Round(BarMarginYIS * laneHeightRS);
+        var barHeightRS = (int)Math.Round(BarHeightIS * laneHeightRS);
+        int xRS(double xIS) => (int)Math.Round(ISToRS.M11 * xIS + ISToRS.OffsetX);
+        int laneTopRS(int laneIS) => (int)Math.Round(ISToRS.M22 * laneIS + ISToRS.OffsetY);
+        void addToRect(IntRect rectRS, Action<TileGeometry> add)
+        {
+            request.GetCollidingTilesRectRS(rectRS, args.CollidedTiles);
+            foreach (var tile in args.CollidedTiles)
+                add(tileGeometryByTileId[tile.Tile.Resources.Id]);
+        }
+        void addHorizontalLine(IntPoint p1, IntPoint p2, Action<TileGeometry, (IntPoint, IntPoint)> add)
+        {
+            request.GetCollidingTilesHorizontalLineRS((p1, p2), 1, args.CollidedTiles);
+            foreach (var tile in args.CollidedTiles)
+                add(tileGeometryByTileId[tile.Tile.Resources.Id], (p1, p2));
+        }
+
+        var shadingParams = getLaneShadingParams(request, request.TileRows[args.FullRowIndex], args.BaseDate);
+        LaneShadingGeometry shadingFor(int profileIdx) => getLaneShadingGeometry(
+            profileIdx, args.LaneShadingProfiles, shadingParams,
+            args.LaneShadingGeometryByProfileIdx, args.LaneShadingGeometryPool, args.CulledDemarcatedIntervalsIS);
+
+        var currentIntervalRS = args.CurrentInterval.IsEmpty
+            ? IntInterval.Empty
+            : new IntInterval(xRS(args.CurrentInterval.Start), xRS(args.CurrentInterval.Finish) - 1);
+        var currentInstantRS = double.IsNaN(args.CurrentInstant) ? (int?)null : xRS(args.CurrentInstant);
+        var regionRows = args.RegionRowGeometry;
+
+        // Lanes of the rows crossing each tile; the rest of the tile gets blank lanes.
+        foreach (var tileRow in request.TileRows)
+            foreach (var gridTile in tileRow.Tiles)
+            {
+                var tile = gridTile.Tile;
+                var geom = tileGeometryByTileId[tile.Resources.Id];
+                geom.CurrentInterval = currentIntervalRS;
+                geom.CurrentInstant = currentInstantRS;
+                var firstLane = Math.Max(args.TopLaneIS, (int)Math.Floor(tile.ExtentIS.Top));
+                var lastLane = Math.Min(args.BottomLaneIS, (int)Math.Floor(tile.ExtentIS.Bottom));
+                for (var lane = firstLane; lane <= lastLane; lane++)
+                {
+                    var i = lane - args.RegionTopLaneIS;
+                    if (i < 0 || i >= regionRows.Count) continue;
+                    var startYTS = laneTopRS(lane) + tile.RSToTSOffset.Y;
+                    geom.Lanes.Add(new LaneGeometry(startYTS, startYTS + laneHeightRS, shadingFor(regionRows[i].laneShadingProfileIdx)));
+                }
+                fillLaneGaps(geom.Lanes, tile.TileHeight, shadingFor(-1));
+            }
+
+        args.RegionBarExtentsRS.Clear();
+        args.VisibleIncomingStartLinksCounters.Clear();
+        args.VisibleIncomingFinishLinksCounters.Clear();
+        args.CulledOutgoingStartLinksCounters.Clear();
+        args.CulledOutgoingFinishLinksCounters.Clear();
+
+        // Bars, labels, criticality and history.
+        for (var i = 0; i < regionRows.Count; i++)
+        {
+            var row = regionRows[i];
+            var topRS = laneTopRS(args.RegionTopLaneIS + i);
+            if (row.rowId == args.HighlightedRowId)
+            {
+                var highlightYRS = new IntInterval(topRS, topRS + laneHeightRS - 1);
+                request.GetCollidingTilesHorizontalRegionRS(highlightYRS, args.CollidedTiles);
+                foreach (var tile in args.CollidedTiles)
+                    tileGeometryByTileId[tile.Tile.Resources.Id].HighlightedRows.Add(highlightYRS);
+            }
+            if (row.rowType == RowType.LaneOnly) continue;
+
+            var isGhost = row.rowType == RowType.Inactive;
+            var barTopRS = topRS + barMarginRS;
+            IntRect barRect(IntCoordinateInterval xIS)
+            {
+                var left = xRS(xIS.Start);
+                // A diamond is as wide as it is high, centred on its instant.
+                return row.barType == BarType.LeftDiamond
+                    ? new IntRect(left - barHeightRS / 2, barTopRS, barHeightRS, barHeightRS)
+                    : new IntRect(left, barTopRS, Math.Max(1, xRS(xIS.Finish) - left), barHeightRS);
+            }
+
+            IntRect? extentRS = null;
+            if (!row.actualXIS.IsEmpty)
+            {
+                var rect = barRect(row.actualXIS);
+                extentRS = rect;
+                switch (row.barType)
+                {
+                    case BarType.Bar:
+                        addToRect(rect, geom => geom.ActualRects.Add((rect, row.isPhantom)));
+                        break;
+                    case BarType.LeftDiamond:
+                        addToRect(rect, geom => geom.ActualDiamonds.Add((rect, row.isPhantom)));
+                        break;
+                    default:
+                        addToRect(rect, geom => geom.ActualSummaryRects.Add(new SummaryGeometry(rect, row.isDoubleBounder, isGhost)));
+                        break;
+                }
+            }
+
+            if (!row.forecastXIS.IsEmpty)
+            {
+                var rect = barRect(row.forecastXIS);
+                extentRS = extentRS?.ExpandToCover(rect) ?? rect;
+                switch (row.barType)
+                {
+                    case BarType.Bar:
+                        addToRect(rect, geom => geom.ForecastRects.Add(new ActivityForecastGeometry(rect, row.shade, row.isPhantom, row.isDrivingTarget, row.isSplit)));
+                        break;
+                    case BarType.LeftDiamond:
+                        addToRect(rect, geom => geom.ForecastDiamonds.Add(new MilestoneForecastGeometry(rect, row.shade, row.isPhantom, row.isDrivingTarget)));
+                        break;
+                    default:
+                        addToRect(rect, geom => geom.ForecastSummaryRects.Add(new SummaryGeometry(rect, row.isDoubleBounder, isGhost)));
+                        break;
+                }
+
+                if (row.forecastCriticalIntervals is { Count: > 0 })
+                {
+                    var buffers = args.CriticalityGeometryBuffersPool.Count == 0 ? new CriticalityGeometryBuffers() : args.CriticalityGeometryBuffersPool.Pop();
+                    args.ActiveCriticalityGeometryBuffers.Add(buffers);
+                    computeForecastCriticalityStrips(
+                        row.forecastCriticalIntervals, buffers,
+                        new ForecastCriticalityStipsParams(request, rect, isGhost),
+                        tileGeometryByTileId);
+                }
+            }
+
+            if (extentRS is not IntRect extent) continue;
+            args.RegionBarExtentsRS[row.rowId] = extent;
+
+            // Future actual dates are marked by a 2-pixel line a little taller than the bar.
+            if (row.futureActualStartXIS is int futureStart)
+            {
+                var marker = new IntRect(xRS(futureStart), barTopRS - 2, 2, barHeightRS + 4);
+                addToRect(marker, geom => geom.FutureActualStarts.Add(marker));
+            }
+            if (row.futureActualFinishXIS is int futureFinish)
+            {
+                var marker = new IntRect(xRS(futureFinish) - 2, barTopRS - 2, 2, barHeightRS + 4);
+                addToRect(marker, geom => geom.FutureActualFinishes.Add(marker));
+            }
+
+            if (!string.IsNullOrEmpty(row.label))
+            {
+                var labelPosRS = new IntPoint(extent.Right + ArrowheadWidth, barTopRS);
+                var shade = row.shade switch { BarShade.Dark => LabelShade.Dark, BarShade.Medium => LabelShade.Medium, _ => LabelShade.Light };
+                // Room for a label of about 50 characters.
+                addToRect(new IntRect(labelPosRS.X, labelPosRS.Y, 400, barHeightRS), geom => geom.LabelStrings.Add((labelPosRS, row.label, shade)));
+            }
+
+            if (row.historyIntervals is { Length: > 0 } || row.historyInstants is { Length: > 0 })
+                computeHistoryStrips(row, args, new HistoryStipsParams(
+                    request, extent, isGhost,
+                    ArrowheadWidth * request.RSToIS.M11,
+                    request.RSToIS.M11));
+        }
+
+        // Links between bars of the region, and the counters of links whose other end is culled.
+        for (var i = 0; i < regionRows.Count; i++)
+        {
+            var row = regionRows[i];
+            if (row.links is null || !args.RegionBarExtentsRS.TryGetValue(row.rowId, out var extent)) continue;
+            var y1 = extent.Top + extent.Height / 2;
+
+            if (row.hasExternalPredecessor)
+            {
+                var topLeft = new IntPoint(extent.Left - ArrowheadWidth, y1 - ArrowHeadHeight / 2);
+                addToRect(new IntRect(topLeft.X, topLeft.Y, ArrowheadWidth, ArrowHeadHeight),
+                    geom => geom.RightArrowheads(LinkStyle.Light).Add((topLeft, ArrowheadType.IncomingExternal)));
+            }
+
+            foreach (var link in row.links)
+            {
+                var fromXRS = link.fromFinish ? extent.Right : extent.Left;
+                if (link.successorRowId is not int successorRowId)
+                {
+                    // A successor outside the schedule: an arrowhead pointing away from the bar end.
+                    var topLeft = new IntPoint(link.fromFinish ? fromXRS + 1 : fromXRS - 1 - ArrowheadWidth, y1 - ArrowHeadHeight / 2);
+                    addToRect(new IntRect(topLeft.X, topLeft.Y, ArrowheadWidth, ArrowHeadHeight),
+                        geom => geom.RightArrowheads(link.style).Add((topLeft, ArrowheadType.OutgoingExternal)));
+                    continue;
+                }
+
+                if (!args.RegionBarExtentsRS.TryGetValue(successorRowId, out var toExtent))
+                {
+                    var culled = link.fromFinish ? args.CulledOutgoingFinishLinksCounters : args.CulledOutgoingStartLinksCounters;
+                    culled[row.rowId] = culled.GetValueOrDefault(row.rowId) + 1;
+                    continue;
+                }
+
+                var incoming = link.toFinish ? args.VisibleIncomingFinishLinksCounters : args.VisibleIncomingStartLinksCounters;
+                incoming[successorRowId] = incoming.GetValueOrDefault(successorRowId) + 1;
+
+                // The link leaves along its own row, turns at xv to the successor's row, and
+                // approaches the bar end from outside the bar, ending in an arrowhead.
+                var y2 = toExtent.Top + toExtent.Height / 2;
+                var toXRS = link.toFinish ? toExtent.Right : toExtent.Left;
+                var xv = link.toFinish
+                    ? Math.Max(fromXRS, toXRS + ArrowheadWidth + MinArrowApproachWidth)
+                    : Math.Min(fromXRS, toXRS - ArrowheadWidth - MinArrowApproachWidth);
+                if (link.fromFinish && !link.toFinish && toXRS - fromXRS >= ArrowheadWidth + MinArrowApproachWidth)
+                    xv = fromXRS + ArrowheadApproachMargin;
+                var p1 = new IntPoint(fromXRS, y1);
+                var corner1 = new IntPoint(xv, y1);
+                var corner2 = new IntPoint(xv, y2);
+                if (p1.X != xv)
+                    addHorizontalLine(p1, corner1, (geom, line) => geom.HorizontalLines(link.style).Add(line));
+                if (y1 != y2)
+                {
+                    request.GetCollidingTilesVerticalLineRS((corner1, corner2), 1, args.CollidedTiles);
+                    foreach (var tile in args.CollidedTiles)
+                        tileGeometryByTileId[tile.Tile.Resources.Id].VerticalLines(link.style).Add((corner1, corner2));
+                }
+
+                if (link.toFinish)
+                {
+                    var topRight = new IntPoint(toXRS + ArrowheadWidth, y2 - ArrowHeadHeight / 2);
+                    var tailEnd = new IntPoint(toXRS + ArrowheadWidth, y2);
+                    addHorizontalLine(corner2, tailEnd, (geom, line) => geom.ArrowTailLinesLeft(link.style).Add(line));
+                    addToRect(new IntRect(toXRS, topRight.Y, ArrowheadWidth + 1, ArrowHeadHeight),
+                        geom => geom.LeftArrowheads(link.style).Add((topRight, ArrowheadType.Normal)));
+                }
+                else
+                {
+                    var topLeft = new IntPoint(toXRS - ArrowheadWidth, y2 - ArrowHeadHeight / 2);
+                    var tailEnd = new IntPoint(toXRS - ArrowheadWidth, y2);
+                    addHorizontalLine(corner2, tailEnd, (geom, line) => geom.ArrowTailLinesRight(link.style).Add(line));
+                    addToRect(new IntRect(topLeft.X, topLeft.Y, ArrowheadWidth + 1, ArrowHeadHeight),
+                        geom => geom.RightArrowheads(link.style).Add((topLeft, ArrowheadType.Normal)));
+                }
+            }
+        }
+
+        // Nubs: a short mark below a bar end for its links to culled rows. Where links from the
+        // region also arrive at that end, the nub moves NubOverlapY pixels along the bar and a
+        // dotted line joins it to the end.
+        for (var i = 0; i < regionRows.Count; i++)
+        {
+            var row = regionRows[i];
+            if (!args.RegionBarExtentsRS.TryGetValue(row.rowId, out var extent)) continue;
+            foreach (var atFinish in stackalloc[] { false, true })
+            {
+                var culled = atFinish ? args.CulledOutgoingFinishLinksCounters : args.CulledOutgoingStartLinksCounters;
+                if (!culled.ContainsKey(row.rowId)) continue;
+                var maxLinkStyle = LinkStyle.InactiveDotted;
+                foreach (var link in row.links)
+                    if (link.fromFinish == atFinish && link.successorRowId is int id && !args.RegionBarExtentsRS.ContainsKey(id) && link.style > maxLinkStyle)
+                        maxLinkStyle = link.style;
+                var incoming = atFinish ? args.VisibleIncomingFinishLinksCounters : args.VisibleIncomingStartLinksCounters;
+                var isOffset = incoming.ContainsKey(row.rowId);
+                var width = maxLinkStyle == LinkStyle.Dark ? NubThickWidthRS : NubWidthRS;
+                var endX = atFinish ? extent.Right - width : extent.Left;
+                var nubX = isOffset ? endX + (atFinish ? -NubOverlapY : NubOverlapY) : endX;
+                var nub = new Nub(
+                    new IntRect(nubX, extent.Bottom, width, NubHeightRS),
+                    isForecast: atFinish ? !row.forecastXIS.IsEmpty : row.actualXIS.IsEmpty,
+                    row.shade, isDown: true, maxLinkStyle, isOffset);
+                addToRect(nub.rect, geom => geom.Nubs.Add(nub));
+                if (isOffset)
+                {
+                    var line = (new IntPoint(endX, extent.Bottom), new IntPoint(nubX, extent.Bottom));
+                    addToRect(new IntRect(Math.Min(endX, nubX), extent.Bottom, NubOverlapY + 1, 2), geom => geom.NubOffsetLines.Add(line));
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The bar's history as one strip above it. Intervals are merged per level (0 actual, 1
+    /// non-critical, 2 recovery, 3 critical): one that starts less than minShadedIntervalWidthIS
+    /// after the open run of its level ends joins that run, and keeps the event type the run began
+    /// with. Instants are kept within historyArrowWidthIS of the render extent.
+    /// </summary>
+    internal static void computeHistoryStrips(RowGeometry row, ComputeTileGeometryArgs args, HistoryStipsParams stripParams)
+    {
+        var request = stripParams.request;
+        var intervalsBuffer = args.ActivityTimelineIntervalBufferPool.Count == 0 ? new List<ActivityTimelineInterval>() : args.ActivityTimelineIntervalBufferPool.Pop();
+        args.ActiveActivityTimelineIntervalBuffers.Add(intervalsBuffer);
+        var instantsBuffer = args.ActivityTimelineInstantBufferPool.Count == 0 ? new List<ActivityTimelineInstant>() : args.ActivityTimelineInstantBufferPool.Pop();
+        args.ActiveActivityTimelineInstantBuffers.Add(instantsBuffer);
+
+        Span<IntCoordinateInterval> ranges = stackalloc IntCoordinateInterval[4];
+        Span<ActivityEventType> mergeStates = stackalloc ActivityEventType[4];
+        clearHistoryIntervalRanges(ranges);
+        foreach (var interval in row.historyIntervals ?? Array.Empty<ActivityTimelineInterval>())
+        {
+            var level = interval.EventType == ActivityEventType.ActivityActual ? 0 : interval.Criticality switch
+            {
+                ActivityEventCriticality.Critical => 3,
+                ActivityEventCriticality.Recovery => 2,
+                _ => 1
+            };
+            var range = ranges[level];
+            if (!range.IsEmpty && interval.Start - range.Finish < stripParams.minShadedIntervalWidthIS)
+            {
+                ranges[level] = range.WithFinish(Math.Max(range.Finish, interval.Finish));
+                continue;
+            }
+            if (!range.IsEmpty)
+                intervalsBuffer.Add(createHistoryInterval(range, mergeStates[level], level));
+            ranges[level] = new IntCoordinateInterval(interval.Start, interval.Finish);
+            mergeStates[level] = interval.EventType;
+        }
+        for (var level = 0; level < 4; level++)
+            if (!ranges[level].IsEmpty)
+                intervalsBuffer.Add(createHistoryInterval(ranges[level], mergeStates[level], level));
+
+        var extentXIS = new CoordinateInterval(
+            request.TileColumns[0].Tiles[0].Tile.ExtentIS.Left - stripParams.historyArrowWidthIS,
+            request.TileColumns[^1].Tiles[0].Tile.ExtentIS.Right + stripParams.historyArrowWidthIS);
+        foreach (var instant in row.historyInstants ?? Array.Empty<ActivityTimelineInstant>())
+            if (extentXIS.ContainsClosed(instant.Instant))
+                instantsBuffer.Add(instant);
+
+        var strip = new ActivityHistoryStrip(
+            stripParams.barExtentRS.IntervalY,
+            intervalsBuffer, new IntCoordinateInterval(0, intervalsBuffer.Count - 1),
+            instantsBuffer, new IntCoordinateInterval(0, instantsBuffer.Count - 1),
+            stripParams.isSummaryGhost);
+        request.GetCollidingTilesHorizontalRegionRS(stripParams.barExtentRS.IntervalY, args.CollidedTiles);
+        foreach (var tile in args.CollidedTiles)
+            args.TileGeometryByTileId[tile.Tile.Resources.Id].HistoryStrips.Add(strip);
     }
 }

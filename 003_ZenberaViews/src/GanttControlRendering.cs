@@ -10,8 +10,6 @@ using System.Drawing.Imaging;
 using System.Drawing.Text;
 using System.Windows.Interop;
 using Controls;
-using Drarotro.CS;
-using Drarotro.CS.Bars;
 using Brush = System.Drawing.Brush;
 using Color = System.Drawing.Color;
 using Font = System.Drawing.Font;
@@ -652,8 +650,216 @@ public static partial class GanttControlRendering {
         }
     }
 
+    /// <summary>
+    /// Rasterises one tile's geometry, which is in RS (lanes in TS) and is shifted by RSToTSOffset
+    /// into tile pixels. The drawing order is the stacking order: lanes, exception lines,
+    /// highlighted rows, the current instant, links from the lightest style to the darkest, nubs,
+    /// bars, summaries, diamonds, future actual markers, criticality and history strips, labels.
+    /// </summary>
+    internal static unsafe void DrawTile(
+        TiledRenderControl.GridRenderTile gridTile,
+        GanttControlGeometry.TileGeometry geom,
+        Matrix ISToRS,
+        bool showBarHistory,
+        bool showExceptionLines,
+        bool excel,
+        GanttRenderResources res) {
+        var tile = gridTile.Tile;
+        var wb = tile.Resources.WriteableBitmapRef;
+        var g = tile.Resources.Graphics;
+        var o = tile.RSToTSOffset;
+        void fill(IntRect rectRS, int color) =>
+            wb.DrawRectangle(rectRS.Left + o.X, rectRS.Right - 1 + o.X, rectRS.Top + o.Y, rectRS.Bottom - 1 + o.Y, color);
+        void outline(IntRect rectRS, int color, int thickness) {
+            var r = rectRS + o;
+            wb.DrawHorizontalLine(r.Left, r.Right - 1, r.Top, color, thickness);
+            wb.DrawHorizontalLine(r.Left, r.Right - 1, r.Bottom - thickness, color, thickness);
+            wb.DrawVerticalLine(r.Top, r.Bottom - 1, r.Left, color, thickness);
+            wb.DrawVerticalLine(r.Top, r.Bottom - 1, r.Right - thickness, color, thickness);
+        }
+
+        // In the Excel theme the lanes are drawn in the disabled (export) background colours.
+        if (excel) {
+            foreach (var lane in geom.Lanes) {
+                lane.ShadingGeometry.BackgroundColor = DisabledBackgroundColor;
+                lane.ShadingGeometry.CurrentIntervalBackgroundColor = DisabledCurrentIntervalBackgroundColor;
+            }
+        }
+        fillTileWithStripedLanes(gridTile, geom.Lanes, geom.CurrentInterval, ISToRS, res.laneShadingCache);
+
+        // Exception lines mark the edges of the demarcated (exceptional) intervals of each lane.
+        if (showExceptionLines) {
+            foreach (var lane in geom.Lanes) {
+                foreach (var interval in lane.ShadingGeometry.DemarcatedIntervalsXIS) {
+                    foreach (var xIS in stackalloc[] { interval.Start, interval.Finish }) {
+                        var x = (int)(xIS * ISToRS.M11 + ISToRS.OffsetX) + o.X;
+                        drawDottedVerticalLine(wb, lane.StartYTS, lane.FinishYTS, x, DemarcatedRegionColor, 1, 2, o.Y);
+                    }
+                }
+            }
+        }
+
+        foreach (var rowYRS in geom.HighlightedRows) {
+            wb.DrawHorizontalLine(0, wb.PixelWidth - 1, rowYRS.Start + o.Y, HighlightOrange, GanttControlGeometry.HighlightThickness);
+            wb.DrawHorizontalLine(0, wb.PixelWidth - 1, rowYRS.Finish + 1 - GanttControlGeometry.HighlightThickness + o.Y, HighlightOrange, GanttControlGeometry.HighlightThickness);
+        }
+
+        if (geom.CurrentInstant is int currentInstant) {
+            wb.DrawVerticalLine(0, wb.PixelHeight - 1, currentInstant + o.X, CurrentInstantColor, 2);
+        }
+
+        foreach (var style in stackalloc[] { LinkStyle.InactiveDotted, LinkStyle.Dotted, LinkStyle.Light, LinkStyle.Dark }) {
+            var color = style switch {
+                LinkStyle.InactiveDotted => InactiveDottedLinkColor,
+                LinkStyle.Dotted => DottedLinkColor,
+                LinkStyle.Light => ThinSolidLinkColor,
+                _ => ThickSolidLinkColor,
+            };
+            var isDotted = style is LinkStyle.InactiveDotted or LinkStyle.Dotted;
+            var thickness = style == LinkStyle.Dark ? 2 : 1;
+            void horizontal(List<(IntPoint, IntPoint)> lines) {
+                foreach (var (p1, p2) in lines) {
+                    if (isDotted) drawDottedHorizontalLine(wb, p1.X + o.X, p2.X + o.X, p1.Y + o.Y, color, 2, 2, o.X);
+                    else wb.DrawHorizontalLine(Math.Min(p1.X, p2.X) + o.X, Math.Max(p1.X, p2.X) + o.X, p1.Y + o.Y, color, thickness);
+                }
+            }
+            horizontal(geom.HorizontalLines(style));
+            horizontal(geom.ArrowTailLinesLeft(style));
+            horizontal(geom.ArrowTailLinesRight(style));
+            foreach (var (p1, p2) in geom.VerticalLines(style)) {
+                if (isDotted) drawDottedVerticalLine(wb, p1.Y + o.Y, p2.Y + o.Y, p1.X + o.X, color, 2, 2, o.Y);
+                else wb.DrawVerticalLine(Math.Min(p1.Y, p2.Y) + o.Y, Math.Max(p1.Y, p2.Y) + o.Y, p1.X + o.X, color, thickness);
+            }
+            // External arrowheads stand for links that leave the schedule and take their own colour.
+            foreach (var (topLeft, type) in geom.RightArrowheads(style)) {
+                var headColor = type == GanttControlGeometry.ArrowheadType.Normal ? color : ExternalArrowColor;
+                if (style == LinkStyle.Dark) drawLargeRightArrowhead(wb, topLeft + o, headColor);
+                else drawRightArrowhead(wb, topLeft + o, headColor);
+            }
+            foreach (var (topRight, type) in geom.LeftArrowheads(style)) {
+                var headColor = type == GanttControlGeometry.ArrowheadType.Normal ? color : ExternalArrowColor;
+                if (style == LinkStyle.Dark) drawLargeLeftArrowhead(wb, topRight + o, headColor);
+                else drawLeftArrowhead(wb, topRight + o, headColor);
+            }
+        }
+
+        foreach (var (p1, p2) in geom.NubOffsetLines) {
+            drawNubOffsetLine(wb, Math.Min(p1.X, p2.X) + o.X, Math.Max(p1.X, p2.X) + o.X, p1.Y + o.Y, p2.X > p1.X ? NubOffsetStartColor : NubOffsetFinishColor);
+        }
+        foreach (var nub in geom.Nubs) {
+            fill(nub.rect, nub.isForecast ? BarNubForecastColor : BarNubActualColor);
+        }
+
+        foreach (var (rect, isPhantom) in geom.ActualRects) {
+            fill(rect, isPhantom ? ActualPartPhantomBackground : ActualPartBackground);
+        }
+        foreach (var bar in geom.ForecastRects) {
+            var color = bar.shade == BarShade.Dark
+                ? (bar.isPhatom ? ForecastPartPhantomDarkBackground : ForecastPartDarkBackground)
+                : (bar.isPhatom ? ForecastPartPhantomLightBackground : ForecastPartLightBackground);
+            // A split bar is drawn as a band through the middle third of the bar.
+            fill(bar.isSplit ? new IntRect(bar.rect.Left, bar.rect.Top + bar.rect.Height / 3, bar.rect.Width, Math.Max(1, bar.rect.Height / 3)) : bar.rect, color);
+            if (bar.isDrivingTarget) outline(bar.rect, DrivingBorderColor, DrivingBorderWidth);
+        }
+
+        foreach (var summary in geom.ActualSummaryRects) {
+            fill(summary.rect, summary.isGhost ? ActualPartSummaryGhostBackground : ActualPartSummaryBackground);
+        }
+        foreach (var summary in geom.ForecastSummaryRects) {
+            fill(summary.rect, summary.isGhost ? ForecastPartSummaryGhostBackground : ForecastPartSummaryBackground);
+            // A double bounder closes both ends with a chevron in the roll-up colour.
+            if (summary.isDoubleBounder) {
+                var r = summary.rect + o;
+                var centerY = r.Top + r.Height / 2;
+                var color = summary.isGhost ? ForecastPartSummaryPathRollupGhostColor : ForecastPartSummaryPathRollupColor;
+                drawLeftArrow(wb, r.Left, centerY, r.Height / 2, color, 3);
+                drawRightArrow(wb, r.Right - 1, centerY, r.Height / 2, color, 3);
+            }
+        }
+
+        // The diamond paths are built at the origin, so each is drawn by translating Graphics and
+        // then resetting it.
+        void drawDiamond(IntRect rectRS, System.Drawing.Brush brush, Pen borderPen) {
+            var r = rectRS + o;
+            g.TranslateTransform(r.Left + r.Width / 2f, r.Top + r.Height / 2f);
+            g.FillPath(brush, res.diamondPath);
+            if (borderPen != null) g.DrawPath(borderPen, res.diamondPath);
+            g.ResetTransform();
+        }
+        foreach (var (rect, isPhantom) in geom.ActualDiamonds) {
+            drawDiamond(rect, isPhantom ? res.actualPartPhantomBackgroundBrush : res.actualPartBackgroundBrush, null);
+        }
+        foreach (var diamond in geom.ForecastDiamonds) {
+            var isDark = diamond.shade == BarShade.Dark;
+            var brush = isDark
+                ? (diamond.isPhatom ? res.forecastPartPhantomDarkBackgroundBrush : res.forecastPartDarkBackgroundBrush)
+                : (diamond.isPhatom ? res.forecastPartPhantomLightBackgroundBrush : res.forecastPartLightBackgroundBrush);
+            var pen = diamond.isDrivingTarget ? res.blackDrivingBorderPen
+                : diamond.isPhatom ? (isDark ? res.blackPhantomPen : res.greenPhantomPen)
+                : null;
+            drawDiamond(diamond.rect, brush, pen);
+        }
+
+        foreach (var rect in geom.FutureActualStarts) {
+            fill(rect, FutureActualColor);
+        }
+        foreach (var rect in geom.FutureActualFinishes) {
+            fill(rect, FutureActualColor);
+        }
+
+        // Criticality runs along the bottom 3 pixels of the bar.
+        foreach (var strip in geom.CriticalityStrips) {
+            var stripY = new IntInterval(strip.ExtentYRS.Finish - 2, strip.ExtentYRS.Finish);
+            var buffers = strip.Buffers;
+            for (var i = strip.NearCriticalIndices.Start; !strip.NearCriticalIndices.IsEmpty && i <= strip.NearCriticalIndices.Finish; i++) {
+                var x = buffers.NearCriticalIntervalsXRS[i];
+                wb.DrawRectangle(x.Start + o.X, x.Finish + o.X, stripY.Start + o.Y, stripY.Finish + o.Y, strip.IsGhost ? NonCriticalGrayGhost : NonCriticalGray);
+            }
+            for (var i = strip.CriticalIndices.Start; !strip.CriticalIndices.IsEmpty && i <= strip.CriticalIndices.Finish; i++) {
+                var x = buffers.CriticalIntervalsXRS[i];
+                wb.DrawRectangle(x.Start + o.X, x.Finish + o.X, stripY.Start + o.Y, stripY.Finish + o.Y, strip.IsGhost ? CriticalRedGhost : CriticalRed);
+            }
+        }
+
+        // History runs in a 3-pixel strip just above the bar; instants are small chevrons in it,
+        // pointing right for a delay and left for an acceleration.
+        if (showBarHistory) {
+            foreach (var strip in geom.HistoryStrips) {
+                var top = strip.ExtentYRS.Start - 4 + o.Y;
+                for (var i = strip.IntervalsIndices.Start; !strip.IntervalsIndices.IsEmpty && i <= strip.IntervalsIndices.Finish; i++) {
+                    var interval = strip.IntervalsBuffer[i];
+                    var color = interval.EventType == ActivityEventType.ActivityActual ? ExecutionGreen
+                        : interval.Criticality == ActivityEventCriticality.Critical ? (strip.IsGhost ? CriticalBlueGhost : CriticalBlue)
+                        : interval.EventType == ActivityEventType.OutOfSequenceExecution ? NonCriticalOos
+                        : strip.IsGhost ? NonCriticalBlackGhost : NonCriticalBlack;
+                    var x1 = (int)(interval.Start * ISToRS.M11 + ISToRS.OffsetX) + o.X;
+                    var x2 = (int)(interval.Finish * ISToRS.M11 + ISToRS.OffsetX) + o.X;
+                    wb.DrawRectangle(x1, Math.Max(x1, x2 - 1), top, top + 2, color);
+                }
+                for (var i = strip.InstantsIndices.Start; !strip.InstantsIndices.IsEmpty && i <= strip.InstantsIndices.Finish; i++) {
+                    var instant = strip.InstantsBuffer[i];
+                    var x = (int)(instant.Instant * ISToRS.M11 + ISToRS.OffsetX) + o.X;
+                    var color = instant.Criticality == ActivityEventCriticality.Critical ? CriticalBlue : NonCriticalBlack;
+                    if (instant.EventType == ActivityEventType.Acceleration) drawLeftArrow(wb, x, top + 1, 2, color, 2);
+                    else if (instant.EventType == ActivityEventType.Delay) drawRightArrow(wb, x, top + 1, 2, color, 2);
+                    else wb.DrawVerticalLine(top - 2, top + 4, x, color);
+                }
+            }
+        }
+
+        foreach (var (posRS, text, shade) in geom.LabelStrings) {
+            var brush = shade switch {
+                GanttControlGeometry.LabelShade.Dark => System.Drawing.Brushes.Black,
+                GanttControlGeometry.LabelShade.Medium => System.Drawing.Brushes.DimGray,
+                _ => System.Drawing.Brushes.Gray,
+            };
+            g.DrawString(text, res.labelFont, brush, (posRS + o).ToPointF());
+        }
+    }
+
     public class GanttRenderResources {
         public readonly Font debugFont = new(FontFamily.GenericSansSerif, 11, FontStyle.Bold);
+        public readonly Font labelFont = new(FontFamily.GenericSansSerif, 11, GraphicsUnit.Pixel);
 
         public readonly Pen redDebugPen = new(Color.Red, 1);
 

@@ -5,7 +5,7 @@ using System.Collections.Immutable;
 
 using Zenbera.Shared;
 
-using GanttControlGeometry;
+using static Zenbera.Views.GanttControlGeometry;
 
 using Controls;
 
