@@ -999,7 +999,7 @@ CREATE PROCEDURE hy2005_cashier_p_gettrans_referisnull
 AS
 BEGIN
 	SELECT serial, acct, register, room, transcode, amount, transdate FROM trans
-	WHERE clerk = @mp_clerk AND isnull(refer, '') = '' AND status IN (0, 1) ORDER BY serial
+	WHERE clerk = @mp_clerk AND isnull(refer, '') = '' ORDER BY serial
 END
 GO
 -- GetTxToArReceiptByManDA:DataSet
@@ -1064,7 +1064,7 @@ BEGIN
 	SELECT t.serial, t.acct, t.accttype, t.register, t.room, t.folio, t.transcode, c.descp, t.amount, t.refer,
 		t.comment, t.clerk, t.transdate, t.status, t.receiptno
 	FROM trans t JOIN trncfg c ON c.transcode = t.transcode
-	WHERE t.accttype <= @mp_accttype AND substring(@mp_settled, t.status + 1, 1) = '1'
+	WHERE t.accttype <= @mp_accttype AND substring(@mp_settled, cast(t.status AS int) + 1, 1) = '1'
 		AND (@mp_trancodelist = '' OR ',' + @mp_trancodelist + ',' LIKE '%,' + cast(t.transcode AS varchar(12)) + ',%')
 		AND (@mp_startdate = '' OR left(convert(varchar(19), t.transdate, 120), len(@mp_startdate)) >= @mp_startdate)
 		AND (@mp_enddate = '' OR left(convert(varchar(19), t.transdate, 120), len(@mp_enddate)) <= @mp_enddate)
@@ -1082,7 +1082,7 @@ BEGIN
 	-- The same audit as shenji_gettrans_detail, summed by transaction code.
 	SELECT t.transcode, c.descp, count(*) AS items, sum(t.amount) AS amount
 	FROM trans t JOIN trncfg c ON c.transcode = t.transcode
-	WHERE t.accttype <= @mp_accttype AND substring(@mp_settled, t.status + 1, 1) = '1'
+	WHERE t.accttype <= @mp_accttype AND substring(@mp_settled, cast(t.status AS int) + 1, 1) = '1'
 		AND (@mp_trancodelist = '' OR ',' + @mp_trancodelist + ',' LIKE '%,' + cast(t.transcode AS varchar(12)) + ',%')
 		AND (@mp_startdate = '' OR left(convert(varchar(19), t.transdate, 120), len(@mp_startdate)) >= @mp_startdate)
 		AND (@mp_enddate = '' OR left(convert(varchar(19), t.transdate, 120), len(@mp_enddate)) <= @mp_enddate)
@@ -2051,9 +2051,9 @@ BEGIN
 	-- Takes back a card payment: the card gets the amount back, the paid items open again, the
 	-- receipt is cancelled.
 	UPDATE memcard SET balance = balance - (SELECT isnull(sum(amount), 0) FROM trans
-		WHERE receiptno = @mp_receiptno AND yktcardno = @mp_cardno)
+		WHERE receiptno = @mp_receiptno AND yktcardno = @mp_cardno AND ykttype = 0)
 	WHERE cardno = @mp_cardno
-	DELETE FROM trans WHERE receiptno = @mp_receiptno AND yktcardno = @mp_cardno
+	DELETE FROM trans WHERE receiptno = @mp_receiptno AND yktcardno = @mp_cardno AND ykttype = 0
 	UPDATE trans SET status = 0, receiptno = 0 WHERE receiptno = @mp_receiptno
 	UPDATE receipt SET status = 1 WHERE receiptno = @mp_receiptno
 END
