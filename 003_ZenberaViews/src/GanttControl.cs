@@ -75,6 +75,7 @@ public class GanttControl : UserControl, GanttControlGeometry.IGanttGeometryRows
     /// The parent id of each row, or null for a top row, from the last structure encoding.
     /// </summary>
     private readonly Dictionary<int, int?> parentIds = new();
+    private bool boundsUpdatePending;
 
     public GanttControlSessionParams? SessionParams { get; private set; }
     public int? SelectedRowId => this.table.Rows.SelectedId;
@@ -233,12 +234,22 @@ public class GanttControl : UserControl, GanttControlGeometry.IGanttGeometryRows
     }
 
     /// <summary>
-    /// A collapse or expand changes which rows are lanes, so the bounds and the chart follow it.
+    /// A collapse or expand changes which rows are lanes, so the bounds and the chart follow it,
+    /// once for all the rows that change together.
     /// </summary>
     private SuperListBoxItem createItem(int id, int? parentId)
     {
         var item = new SuperListBoxItem(id, new GanttTableRow { RowId = id }, parentId, 0, true, false, false, false, false);
-        item.IsCollapsedChanged += () => this.Dispatcher.BeginInvoke(() => this.updateBounds(true));
+        item.IsCollapsedChanged += () =>
+        {
+            if (this.boundsUpdatePending) return;
+            this.boundsUpdatePending = true;
+            this.Dispatcher.BeginInvoke(() =>
+            {
+                this.boundsUpdatePending = false;
+                this.updateBounds(true);
+            });
+        };
         this.itemsById.Add(id, item);
         return item;
     }

@@ -678,13 +678,6 @@ public static partial class GanttControlRendering {
             wb.DrawVerticalLine(r.Top, r.Bottom - 1, r.Right - thickness, color, thickness);
         }
 
-        // In the Excel theme the lanes are drawn in the disabled (export) background colours.
-        if (excel) {
-            foreach (var lane in geom.Lanes) {
-                lane.ShadingGeometry.BackgroundColor = DisabledBackgroundColor;
-                lane.ShadingGeometry.CurrentIntervalBackgroundColor = DisabledCurrentIntervalBackgroundColor;
-            }
-        }
         fillTileWithStripedLanes(gridTile, geom.Lanes, geom.CurrentInterval, ISToRS, res.laneShadingCache);
 
         // Exception lines mark the edges of the demarcated (exceptional) intervals of each lane.
