@@ -2085,10 +2085,11 @@ CREATE PROCEDURE hy2005_cashier_p_insertYKTTrans_insertTransGift
 	@mp_cardNo varchar(20), @mp_folio varchar(1), @mp_retSerial int OUTPUT
 AS
 BEGIN
-	-- Books a gift of @mp_amount onto the card (an item of kind 2 on the account) and returns its serial.
-	INSERT INTO trans (acct, accttype, register, folio, transcode, amount, bdate, yktcardno, ykttype)
+	-- Books a gift of @mp_amount onto the card, recorded on the account as a closed item of
+	-- kind 2 (the guest is not charged), and returns its serial.
+	INSERT INTO trans (acct, accttype, register, folio, transcode, amount, bdate, status, yktcardno, ykttype)
 	VALUES (@mp_acct, @mp_accttype, @mp_register, @mp_folio, @mp_transcode, @mp_amount,
-		(SELECT value FROM systeminfo WHERE code = 'HotelDate'), @mp_cardNo, 2)
+		(SELECT value FROM systeminfo WHERE code = 'HotelDate'), 1, @mp_cardNo, 2)
 	SET @mp_retSerial = SCOPE_IDENTITY()
 	UPDATE memcard SET balance = balance + @mp_amount WHERE cardno = @mp_cardNo
 END

@@ -61,7 +61,7 @@ namespace DA.Tests
 				new object[] { "RmFeeCode", "1000" }, new object[] { "HourRmFeeCode", "1000" },
 				new object[] { "LongShortFee", "1000" }, new object[] { "SaveAmountCode", "1900" });
 			Seed("INSERT INTO exchange (excode, exrate) VALUES (@p0, @p1)", new object[] { "USD", 7.0 });
-			foreach (string room in new[] { "5101", "5102", "5201", "5301", "5302", "5701", "5901" })
+			foreach (string room in new[] { "5101", "5102", "5103", "5201", "5301", "5302", "5701", "5901" })
 				Seed("INSERT INTO room (room, rmtype, rate, hourrate) VALUES (@p0, 'DLX', 300, 50)", new object[] { room });
 			Seed("INSERT INTO folioitem (code, descp) VALUES (@p0, @p1)", new object[] { "A", "Main" }, new object[] { "B", "Bar" });
 			Seed("INSERT INTO clerk (clerk, name, password, authtype) VALUES (@p0, @p1, @p2, @p3)", new object[] { "C4", "Audit", "pw", 1 });
@@ -72,6 +72,7 @@ namespace DA.Tests
 			Seed("INSERT INTO fastsearch_menu (id, title, field) VALUES (@p0, @p1, @p2)", new object[] { 1, "Name", "name" });
 			Seed("INSERT INTO memcard (cardid, cardno, password, name, company, balance) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
 				new object[] { "M1", "CARD1", "123", "Zhou", "ACME", 500 }, new object[] { "M9", "CARD9", "999", "Lost", "LOST", 0 });
+			Seed("INSERT INTO gift (transcode, minamount, face) VALUES (1001, @p0, @p1)", new object[] { 100, 10 }, new object[] { 500, 50 });
 			Seed("INSERT INTO badcard (cardno) VALUES (@p0)", new object[] { "CARD9" });
 		}
 
@@ -122,6 +123,24 @@ namespace DA.Tests
 			Assert.AreEqual(1, da.CancelCheckOutRoomDA("51010", "5101", "C1", "m"));
 			Assert.AreEqual(0, da.CancelCheckOutRoomDA("51010", "5101", "C1", "m"));
 
+			// a guest whose company pays: at check-out the stay's open items go over to the company account
+			Guest(5103, 51030, "5103", "Ma");
+			Account(5109, 3, "Ma Trading");
+			Seed("INSERT INTO folio (acct, accttype, code, descp, txtocompanyacct) VALUES (5103, 1, 'A', 'Main', 5109)");
+			Post(5103, 51030, "5103", 1001, "70", "C1");
+			string serial = Items(5103)[0]["serial"].ToString();
+			Assert.AreEqual(serial, da.GetSerialListByItemListDA("A", "5103", "51030", serial + ",99999").Tables[0].Rows[0]["serial"].ToString());
+			Assert.AreEqual(70m, Dec(da.GetSumFeeByItemSelDA("51030", serial).Tables[0].Rows[0]["amount"]));
+			Assert.AreEqual(1, da.CheckOutAutoTxToTaMainDA("5103", "51030", "C1"));
+			Assert.AreEqual(70m, Dec(Items(5109)[0]["amount"]));
+			Assert.AreEqual(1, da.CheckOutRoomByUnitInvoiceDA("5103", "51030", "5103", "C1", "0"));
+			// with someone new in the room only the forced cancel takes the check-out back
+			Guest(5104, 51040, "5103", "Next");
+			Assert.AreEqual(0, da.CancelCheckOutRoomDA("51030", "5103", "C1", "m"));
+			Assert.AreEqual(1, da.CancelCheckOutRoomForceDA("51030", "5103", "C1", "m"));
+			Assert.AreEqual(2, da.GetBatchGstListDA("5103", "", "", "", "", "", "", "I", "0", "0", "1", "").Tables[0].Rows.Count);
+			Assert.AreEqual(0, da.IfAddHourRoomFeeDA("51030"));
+
 			// pre-settle two days of room fee in advance with the open charge, then take it back
 			Guest(5102, 51020, "5102", "Wang");
 			Post(5102, 51020, "5102", 1001, "50", "C1");
@@ -129,6 +148,11 @@ namespace DA.Tests
 			Assert.AreEqual(new[] { 600m, 650m }, new[] { Dec(fee[0]), Dec(fee[1]) });
 			Assert.AreEqual("1", fee[2]);
 			Assert.AreEqual(600m, Dec(da.PreCalRmFeeDA("5102", "1", "51020", "5102", "1", "2", "C1", "u1")[0]));
+			// without the prepared room fee the payment is too much
+			da.DeleteTransTempDA("51020", "C1", "u1");
+			CollectionAssert.AreEqual(new[] { 0, 0 }, da.inCashierPreSettleDA("5102", "51020", "1", "5102", "A", "9000", "650", "", "", "",
+				"", "", "", "C1", "u1", "2026-12-15 12:00:00", "1"));
+			da.PreCalRmFeeDA("5102", "1", "51020", "5102", "1", "2", "C1", "u1");
 			int[] pre = da.inCashierPreSettleDA("5102", "51020", "1", "5102", "A", "9000", "650", "", "", "", "", "", "",
 				"C1", "u1", "2026-12-15 12:00:00", "1");
 			Assert.AreEqual(1, pre[0]);
@@ -198,6 +222,8 @@ namespace DA.Tests
 			Assert.AreEqual(1, da.RightMenuCancelTxToReceiptDA("5302", "53020", "1", "5302", "A", tx[1].ToString(), "5301", "1", "A",
 				"boss", "wrong guest", "", "", "", "m", "C3"));
 			Assert.AreEqual(2, da.GetTransItemNumberDA("53010", "5301", "1"));
+			Assert.AreEqual(1, da.GetCancleReceiptDA("C3").Tables[0].Rows.Count);
+			Assert.AreEqual("Liu", da.GetTxTransGstNameByAcctDA("5302", "1", "53020"));
 
 			// merging: both accounts go to Liu; the result lists one receipt per account
 			Guest(5303, 53030, "5301", "Chen Jr");
@@ -218,8 +244,12 @@ namespace DA.Tests
 
 			// a folio set to pass its items on to another stay
 			Post(5301, 53010, "5301", 1002, "25", "C3", "B");
-			Seed("INSERT INTO folio (acct, accttype, code, descp, txtoregister, txtype) VALUES (5301, 1, 'B', 'Bar', 53020, 1)");
+			Seed("INSERT INTO folio (acct, accttype, code, descp, txtoregister, txtype, totalcomm) VALUES (5301, 1, 'B', 'Bar', 53020, 2, '20')");
 			Assert.AreEqual(1, da.GetTransFolioListForAutoTransDA("5301", "1").Tables[0].Rows.Count);
+			Assert.AreEqual("B", da.GetParamByTransGstAcctDA("5301", "1", "53010"));
+			string[] cap = da.GetAutoTransferTotalAmountDA("5301", "53010", "1", "B", "30", "C3");
+			Assert.AreEqual("0", cap[0]);
+			Assert.AreEqual(20m, Dec(cap[1]));
 			int[] auto = da.JieZhangAutoTrTransferDA("5301", "53010", "1", "5301", "B", "C3", "u3", "m");
 			Assert.AreEqual(1, auto[0]);
 			Assert.AreEqual(25m, Dec(Items(5302)[0]["amount"]));
@@ -312,6 +342,9 @@ namespace DA.Tests
 			Assert.AreEqual(15m, Dec(Items(5600)[0]["amount"]));
 			Assert.AreEqual(0, Items(5601).Length);
 
+			// the newer call saves the folio only on the accounts of the group it names
+			Assert.AreEqual("1", da.GrpQianDanSaveFolioNewDA("5600,5602", "1", "C", "Laundry", "0", "5600", "0", "0", "", "A", "1", "", "C6", "m", "0,56020", "5600"));
+			Assert.AreEqual(new[] { 0, 1 }, new[] { da.IfExistFolioCodeByCodeDA("5600", "C"), da.IfExistFolioCodeByCodeDA("5602", "C") });
 			Assert.AreEqual("1", da.GrpQianDanSavePostCtrlDA("5601,5602", "56010,56020", "1", "0101", "C6", "m"));
 			CollectionAssert.AreEqual(new[] { "5601", "56010", "0101" }, da.GetTopGstFromGrpByGrpAcctDA("5600"));
 			Assert.AreEqual(2, da.GetGstListByGrpAcctDA("5600").Tables[0].Rows.Count);
@@ -347,6 +380,10 @@ namespace DA.Tests
 			Assert.AreEqual(1, da.IfExistGstMessageDA("57010"));
 			Assert.AreEqual(0, da.IfExistGstBorrowDA("57010"));
 			Assert.AreEqual("wake up 7:00", da.GetGstMessageDA("57010").Tables[0].Rows[0]["msg"].ToString());
+			Seed("INSERT INTO gstborrow (register, item) VALUES (@p0, 'iron')", new object[] { 57020 });
+			Assert.AreEqual("iron", da.GetGstBorrowDA("57020").Tables[0].Rows[0]["item"].ToString());
+			Seed("UPDATE register SET consummark = 'VIP' WHERE register = @p0", new object[] { 57010 });
+			Assert.AreEqual("VIP", da.GetGuestConsumMarkDA("57010"));
 			Assert.AreEqual("Room Mate A", da.GetGstNameByAcctDA("5701", "1"));
 			Assert.AreEqual("DLX", da.GetRoomTypeForReservationByRegisterDA("5701", "57010"));
 			da.ModifyGstPackagesDA("BB", "57010");
@@ -415,6 +452,11 @@ namespace DA.Tests
 			Assert.AreEqual("CARD1", da.GetGstMemCardNoDA("5901"));
 			Post(5901, 59010, "5901", 1001, "100", "C9");
 			Post(5901, 59010, "5901", 1002, "50", "C9");
+			string both = string.Join(",", Items(5901).Select(r => r["serial"]));
+			Assert.AreEqual(15m, Dec(da.InsertYKTTransDiscount_GetAmountBySerialDA("9300", "0.9", both)));
+			// 150 of charges earn the voucher for 100, not the one for 500
+			Assert.AreEqual(10m, Dec(da.GetTransGiftDA("5901", "1", "59010", "1001", "A").Tables[0].Rows.Cast<DataRow>().Single()["face"]));
+			Assert.AreEqual(1, da.GetTransGiftBySerialDA("1001", both).Tables[0].Rows.Count);
 			Assert.AreEqual(15m, Dec(da.InsertYKTTransDiscount_GetDiscountAmountDA("5901", "1", "59010", "0.9", "9300", "A")));
 			da.InsertYKTTransDiscountDA("5901", "1", "59010", "0.9", "9300", "CARD1", "A");
 			Assert.AreEqual(1, da.GetIfExistDebitTransForYKTDA("5901", "1", "59010"));
@@ -428,6 +470,10 @@ namespace DA.Tests
 			Assert.AreEqual("1", da.inCashierYKTToMemPointDA("5901", "59010", "1", "5901", paid[1], "CARD1", "C9", "u9", "m"));
 			da.UpDateReceiptYKTCardNoDA(paid[1], "CARD1", "0");
 			Assert.AreEqual("CARD1", da.GetMemCardInforByInvoiceDA(paid[1]).Tables[0].Rows[0]["yktcardno"].ToString());
+			Assert.AreEqual("CARD1", da.GetYKTTypeByInvoiceDA(paid[1]).Tables[0].Rows[0]["cardno"].ToString());
+			string payment = da.GetTransListByReceiptNoDA(paid[1]).Tables[0].Rows.Cast<DataRow>()
+				.Single(r => r["transcode"].ToString() == "9200")["serial"].ToString();
+			Assert.AreEqual(payment, da.GetCancelReceiptYKTSerialDA(paid[1], "CARD1", "0"));
 			// taking the card payment back refunds the card and opens the items again
 			da.CancelYKTTransDA(paid[1], "CARD1");
 			Assert.AreEqual(500m, Dec(da.GetMemberCardBalanceDA("M1", "123")));
@@ -438,6 +484,15 @@ namespace DA.Tests
 			Assert.AreEqual(700m, Dec(da.GetMemberCardBalanceDA("M1", "123")));
 			da.CancelReceiptTransYKTBySerialDA(serial, "1");
 			Assert.AreEqual(500m, Dec(da.GetMemberCardBalanceDA("M1", "123")));
+			// a gift goes onto the card without charging the guest
+			da.InsertTransByMemGiftDA("5901", "1", "59010", "1001", "10", "CARD1", "A");
+			Assert.AreEqual(510m, Dec(da.GetMemberCardBalanceDA("M1", "123")));
+			Assert.AreEqual(3, Items(5901).Length);
+			DataRow discount = da.InsertTransDiscountBySerialDA("9300", "0.9", "CARD1", Items(5901)[0]["serial"].ToString()).Tables[0].Rows[0];
+			Assert.AreEqual(-10m, Dec(discount["amount"]));
+			Assert.AreEqual(1, da.GetIfExistDebittransForYKTBySerialDA(discount["serial"].ToString()));
+			da.UpdateTransYKTCardNoIfIsYKTDA("CARD1", paid[1], "480", "0", "0", "7", "1");
+			Assert.AreEqual(480m, Dec(da.GetMemberCardBalanceDA("M1", "123")));
 		}
 
 		[Test]
