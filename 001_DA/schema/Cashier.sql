@@ -7,7 +7,10 @@
 --   trans.status: 0 open, 1 settled or pre-settled, 2 scribed (reversed), 3 written off.
 --   receipt.kind: 'S' settle, 'P' pre-settle, 'T' transfer to another account, 'A' transfer to AR,
 --   'M' transfer to a member card; receipt.status 1 = cancelled.
---   Lists (serials, codes, amounts, accounts, registers) are comma separated.
+--   Lists (serials, codes, amounts, accounts, registers) are comma separated. An empty serial
+--   list selects the open items of the folio named.
+--   Values the screens send that a procedure has no use for (the debit/deposit/payment selection
+--   texts, settle types, user and module names) are taken and left unused.
 --   systeminfo holds the hotel date under code 'HotelDate' (yyyy-MM-dd) and the room fee code
 --   under 'RmFeeCode'.
 
@@ -192,7 +195,8 @@ BEGIN
 	DECLARE @sel money, @pay money
 	SELECT @mp_success = 0, @mp_receiptno = 0
 	IF NOT EXISTS (SELECT * FROM account WHERE acct = @p_acct AND frozen = 0) RETURN
-	SELECT @sel = isnull(sum(amount), 0) FROM trans WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
+	SELECT @sel = isnull(sum(amount), 0) FROM trans WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
 	IF @p_addrmfee = 1
 		SELECT @sel = @sel + isnull(sum(amount), 0) FROM trans_temp
 		WHERE register = @p_register AND clerk = @p_clerk AND userid = @p_userid
@@ -202,7 +206,8 @@ BEGIN
 	INSERT INTO receipt (acct, accttype, register, room, kind, amount, clerk, userid, completedate)
 	VALUES (@p_acct, @p_accttype, @p_register, @p_room, 'P', @sel, @p_clerk, @p_userid, convert(datetime, @p_completedate))
 	SET @mp_receiptno = SCOPE_IDENTITY()
-	UPDATE trans SET status = 1, receiptno = @mp_receiptno WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
+	UPDATE trans SET status = 1, receiptno = @mp_receiptno WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
 	IF @p_addrmfee = 1
 	BEGIN
 		INSERT INTO trans (acct, accttype, register, room, folio, transcode, amount, clerk, bdate, status, receiptno)
@@ -232,13 +237,15 @@ BEGIN
 	DECLARE @sel money, @pay money
 	SELECT @mp_success = 0, @mp_receiptno = 0
 	IF NOT EXISTS (SELECT * FROM account WHERE acct = @p_acct AND frozen = 0) RETURN
-	SELECT @sel = isnull(sum(amount), 0) FROM trans WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
+	SELECT @sel = isnull(sum(amount), 0) FROM trans WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
 	EXEC cashier_lines_total @p_transcodelist, @p_amountlist, @pay OUTPUT
 	IF @sel + @pay <> 0 RETURN
 	INSERT INTO receipt (acct, accttype, register, room, kind, amount, clerk, userid)
 	VALUES (@p_acct, @p_accttype, @p_register, @p_room, 'S', @sel, @p_clerk, @p_userid)
 	SET @mp_receiptno = SCOPE_IDENTITY()
-	UPDATE trans SET status = 1, receiptno = @mp_receiptno WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
+	UPDATE trans SET status = 1, receiptno = @mp_receiptno WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
 	EXEC cashier_post_lines @mp_receiptno, @p_acct, @p_accttype, @p_register, @p_room, @p_folio, 1,
 		@p_transcodelist, @p_amountlist, @p_referlist, @p_remarkslist, @p_clerk
 	IF @p_presettlecheckout = 1
@@ -709,15 +716,18 @@ BEGIN
 	DECLARE @sum money
 	SELECT @mp_success = 0, @mp_receiptno = 0
 	IF NOT EXISTS (SELECT * FROM account WHERE acct = @p_txtoacct AND status = 'I') RETURN
-	IF NOT EXISTS (SELECT * FROM trans WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))) RETURN
-	SELECT @sum = sum(amount) FROM trans WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
+	IF NOT EXISTS (SELECT * FROM trans WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))) RETURN
+	SELECT @sum = sum(amount) FROM trans WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
 	INSERT INTO receipt (acct, accttype, register, room, kind, amount, clerk, userid, comment, txtoacct)
 	VALUES (@p_acct, @p_accttype, @p_register, @p_room, 'T', @sum, @p_clerk, @p_userid, @p_remarks, @p_txtoacct)
 	SET @mp_receiptno = SCOPE_IDENTITY()
 	UPDATE trans SET txfrreceipt = @mp_receiptno, txfracct = acct, txfraccttype = accttype, txfrregister = register,
 		txfrfolio = folio, acct = @p_txtoacct, accttype = @p_txtotype, register = @p_txtoregister,
 		folio = CASE WHEN isnull(@p_txtofolio, '') = '' THEN 'A' ELSE @p_txtofolio END
-	WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
+	WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
 	SET @mp_success = 1
 END
 GO
@@ -734,14 +744,17 @@ BEGIN
 	DECLARE @sum money
 	SELECT @mp_success = 0, @mp_receiptno = 0
 	IF NOT EXISTS (SELECT * FROM account WHERE acct = @p_txtoaracct AND accttype = 4) RETURN
-	IF NOT EXISTS (SELECT * FROM trans WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))) RETURN
-	SELECT @sum = sum(amount) FROM trans WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
+	IF NOT EXISTS (SELECT * FROM trans WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))) RETURN
+	SELECT @sum = sum(amount) FROM trans WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
 	INSERT INTO receipt (acct, accttype, register, room, kind, amount, clerk, userid, comment, txtoacct)
 	VALUES (@p_acct, @p_accttype, @p_register, @p_room, 'A', @sum, @p_clerk, @p_userid, @p_remarks, @p_txtoaracct)
 	SET @mp_receiptno = SCOPE_IDENTITY()
 	UPDATE trans SET txfrreceipt = @mp_receiptno, txfracct = acct, txfraccttype = accttype, txfrregister = register,
 		txfrfolio = folio, acct = @p_txtoaracct, accttype = 4, register = 0, folio = 'A'
-	WHERE status = 0 AND acct = @p_acct AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
+	WHERE status = 0 AND acct = @p_acct
+		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
 	SET @mp_success = 1
 END
 GO
@@ -901,14 +914,17 @@ BEGIN
 	-- Reverses (scribes) the selected open items: each gets a reversing item, and both leave
 	-- the balance (status 2) with the authorising person and reason.
 	SET @mp_success = 0
-	IF NOT EXISTS (SELECT * FROM trans WHERE status = 0 AND acct = @mp_acct AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))) RETURN
+	IF NOT EXISTS (SELECT * FROM trans WHERE status = 0 AND acct = @mp_acct
+		AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))) RETURN
 	INSERT INTO trans (acct, accttype, register, room, folio, transcode, subtranscode, amount, refer, comment,
 		refer2, clerk, module, bdate, status, auperson, aureason)
 	SELECT acct, accttype, register, room, folio, transcode, subtranscode, -amount, refer, comment,
 		cast(serial AS varchar(30)), @mp_clerk, @mp_module, (SELECT value FROM systeminfo WHERE code = 'HotelDate'),
 		2, @mp_auperson, @mp_aureason
-	FROM trans WHERE status = 0 AND acct = @mp_acct AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
-	UPDATE trans SET status = 2, auperson = @mp_auperson, aureason = @mp_aureason WHERE status = 0 AND acct = @mp_acct AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
+	FROM trans WHERE status = 0 AND acct = @mp_acct
+		AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
+	UPDATE trans SET status = 2, auperson = @mp_auperson, aureason = @mp_aureason WHERE status = 0 AND acct = @mp_acct
+		AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
 	SET @mp_success = 1
 END
 GO
@@ -934,7 +950,8 @@ CREATE PROCEDURE hy2005_cashier_p_trans_writeoff
 AS
 BEGIN
 	-- Writes the selected open items off (status 3) with the authorising person and reason.
-	UPDATE trans SET status = 3, auperson = @mp_auperson, aureason = @mp_aureason WHERE status = 0 AND acct = @mp_acct AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
+	UPDATE trans SET status = 3, auperson = @mp_auperson, aureason = @mp_aureason WHERE status = 0 AND acct = @mp_acct
+		AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
 	SET @mp_success = CASE WHEN @@ROWCOUNT > 0 THEN 1 ELSE 0 END
 END
 GO
@@ -1873,14 +1890,17 @@ BEGIN
 	SELECT @mp_success = 0, @mp_receiptno = 0
 	SELECT @bal = balance FROM memcard WHERE cardno = @mp_txtomemcardno
 	IF @bal IS NULL RETURN
-	IF NOT EXISTS (SELECT * FROM trans WHERE status = 0 AND acct = @mp_acct AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))) RETURN
-	SELECT @sum = sum(amount) FROM trans WHERE status = 0 AND acct = @mp_acct AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
+	IF NOT EXISTS (SELECT * FROM trans WHERE status = 0 AND acct = @mp_acct
+		AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))) RETURN
+	SELECT @sum = sum(amount) FROM trans WHERE status = 0 AND acct = @mp_acct
+		AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
 	IF @sum > @bal RETURN
 	SELECT @bdate = value FROM systeminfo WHERE code = 'HotelDate'
 	INSERT INTO receipt (acct, accttype, register, room, kind, amount, clerk, userid, comment, yktcardno)
 	VALUES (@mp_acct, @mp_accttype, @mp_register, @mp_room, 'M', @sum, @mp_clerk, @mp_userid, @mp_remarks, @mp_txtomemcardno)
 	SET @mp_receiptno = SCOPE_IDENTITY()
-	UPDATE trans SET status = 1, receiptno = @mp_receiptno WHERE status = 0 AND acct = @mp_acct AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
+	UPDATE trans SET status = 1, receiptno = @mp_receiptno WHERE status = 0 AND acct = @mp_acct
+		AND ((@mp_seriallist <> '' AND ',' + @mp_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@mp_seriallist = '' AND folio = @mp_folio))
 	INSERT INTO trans (acct, accttype, register, room, folio, transcode, amount, comment, clerk, module, bdate, status, receiptno, yktcardno)
 	VALUES (@mp_acct, @mp_accttype, @mp_register, @mp_room, @mp_folio, @mp_transcode, -@sum, @mp_remarks, @mp_clerk,
 		@mp_module, @bdate, 1, @mp_receiptno, @mp_txtomemcardno)
