@@ -440,8 +440,9 @@ CREATE PROCEDURE hy2005_cashier_p_IfAddRmFee
 	@strRegister int
 AS
 BEGIN
-	-- Room fee items already on the guest's account for the current hotel date.
-	SELECT count(*) FROM trans WHERE register = @strRegister AND status <> 2
+	-- Room fee items of the stay for the current hotel date, whether still on its account or
+	-- already passed on to another one.
+	SELECT count(*) FROM trans WHERE (register = @strRegister OR txfrregister = @strRegister) AND status <> 2
 		AND transcode = (SELECT cast(value AS smallint) FROM systeminfo WHERE code = 'RmFeeCode')
 		AND bdate = (SELECT value FROM systeminfo WHERE code = 'HotelDate')
 END
@@ -1415,7 +1416,11 @@ CREATE PROCEDURE hy2005_cashier_p_IfExistGuestInGrp
 	@mp_acct int
 AS
 BEGIN
-	SELECT count(*) FROM account a JOIN register r ON r.acct = a.acct WHERE a.grpacct = @mp_acct AND r.status = 'I'
+	-- In-house members of the account's group other than the account itself (for a group
+	-- account: all its members in house).
+	SELECT count(*) FROM account a JOIN register r ON r.acct = a.acct
+	WHERE r.status = 'I' AND a.acct <> @mp_acct AND a.grpacct <> 0
+		AND a.grpacct = (SELECT CASE WHEN accttype = 2 THEN acct ELSE grpacct END FROM account WHERE acct = @mp_acct)
 END
 GO
 -- GetGrpProfileListDA:DataSet

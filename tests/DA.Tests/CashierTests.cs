@@ -349,6 +349,7 @@ namespace DA.Tests
 			CollectionAssert.AreEqual(new[] { "5601", "56010", "0101" }, da.GetTopGstFromGrpByGrpAcctDA("5600"));
 			Assert.AreEqual(2, da.GetGstListByGrpAcctDA("5600").Tables[0].Rows.Count);
 			Assert.AreEqual(2, da.GetCurGuestNumberInGrpDA("5600"));
+			Assert.AreEqual(1, da.GetCurGuestNumberInGrpDA("5601"));
 			Assert.AreEqual("1", da.GetGstIsInGrpDA("56010"));
 			Assert.AreEqual("Cash", da.GetGstPayMethodOnGrpByGrpAcctDA("5600"));
 			Assert.AreEqual(3, da.GetLianFangOrGrpListDA("5601", "1", "56010").Tables[0].Rows.Count);
