@@ -157,7 +157,7 @@ namespace DA.Tests
 				"C1", "u1", "2026-12-15 12:00:00", "1");
 			Assert.AreEqual(1, pre[0]);
 			Assert.AreEqual(1, da.GetPreReceiptListDA("5102", "1", "51020").Tables[0].Rows.Count);
-			StringAssert.Contains("2026", da.GetMaxCompleteDateFromReceiptDA("51020"));
+			Assert.AreEqual(new DateTime(2026, 12, 15, 12, 0, 0), DateTime.Parse(da.GetMaxCompleteDateFromReceiptDA("51020")));
 			Assert.AreEqual(0, da.GetTransItemNumberDA("51020", "5102", "1"));
 			Assert.AreEqual(1, da.OperBackPreSettledDA("5102", "51020", pre[1].ToString(), "2026-12-14", "1", "5102", "C1"));
 			// the charge and the payment are open again, the advance room fee is gone
