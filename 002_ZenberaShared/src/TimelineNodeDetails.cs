@@ -122,22 +122,22 @@ public sealed class NetworkRevisedWithInversionGroupDetails : IEquatable<Network
 public sealed class NetworkRevisedDetails : IEquatable<NetworkRevisedDetails>, ITimelineNodeDetails {
   internal bool go;
   internal int gp, gr, gt, gv;
-  internal IEnumerable<object> gq, gs, gu, gw;
+  internal IEnumerable<Controls.SuperListBoxItem> gq, gs, gu, gw;
 
-  public NetworkRevisedDetails(bool hasInversion, int numAddedActivities, IEnumerable<object> addedActivities, int numRemovedActivities, IEnumerable<object> removedActivities, int numAddedRelationships, IEnumerable<object> addedRelationships, int numRemovedRelationships, IEnumerable<object> removedRelationships, FSharpValueOption<GeometryCalloutData> calloutData) {
+  public NetworkRevisedDetails(bool hasInversion, int numAddedActivities, IEnumerable<Controls.SuperListBoxItem> addedActivities, int numRemovedActivities, IEnumerable<Controls.SuperListBoxItem> removedActivities, int numAddedRelationships, IEnumerable<Controls.SuperListBoxItem> addedRelationships, int numRemovedRelationships, IEnumerable<Controls.SuperListBoxItem> removedRelationships, FSharpValueOption<GeometryCalloutData> calloutData) {
     go = hasInversion; gp = numAddedActivities; gq = addedActivities; gr = numRemovedActivities; gs = removedActivities;
     gt = numAddedRelationships; gu = addedRelationships; gv = numRemovedRelationships; gw = removedRelationships; CalloutData = calloutData;
   }
 
   public bool hasInversion => go;
   public int numAddedActivities => gp;
-  public IEnumerable<object> addedActivities => gq;
+  public IEnumerable<Controls.SuperListBoxItem> addedActivities => gq;
   public int numRemovedActivities => gr;
-  public IEnumerable<object> removedActivities => gs;
+  public IEnumerable<Controls.SuperListBoxItem> removedActivities => gs;
   public int numAddedRelationships => gt;
-  public IEnumerable<object> addedRelationships => gu;
+  public IEnumerable<Controls.SuperListBoxItem> addedRelationships => gu;
   public int numRemovedRelationships => gv;
-  public IEnumerable<object> removedRelationships => gw;
+  public IEnumerable<Controls.SuperListBoxItem> removedRelationships => gw;
   public FSharpValueOption<GeometryCalloutData> CalloutData { get; }
 
   public bool Equals(NetworkRevisedDetails obj) => ViewModelComparers.EqualsNetworkRevisedDetailsLoose(this, obj, null);
@@ -149,9 +149,9 @@ public sealed class NetworkRevisedDetails : IEquatable<NetworkRevisedDetails>, I
 public sealed class CalendarDefinitionRevisedDetails : IEquatable<CalendarDefinitionRevisedDetails>, ITimelineNodeDetails {
   internal string ha;
   internal int hb, hc, hd, he, hf, hg, hi;
-  internal IEnumerable<object> hh, hj;
+  internal IEnumerable<Controls.SuperListBoxItem> hh, hj;
 
-  public CalendarDefinitionRevisedDetails(string calendarName, int value1, int value2, int value3, int value4, int value5, int value6, IEnumerable<object> items1, int value7, IEnumerable<object> items2, FSharpValueOption<GeometryCalloutData> calloutData) {
+  public CalendarDefinitionRevisedDetails(string calendarName, int value1, int value2, int value3, int value4, int value5, int value6, IEnumerable<Controls.SuperListBoxItem> items1, int value7, IEnumerable<Controls.SuperListBoxItem> items2, FSharpValueOption<GeometryCalloutData> calloutData) {
     ha = calendarName; hb = value1; hc = value2; hd = value3; he = value4; hf = value5; hg = value6; hh = items1; hi = value7; hj = items2; CalloutData = calloutData;
   }
 

@@ -495,13 +495,13 @@ namespace Rendering {
             // on overflow. Fields enter from last to first, gw down to go. Because n is shifted
             // before each add, reordering the steps changes every hash. Starting from n = 0, the
             // first step gives hash(gw) - 1640531527.
-            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.gw) + ((n << 6) + (n >> 2)));
+            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.gw) + ((n << 6) + (n >> 2)));
             n = -1640531527 + (@this.gv + ((n << 6) + (n >> 2)));
-            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.gu) + ((n << 6) + (n >> 2)));
+            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.gu) + ((n << 6) + (n >> 2)));
             n = -1640531527 + (@this.gt + ((n << 6) + (n >> 2)));
-            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.gs) + ((n << 6) + (n >> 2)));
+            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.gs) + ((n << 6) + (n >> 2)));
             n = -1640531527 + (@this.gr + ((n << 6) + (n >> 2)));
-            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.gq) + ((n << 6) + (n >> 2)));
+            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.gq) + ((n << 6) + (n >> 2)));
             n = -1640531527 + (@this.gp + ((n << 6) + (n >> 2)));
             n = -1640531527 + ((@this.go ? 1 : 0) + ((n << 6) + (n >> 2)));
             return n;
@@ -514,13 +514,13 @@ namespace Rendering {
         internal static bool EqualsNetworkRevisedDetails(Zenbera.Shared.NetworkRevisedDetails @this,Zenbera.Shared.NetworkRevisedDetails obj,System.Collections.IEqualityComparer comp,Microsoft.FSharp.Core.Unit unitVar) {
             return @this.go == obj.go
                 && @this.gp == obj.gp
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.gq,obj.gq)
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.gq,obj.gq)
                 && @this.gr == obj.gr
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.gs,obj.gs)
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.gs,obj.gs)
                 && @this.gt == obj.gt
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.gu,obj.gu)
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.gu,obj.gu)
                 && @this.gv == obj.gv
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.gw,obj.gw);
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.gw,obj.gw);
         }
         internal static bool EqualsNetworkRevisedDetailsLoose(Zenbera.Shared.NetworkRevisedDetails @this,Zenbera.Shared.NetworkRevisedDetails obj,Microsoft.FSharp.Core.Unit unitVar) {
             if(obj == null) {
@@ -528,20 +528,20 @@ namespace Rendering {
             }
             return @this.go == obj.go
                 && @this.gp == obj.gp
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<object>>(@this.gq,obj.gq)
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(@this.gq,obj.gq)
                 && @this.gr == obj.gr
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<object>>(@this.gs,obj.gs)
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(@this.gs,obj.gs)
                 && @this.gt == obj.gt
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<object>>(@this.gu,obj.gu)
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(@this.gu,obj.gu)
                 && @this.gv == obj.gv
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<object>>(@this.gw,obj.gw);
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(@this.gw,obj.gw);
         }
         internal static int HashCalendarDefinitionRevised(System.Collections.IEqualityComparer comp,Zenbera.Shared.CalendarDefinitionRevisedDetails @this,Microsoft.FSharp.Core.Unit unitVar) {
             // Same mixing step as HashNetworkRevisedDetails, with fields from hj back to ha.
             int n = 0;
-            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.hj) + ((n << 6) + (n >> 2)));
+            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.hj) + ((n << 6) + (n >> 2)));
             n = -1640531527 + (@this.hi + ((n << 6) + (n >> 2)));
-            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.hh) + ((n << 6) + (n >> 2)));
+            n = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.hh) + ((n << 6) + (n >> 2)));
             n = -1640531527 + (@this.hg + ((n << 6) + (n >> 2)));
             n = -1640531527 + (@this.hf + ((n << 6) + (n >> 2)));
             n = -1640531527 + (@this.he + ((n << 6) + (n >> 2)));
@@ -569,9 +569,9 @@ namespace Rendering {
                 && @this.he == obj.he
                 && @this.hf == obj.hf
                 && @this.hg == obj.hg
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.hh,obj.hh)
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.hh,obj.hh)
                 && @this.hi == obj.hi
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<object>>(comp,@this.hj,obj.hj);
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(comp,@this.hj,obj.hj);
         }
         /// <summary>
         /// ha is compared by the static String.Equals, which is ordinal and treats two nulls as
@@ -585,9 +585,9 @@ namespace Rendering {
                 && @this.he == obj.he
                 && @this.hf == obj.hf
                 && @this.hg == obj.hg
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<object>>(@this.hh,obj.hh)
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(@this.hh,obj.hh)
                 && @this.hi == obj.hi
-                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<object>>(@this.hj,obj.hj);
+                && Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Collections.Generic.IEnumerable<Controls.SuperListBoxItem>>(@this.hj,obj.hj);
         }
         /// <summary>
         /// Orders by mw, mx, my ordinally, mz, then na ordinally. The last step returns
