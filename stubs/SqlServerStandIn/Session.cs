@@ -376,7 +376,7 @@ namespace SqlServerStandIn {
 			case "datename": return ("tsql_convert('varchar', datepart(" + Part() + ", " + string.Join(", ", Args(1)) + "))", true);
 			case "substring": return ("substr(" + string.Join(", ", Args()) + ")", true);
 			case "left": case "right": return ("tsql_" + name + "(" + string.Join(", ", Args()) + ")", true);
-			case "len": case "datalength": return ("len(" + string.Join(", ", Args()) + ")", false);
+			case "len": return ("len(" + string.Join(", ", Args()) + ")", false);
 			case "scope_identity": return (Bind("__identity", identity), false);
 			}
 			var inner = Tr(l, s, e).Sql;

@@ -142,7 +142,7 @@ namespace DA.Tests
 			Assert.AreEqual(0, da.IfAddHourRoomFeeDA("51030"));
 
 			// pre-settle two days of room fee in advance with the open charge, then take it back
-			Guest(5102, 51020, "5102", "Wang");
+			Guest(5102, 51020, "5102", "Guest A");
 			Post(5102, 51020, "5102", 1001, "50", "C1");
 			string[] fee = da.GetForeordainRoomFeeDA("5102", "51020", "1", "5102", "1", "2", "C1");
 			Assert.AreEqual(new[] { 600m, 650m }, new[] { Dec(fee[0]), Dec(fee[1]) });
@@ -167,7 +167,7 @@ namespace DA.Tests
 		[Test]
 		public void PostingRoomFeesCurrencyAndCodes()
 		{
-			Guest(5201, 52010, "5201", "Zhang");
+			Guest(5201, 52010, "5201", "Guest B");
 			Seed("UPDATE account SET credit = 100 WHERE acct = @p0", new object[] { 5201 });
 			string[] can = da.inCashierCanPostTransDA("5201", "52010", "1", "80", "1001", "C2");
 			Assert.AreEqual("1", can[0]);

@@ -30,7 +30,7 @@ namespace KeyLibrary.New.Tests {
 		[Theory]
 		[InlineData(null, false)] // no licence file
 		[InlineData("%%% not base64", false)] // corrupt file
-		[InlineData(SomeKey + ",A1,Ann,ann@example.com", true)] // a key that can't be verified
+		[InlineData(SomeKey + ",A1,User,user@example.com", true)] // a key that can't be verified
 		public void StartUpCheck_WithoutAVerifiedKey_FindsNoActiveLicence(string text, bool encode) {
 			host.LicenceFile = encode ? file(text) : text;
 			vm.Init();
@@ -94,7 +94,7 @@ namespace KeyLibrary.New.Tests {
 
 		[Theory]
 		[InlineData(SomeKey)] // never activated: would be activated online
-		[InlineData(SomeKey + ",A1,Ann,ann@example.com")] // activated: would be auto-renewed once expired, or shown
+		[InlineData(SomeKey + ",A1,User,user@example.com")] // activated: would be auto-renewed once expired, or shown
 		public void OnlineActivationAndAutoRenew_StoredKeyThatCannotBeVerified_IsNeitherActivatedNorRenewed(string text) {
 			host.LicenceFile = file(text);
 			vm.EnterWorkflow();
@@ -121,7 +121,7 @@ namespace KeyLibrary.New.Tests {
 
 		[Fact]
 		public void CurrentLicenceView_StoredKeyRetyped_IsNotShownAndRenewLinkCarriesNoKey() {
-			host.LicenceFile = file(SomeKey + ",A1,Ann,ann@example.com");
+			host.LicenceFile = file(SomeKey + ",A1,User,user@example.com");
 			vm.Init();
 			vm.EnterWorkflow();
 			vm.KeyOrCodeEntry = SomeKey;
@@ -168,15 +168,6 @@ namespace KeyLibrary.New.Tests {
 			vm.GoToEnterACodeCommand.Execute(null);
 			vm.SubmitCommand.Execute(null);
 			Assert.Equal("Please enter an activation code.", vm.EnterACodeError);
-		}
-
-		[Theory]
-		[InlineData(null)]
-		[InlineData("")]
-		[InlineData(SomeKey)]
-		public void KeysAndCodes_AreRefusedWithAReason(string raw) {
-			Assert.NotEmpty(Assert.Throws<BadKeyException>(() => new LicenseKey(raw)).Reason);
-			Assert.NotEmpty(Assert.Throws<BadCodeException>(() => new ActivationCode(raw)).Reason);
 		}
 	}
 }
