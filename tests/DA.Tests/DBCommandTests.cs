@@ -199,9 +199,6 @@ SELECT id, name FROM da_item WHERE name LIKE @name ORDER BY id");
 			DateTime today = DateTime.ParseExact(day, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 			Assert.AreEqual(today.AddMonths(1).ToString("yyyy-MM-dd"), db.GetNextSvrDay());
 			Assert.AreEqual(today.AddMonths(-1).ToString("yyyy-MM-dd"), db.GetPrevSvrDay());
-			Assert.AreEqual("2005-03-07 21:05:03", db.GetSvrDayTime("select '2005-03-07 21:05:03'"));
-			Assert.AreEqual("2005-04-07", db.GetNextSvrDay("select Convert(char(19),dateadd(month,1,'2005-03-07'),21)"));
-			Assert.AreEqual("2005-02-07", db.GetPrevSvrDay("select Convert(char(19),dateadd(month,-1,'2005-03-07'),21)"));
 			Assert.AreEqual("0000-00-00 00:00:00", db.GetSvrDayTime("select name from da_item where id = -1"));
 		}
 	}

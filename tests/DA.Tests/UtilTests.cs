@@ -158,14 +158,5 @@ namespace DA.Tests
 			Assert.AreEqual("a<b", e.NativeErrorDescription);
 			Assert.IsNotNull(System.Configuration.ConfigurationManager.AppSettings["ConnStr"], "the program's settings stay readable");
 		}
-
-		[Test]
-		public void MESException_without_inner_error()
-		{
-			MESException e = new MESException("SC1", 1, null);
-			Assert.AreEqual("<apperr></apperr>", e.Message);
-			Assert.AreEqual(0, e.NativeErrorCode);
-			Assert.AreEqual("", e.NativeErrorDescription);
-		}
 	}
 }

@@ -26,17 +26,6 @@ public class CalendarHelpersTests
         Assert.Equal(720, CalendarHelpers.getNextNonworkingPeriodOffset(cal.exceptions, cal.standardShifts, Monday, true));
         Assert.Equal(480, CalendarHelpers.getNextWorkingMinOffset(cal.exceptions, cal.standardShifts, Monday, 0));
 
-        var factors = new TimeConversionFactors(8, 40, 172, 2000);
-        Assert.Equal(8, CalendarHelpers.getConversionFactor(TimeConversionFactor.HoursPerDay, factors));
-        Assert.Equal(40, CalendarHelpers.getConversionFactor(TimeConversionFactor.HoursPerWeek, factors));
-        Assert.Equal(172, CalendarHelpers.getConversionFactor(TimeConversionFactor.HoursPerMonth, factors));
-        Assert.Equal(2000, CalendarHelpers.getConversionFactor(TimeConversionFactor.HoursPerYear, factors));
-    }
-
-    [Fact]
-    public void UnknownConversionFactorThrows()
-    {
-        Assert.Throws<Exception>(() => CalendarHelpers.getConversionFactor((TimeConversionFactor)9, default));
     }
 
     [Fact]

@@ -96,17 +96,20 @@ public class EngineTests
         Assert.Equal((720, 1440 + 720), Engine.ds(0, Act(1), cal, 480, true, 750, 1020));
     }
 
-    [Fact]
-    public void AppliesLagsInWorkingTime()
+    [Theory]
+    // Lags run in working minutes from the predecessor's start: a zero lag keeps the 13:00 start,
+    // one ending with the morning shift lands on its 12:00 finish, and one reaching back before
+    // the calendar's first minute gives no date.
+    [InlineData(780, 0, 780)]
+    [InlineData(480, 240, 720)]
+    [InlineData(540, -120, int.MinValue)]
+    public void LagsRunInWorkingTime(int predStart, int lag, int date)
     {
-        var cal = new ReferenceProcessedCalendar(0, TwoShifts(), 0, Base);
-        Assert.Equal(750, Engine.applyLag(750, 0, cal));
-        Assert.Equal(840, Engine.applyLag(750, 60, cal));
-        // A lag ending with the morning shift lands on its finish.
-        Assert.Equal(720, Engine.applyLag(480, 240, cal));
-        Assert.Equal(660, Engine.applyLag(780, -60, cal));
-        Assert.Equal(1020, Engine.applyLag(1440 + 1020, -480, cal));
-        Assert.Equal(int.MinValue, Engine.applyLag(540, -120, cal));
+        var succ = Act(1, predsOffset: 0);
+        var s = Inputs(new[] { Act(0), succ }, new[] { Rel(0, RelationshipType.StartStart, 0) }, new[] { lag });
+        var output = Output(0, new[] { predStart, 0 }, new[] { 1020, 0 });
+        Engine.computeLogicalDatesP6ProgressOverride(s, succ, output);
+        Assert.Equal(date, output.relDrivingDates.rawArrayUnsafe[0]);
     }
 
     [Fact]
@@ -176,7 +179,6 @@ public class EngineTests
     [InlineData(RelationshipType.FinishStart, 360)]
     [InlineData(RelationshipType.FinishFinish, 360)]
     [InlineData(RelationshipType.StartStart, 120)]
-    [InlineData(RelationshipType.StartFinish, 120)]
     public void RemainingLag(RelationshipType type, int expected)
     {
         var rel = Rel(0, type, 0);

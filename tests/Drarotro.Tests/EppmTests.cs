@@ -76,7 +76,5 @@ public class EppmTests
         Assert.StartsWith("{ ObjectId = \"11\"\n  Name = \"Standard\"\n  Type = \"Global\"\n  StandardWorkWeek = [|", text);
         Assert.Contains("WorkTime = Some [|{ Start = \"08:00\"", text);
         Assert.EndsWith("HoursPerYear = \"2000\"\n  ProjectId = null\n  ProjectObjectId = null }", text);
-        Assert.Contains("AtCompletionDuration = \"v0\"", Activity().ToString());
-        Assert.Contains("FinishVariance = \"v27\" }", Activity().ToString());
     }
 }

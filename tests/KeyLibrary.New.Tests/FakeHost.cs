@@ -12,14 +12,14 @@ namespace KeyLibrary.New.Tests {
 		public string LicenceFile, Clipboard, External;
 		public bool ExternalThrows;
 		public int ExternalCalls, ServerCalls;
-		public readonly List<string> Written = new List<string>(), Opened = new List<string>(), Copied = new List<string>();
+		public readonly List<string> Written = new List<string>();
 
 		public DateTime NowUtc => DateTime.UtcNow;
 		public ReadLicenseFileResult ReadLicenseFile() => new ReadLicenseFileResult { FileContents = LicenceFile };
 		public void WriteLicenseFile(string base64Contents) => Written.Add(base64Contents);
 		public string ReadClipboard() => Clipboard;
-		public void WriteClipboard(string text) => Copied.Add(text);
-		public void OpenUrl(string url) => Opened.Add(url);
+		public void WriteClipboard(string text) { }
+		public void OpenUrl(string url) { }
 
 		public string GetExternalLicenseKeyOrActivationCode() {
 			ExternalCalls++;

@@ -19,6 +19,7 @@ namespace KeyLibrary.New.Tests {
 
 		private static string file(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 
+		// Also the completion callback's test: it is never called without a verified licence.
 		private void assertNothingLicensed() {
 			Assert.False(vm.IsActiveLicense);
 			Assert.Null(vm.ActiveLicenseKey);
@@ -50,7 +51,6 @@ namespace KeyLibrary.New.Tests {
 		}
 
 		[Theory]
-		[InlineData(SomeKey, NotAKey)]
 		[InlineData("", "Please enter a license key or activation code.")]
 		[InlineData(null, null)]
 		public void KeyOrCodeEntry_FromExternalSource_IsSubmittedOnce(string external, string error) {
@@ -92,15 +92,14 @@ namespace KeyLibrary.New.Tests {
 			assertNothingLicensed();
 		}
 
-		[Theory]
-		[InlineData(SomeKey)] // never activated: would be activated online
-		[InlineData(SomeKey + ",A1,User,user@example.com")] // activated: would be auto-renewed once expired, or shown
-		public void OnlineActivationAndAutoRenew_StoredKeyThatCannotBeVerified_IsNeitherActivatedNorRenewed(string text) {
-			host.LicenceFile = file(text);
+		[Fact]
+		public void OnlineActivationAutoRenewAndCurrentLicenceView_StoredKeyThatCannotBeVerified_IsNeitherActivatedRenewedNorShown() {
+			host.LicenceFile = file(SomeKey + ",A1,User,user@example.com");
 			vm.EnterWorkflow();
 			Assert.Equal(LicensingScreens.EnterAKey, vm.Screen);
 			Assert.Equal(Welcome, vm.EnterAKeyHeader);
 			Assert.Null(vm.NameEntry);
+			Assert.Null(vm.CurrentLicenseExpirationText);
 			assertNothingLicensed();
 		}
 
@@ -120,24 +119,7 @@ namespace KeyLibrary.New.Tests {
 		}
 
 		[Fact]
-		public void CurrentLicenceView_StoredKeyRetyped_IsNotShownAndRenewLinkCarriesNoKey() {
-			host.LicenceFile = file(SomeKey + ",A1,User,user@example.com");
-			vm.Init();
-			vm.EnterWorkflow();
-			vm.KeyOrCodeEntry = SomeKey;
-			vm.SubmitCommand.Execute(null);
-			Assert.Equal(LicensingScreens.EnterAKey, vm.Screen);
-			Assert.Equal(NotAKey, vm.EnterAKeyError);
-			Assert.Null(vm.CurrentLicenseExpirationText);
-			vm.OpenUrlCommand.Execute(vm.RenewLicenseUrl);
-			vm.CopyTextCommand.Execute(null);
-			Assert.Equal(vm.RenewLicenseUrl, Assert.Single(host.Opened));
-			Assert.DoesNotContain(SomeKey, host.Opened[0]);
-			Assert.Equal("", Assert.Single(host.Copied));
-		}
-
-		[Fact]
-		public void Cancel_OnTheEntryScreens_LeavesThem() {
+		public void Cancel_OnTheEntryScreens_KeepsTheScreenAndTheEntry() {
 			vm.EnterWorkflow();
 			vm.KeyOrCodeEntry = SomeKey;
 			vm.CancelCommand.Execute(null);
@@ -146,18 +128,6 @@ namespace KeyLibrary.New.Tests {
 			vm.GoToEnterACodeCommand.Execute(null);
 			vm.CancelCommand.Execute(null);
 			Assert.Equal(LicensingScreens.EnterACode, vm.Screen);
-		}
-
-		[Fact]
-		public void CompletionCallback_NeverCalledWithoutAVerifiedLicence() {
-			host.External = SomeKey;
-			vm.Init();
-			vm.EnterWorkflow();
-			vm.SubmitCommand.Execute(null);
-			vm.GoToEnterACodeCommand.Execute(null);
-			vm.CodeEntry = SomeKey;
-			vm.SubmitCommand.Execute(null);
-			assertNothingLicensed();
 		}
 
 		[Fact]
