@@ -506,9 +506,9 @@ namespace Drarotro.Scheduling
                 {
                     newBufferToFill3[i] = bufferLen + i;
                 }
-                // Clamping keeps the Slice below within bounds when the last shift finishes on the
-                // final minute of the domain.
-                toWorkingTimePreviousEndMinute = Math.Min( ws.FinishMinute + 1, newBufferToFill3.Length - 1 );
+                // Clamping keeps the Slice below within bounds when the last shift runs to the end
+                // of the domain; the Slice is then empty and the finish written above stays.
+                toWorkingTimePreviousEndMinute = Math.Min( ws.FinishMinute + 1, newBufferToFill3.Length );
             }
 
             newBufferToFill3 = newBufferToFill3.Slice( toWorkingTimePreviousEndMinute );

@@ -24,5 +24,8 @@ internal static class Calendars
         return new Calendar(std, exceptions);
     }
 
+    /// <summary>The same shifts every day, apart from the exceptions.</summary>
+    internal static Calendar EveryDay(WorkShift[] day, params CalendarException[] exceptions) => new(new[] { day, day, day, day, day, day, day }, exceptions);
+
     internal static CalendarException Holiday(int daysAfterMonday) => new(Monday.AddDays(daysAfterMonday), Array.Empty<WorkShift>(), false);
 }

@@ -92,4 +92,12 @@ public class ProcessedCalendarTests
         var cal = new ReferenceProcessedCalendar(0, TwoShifts(), 0, Base);
         Assert.Throws<ArgumentException>(() => cal.GetWorkShiftsBetween(10, 5, new List<WorkShift>()));
     }
+
+    [Fact]
+    public void AShiftToMidnightAtTheEndOfTheBuffersFinishesThere()
+    {
+        // Nights 22:00-06:00, Wednesday a holiday; the buffers end on Tuesday 23:59.
+        var cal = new ReferenceProcessedCalendar(0, EveryDay(new[] { new WorkShift(0, 360), new WorkShift(1320, 1440) }, Holiday(2)), Tue, Base);
+        Assert.Equal(Tue + 1439, cal.ShiftToNextStartOrFinish(Tue + 1439));
+    }
 }
