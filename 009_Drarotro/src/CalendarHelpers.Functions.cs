@@ -107,11 +107,15 @@ public static class CalendarHelpers
                         continue;
                     }
                     else return currOffset;
-                case 1:
-                    // With one shift that starts after midnight and no preceding non-working time,
+                default:
+                    // Shifts that touch make one run of work, so the run's end is the next
+                    // non-working time, unless it reaches midnight.
+                    int runEnd = 0;
+                    while (runEnd < dayShifts.Length - 1 && dayShifts[runEnd].end == dayShifts[runEnd + 1].start) ++runEnd;
+                    // With a first shift that starts after midnight and no preceding non-working time,
                     // the non-working period starts right at midnight of this day.
                     if (!inNonworkingPeriod && dayShifts[0].start > 0) return currOffset;
-                    else if (dayShifts[0].end < OneDayInMinutes) return currOffset + dayShifts[0].end;
+                    else if (dayShifts[runEnd].end < OneDayInMinutes) return currOffset + dayShifts[runEnd].end;
                     else
                     {
                         if (isException) remExceptions = remExceptions.Slice(start: 1);
@@ -122,11 +126,6 @@ public static class CalendarHelpers
                         inNonworkingPeriod = false;
                         continue;
                     }
-                default:
-                    // With several shifts the first one always ends before another begins, so its
-                    // end is the next non-working time.
-                    if (!inNonworkingPeriod && dayShifts[0].start > 0) return currOffset;
-                    else return currOffset + dayShifts[0].end;
             }
         }
     }
@@ -188,8 +187,9 @@ public static class CalendarHelpers
             return fromNextMidnight(getNextNonworkingPeriodOffset(nextEx, standardShifts, currDay.AddDays(1), prevMinWasNonworking: true));
 
         int shiftIdx = Array.FindIndex(todayShifts, shift => shift.end > minOfCurrDay);
-        // shifts should be sorted, so the first one ending after now is where the working time
-        // ends, unless it runs to midnight and the next day goes on working.
+        // shifts should be sorted, so the first one ending after now, with any shifts touching it,
+        // is where the working time ends, unless it runs to midnight and the next day goes on working.
+        while (shiftIdx >= 0 && shiftIdx < todayShifts.Length - 1 && todayShifts[shiftIdx].end == todayShifts[shiftIdx + 1].start) ++shiftIdx;
         if (shiftIdx >= 0 && todayShifts[shiftIdx].end < OneDayInMinutes)
             return (todayShifts[shiftIdx].end - minOfCurrDay);
         // case where the working time runs to midnight or the remaining part of the day is

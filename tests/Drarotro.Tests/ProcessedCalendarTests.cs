@@ -100,4 +100,14 @@ public class ProcessedCalendarTests
         var cal = new ReferenceProcessedCalendar(0, EveryDay(new[] { new WorkShift(0, 360), new WorkShift(1320, 1440) }, Holiday(2)), Tue, Base);
         Assert.Equal(Tue + 1439, cal.ShiftToNextStartOrFinish(Tue + 1439));
     }
+
+    [Fact]
+    public void TouchingShiftsAreOneStretchOfWork()
+    {
+        // 22:00-06:00 and 06:00-10:00: from Monday 22:00, work runs until Tuesday 10:00.
+        var crew = new ReferenceProcessedCalendar(0, EveryDay(new[] { new WorkShift(0, 360), new WorkShift(360, 600), new WorkShift(1320, 1440) }), 0, Base);
+        Assert.Equal(720, crew.GetRealTimeDistanceToNextNonworkingPeriod(1320));
+        var day = new ReferenceProcessedCalendar(0, EveryDay(new[] { new WorkShift(480, 720), new WorkShift(720, 960) }), 0, Base);
+        Assert.Equal(480, day.GetRealTimeDistanceToNextNonworkingPeriodForNegative(480));
+    }
 }
