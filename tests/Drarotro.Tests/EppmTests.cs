@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using Microsoft.FSharp.Core;
 using Xunit;
 using static Drarotro.EppmApi.ApiResponse;
@@ -14,7 +15,7 @@ public class EppmTests
     private static ApiCalendar Calendar(string mondayTimes = "08:00-12:00", string holiday = "2024-01-03")
         => new("11", "Standard", "Global",
             new[] { new ApiStandardWorkWeek(new[] { Hours("Monday", mondayTimes, "13:00-17:00"), Hours("Sunday") }) },
-            new[] { new ApiHolidayOrExceptions(new[] { new ApiHolidayOrException(holiday, null) }) },
+            new[] { new ApiHolidayOrExceptions(Array.ConvertAll(holiday.Split(','), d => new ApiHolidayOrException(d, null))) },
             null, "8", "172", "40", "2000", null, null);
 
     private static ApiActivity Activity(int changed = -1, string value = "x")
@@ -78,5 +79,13 @@ public class EppmTests
         Assert.EndsWith("HoursPerYear = \"2000\"\n  ProjectId = null\n  ProjectObjectId = null }", text);
         Assert.Contains("AtCompletionDuration = \"v0\"", Activity().ToString());
         Assert.Contains("FinishVariance = \"v27\" }", Activity().ToString());
+    }
+
+    [Fact]
+    public void CalendarsWithNestedArraysOfOtherLengthsSort()
+    {
+        var calendars = new List<ApiCalendar> { Calendar(holiday: "2024-01-03,2024-01-04"), Calendar() };
+        calendars.Sort();
+        Assert.Equal(Calendar(), calendars[0]);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Text;
+using Microsoft.FSharp.Core;
 
 namespace Drarotro
 {
@@ -68,12 +69,12 @@ namespace Drarotro
                 }
 
                 /// <summary>
-                /// The structural comparer makes array elements compare by content rather than by
-                /// reference.
+                /// F#'s generic comparer makes array elements compare by content rather than by
+                /// reference, and orders nested arrays of different lengths instead of throwing.
                 /// </summary>
                 public int CompareTo(ApiCalendar obj)
                 {
-                    return CompareFields(obj, StructuralComparisons.StructuralComparer);
+                    return CompareFields(obj, LanguagePrimitives.GenericComparer);
                 }
 
                 public int CompareTo(object obj)
