@@ -254,6 +254,13 @@ namespace Drarotro
                     Finish = finish;
                 }
 
+                public override string ToString()
+                {
+                    return FormatRecord(
+                        ("Start", Start),
+                        ("Finish", Finish));
+                }
+
                 public int CompareTo(ApiWorkTime obj)
                 {
                     return CompareTo(obj, LanguagePrimitives.GenericComparer);
