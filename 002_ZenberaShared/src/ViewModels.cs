@@ -178,9 +178,10 @@ public interface ISuperSearchBoxProvider {
 }
 
 /// <summary>
-/// A column of the activity histograms table; columns of the same kind are equal.
+/// A column of the activity histograms table. seriesIdx says which series a Series column shows;
+/// other kinds give 0, so columns of the same other kind are equal.
 /// </summary>
-public sealed record ActivityHistogramsTableColumn(ActivityHistogramsTableColumnKind kind);
+public sealed record ActivityHistogramsTableColumn(ActivityHistogramsTableColumnKind kind, int seriesIdx);
 
 public sealed record ActivityHistogramsTableColumnInfo(ActivityHistogramsTableColumn col, string label);
 
