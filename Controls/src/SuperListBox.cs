@@ -372,8 +372,9 @@ public class SuperListBox : Panel {
 		foreach (SuperListBoxItem item in leaving) {
 			this.realized.Remove(item);
 			this.InternalChildren.Remove(item);
+			// Every hidden row is reported; one the source gave no context comes with a null one.
+			contexts.Add(item.rowDataContext ?? new SuperListBoxRowDataContext(item.id, null));
 			if (item.rowDataContext != null) {
-				contexts.Add(item.rowDataContext);
 				item.rowDataContext = null;
 				item.DataContext = item.initialDataContext;
 			}
