@@ -40,7 +40,7 @@ public readonly record struct AuxEdgeData(int predNodeId, int weight, bool isDot
 /// <summary>
 /// Everything the network renderer draws. The static geometry is given at construction; the
 /// per-edge visibility, weights and styles, the colour sets, the aux edges and the selection
-/// change in place. Readers hold LockInputs while they read.
+/// change in place. Readers hold LockInputs while they read; a host changes them inside Submit.
 /// </summary>
 [AllowNullLiteral]
 public sealed class NetworkRenderInputs {
@@ -88,5 +88,24 @@ public sealed class NetworkRenderInputs {
     return new ViewModelComparers.LockScope { @this = this };
   }
 
+  /// <summary>
+  /// Holds the inputs' lock until the returned scope is disposed, on the same thread; disposing
+  /// releases it and then raises submittedEvent.
+  /// </summary>
+  public IDisposable Submit() {
+    Monitor.Enter(syncRoot);
+    return new ViewModelComparers.SubmitScope { @this = this };
+  }
+
   public void CopyColorSetsTo(List<int> target) => target.AddRange(colorSets);
+
+  public void SetColorSets(IEnumerable<int> values) {
+    colorSets.Clear();
+    colorSets.AddRange(values);
+  }
+
+  public void SetAuxEdges(IEnumerable<AuxEdgeData> values) {
+    auxEdges.Clear();
+    auxEdges.AddRange(values);
+  }
 }
