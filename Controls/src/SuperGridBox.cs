@@ -32,15 +32,15 @@ public class SuperGridBoxController {
 /// <summary>
 /// A column of a grid box. Index is the column id passed to the data source. The column is laid
 /// out ProposedWidth wide; when the box is too narrow, columns with a higher SizingPriority give
-/// up width first. A CellTemplate, when given, shows this column's cells instead of the box's
-/// RowItemTemplateSelector.
+/// up width first, down to their MinWidth. A CellTemplate, when given, shows this column's cells
+/// instead of the box's RowItemTemplateSelector.
 /// </summary>
 public class SuperGridBoxColumn {
 	public SuperGridBoxColumn() { }
 
 	/// <summary>
-	/// _isCentered is the SizingPriority and _minWidth the ProposedWidth (the names the callers
-	/// give these two arguments).
+	/// _isCentered is the SizingPriority (the name the callers give it); _minWidth is the MinWidth
+	/// and the ProposedWidth.
 	/// </summary>
 	public SuperGridBoxColumn(int index, string header, int? maximumMeasureLength, DataTemplate cellTemplate, int _isCentered, double _minWidth) {
 		this.Index = index;
@@ -49,6 +49,7 @@ public class SuperGridBoxColumn {
 		this.CellTemplate = cellTemplate;
 		this.SizingPriority = _isCentered;
 		this.ProposedWidth = _minWidth;
+		this.MinWidth = _minWidth;
 	}
 
 	public int Index { get; set; }
@@ -58,6 +59,7 @@ public class SuperGridBoxColumn {
 	public DataTemplate CellTemplate { get; set; }
 	public int SizingPriority { get; set; }
 	public double ProposedWidth { get; set; }
+	public double MinWidth { get; set; }
 }
 
 /// <summary>
@@ -280,16 +282,17 @@ public class SuperGridBox : FrameworkElement {
 
 	/// <summary>
 	/// Columns take their ProposedWidth; if that is wider than the box, the columns with the
-	/// highest SizingPriority shrink first, down to MinColumnWidth.
+	/// highest SizingPriority shrink first, down to their MinWidth and never below MinColumnWidth.
 	/// </summary>
 	private void updateLayout(double width) {
 		if (width == this.layoutWidth) return;
 		this.layoutWidth = width;
-		double[] widths = this.Columns.Select(c => Math.Max(MinColumnWidth, c.ProposedWidth)).ToArray();
+		double floor(SuperGridBoxColumn c) => Math.Max(MinColumnWidth, c.MinWidth);
+		double[] widths = this.Columns.Select(c => Math.Max(floor(c), c.ProposedWidth)).ToArray();
 		double excess = widths.Sum() - width;
 		foreach (int i in Enumerable.Range(0, widths.Length).OrderByDescending(i => this.Columns[i].SizingPriority)) {
 			if (excess <= 0) break;
-			double cut = Math.Min(excess, widths[i] - MinColumnWidth);
+			double cut = Math.Min(excess, widths[i] - floor(this.Columns[i]));
 			widths[i] -= cut;
 			excess -= cut;
 		}
