@@ -16,7 +16,7 @@ namespace Zenbera.Shared
       /// changes this record's hash and equality.
       /// </summary>
       internal TextFragment[] _periodFragments;
-      internal int _reportSectionId;
+      internal int _periodId;
       internal int _tStart;
       internal int _tFinish;
       internal int _cumStart;
@@ -39,7 +39,7 @@ namespace Zenbera.Shared
 
       [CompilationMapping(SourceConstructFlags.Field, 1)]
       public int periodId { get {
-        return this._reportSectionId;
+        return this._periodId;
       }}
 
       [CompilationMapping(SourceConstructFlags.Field, 2)]
@@ -104,7 +104,7 @@ namespace Zenbera.Shared
       [DynamicDependency(DynamicallyAccessedMemberTypes.PublicFields | DynamicallyAccessedMemberTypes.NonPublicFields | DynamicallyAccessedMemberTypes.PublicProperties | DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(CurCumIntervalValues))]
       public CurCumIntervalValues(TextFragment[] periodFragments, int periodId, int tStart, int tFinish, int cumStart, int cumFinish, int? xerCumStart, int? xerCumFinish, CurDeltaBreakdown curPositiveDelta, CurDeltaBreakdown curNegativeDelta, int curNetDelta, string errorMsgOrNull, bool errorAppliesToInterval) {
         this._periodFragments = periodFragments;
-        this._reportSectionId = periodId;
+        this._periodId = periodId;
         this._tStart = tStart;
         this._tFinish = tFinish;
         this._cumStart = cumStart;
@@ -164,7 +164,7 @@ namespace Zenbera.Shared
           hash = -1640531527 + (_cumStart + ((hash << 6) + (hash >> 2)));
           hash = -1640531527 + (_tFinish + ((hash << 6) + (hash >> 2)));
           hash = -1640531527 + (_tStart + ((hash << 6) + (hash >> 2)));
-          hash = -1640531527 + (_reportSectionId + ((hash << 6) + (hash >> 2)));
+          hash = -1640531527 + (_periodId + ((hash << 6) + (hash >> 2)));
           // F# generic hashing walks the array's elements, so arrays with equal contents hash
           // alike even when they are different instances.
           hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<TextFragment[]>(comp, _periodFragments) + ((hash << 6) + (hash >> 2)));
@@ -186,7 +186,7 @@ namespace Zenbera.Shared
           CurCumIntervalValues other = obj as CurCumIntervalValues;
           if (other != null) {
             if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<TextFragment[]>(comp, this._periodFragments, other._periodFragments)) {
-              if (this._reportSectionId == other._reportSectionId) {
+              if (this._periodId == other._periodId) {
                 if (this._tStart == other._tStart) {
                   if (this._tFinish == other._tFinish) {
                     if (this._cumStart == other._cumStart) {
@@ -229,7 +229,7 @@ namespace Zenbera.Shared
         if (this != null) {
           if (obj != null) {
             if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<TextFragment[]>(this._periodFragments, obj._periodFragments)) {
-              if (this._reportSectionId == obj._reportSectionId) {
+              if (this._periodId == obj._periodId) {
                 if (this._tStart == obj._tStart) {
                   if (this._tFinish == obj._tFinish) {
                     if (this._cumStart == obj._cumStart) {

@@ -86,7 +86,7 @@ namespace Zenbera.Shared
 
         public int CompareTo(object obj)
         {
-            // Any argument that is neither null nor an ScheduleRevisedEventDescription throws
+            // Any argument that is neither null nor a ScheduleRevisedEventDescription throws
             // InvalidCastException.
             return CompareTo((ScheduleRevisedEventDescription)obj);
         }

@@ -149,7 +149,8 @@ public sealed record ScheduleInfoValues(string ProjectPlannedStart, string DataD
 public sealed class ScheduleInfoTrends { }
 
 /// <summary>
-/// One arrow of the arrow detail strip. The fractions are of the strip's width.
+/// One arrow of the arrow detail strip. widthFraction is of the strip's width; impactFraction is
+/// of the arrow's own length.
 /// </summary>
 public sealed record DetailArrowInfo(int arrowId, ArrowImpactType impactType, double impactFraction, double widthFraction, bool isExcluded, bool isInvalidated);
 
