@@ -149,7 +149,8 @@ public sealed record ScheduleInfoValues(string ProjectPlannedStart, string DataD
 public sealed class ScheduleInfoTrends { }
 
 /// <summary>
-/// One arrow of the arrow detail strip. The fractions are of the strip's width.
+/// One arrow of the arrow detail strip. widthFraction is of the strip's width; impactFraction is
+/// of the arrow's own length.
 /// </summary>
 public sealed record DetailArrowInfo(int arrowId, ArrowImpactType impactType, double impactFraction, double widthFraction, bool isExcluded, bool isInvalidated);
 
@@ -178,9 +179,10 @@ public interface ISuperSearchBoxProvider {
 }
 
 /// <summary>
-/// A column of the activity histograms table; columns of the same kind are equal.
+/// A column of the activity histograms table. seriesIdx says which series a Series column shows;
+/// other kinds give 0, so columns of the same other kind are equal.
 /// </summary>
-public sealed record ActivityHistogramsTableColumn(ActivityHistogramsTableColumnKind kind);
+public sealed record ActivityHistogramsTableColumn(ActivityHistogramsTableColumnKind kind, int seriesIdx);
 
 public sealed record ActivityHistogramsTableColumnInfo(ActivityHistogramsTableColumn col, string label);
 
