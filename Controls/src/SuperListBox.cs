@@ -360,6 +360,7 @@ public class SuperListBox : Panel {
 				if (byId.TryGetValue(dc.rowId, out SuperListBoxItem item)) {
 					item.rowDataContext = dc;
 					item.DataContext = dc.dataContext;
+					item.Content = dc.dataContext;
 				}
 			}
 		}
