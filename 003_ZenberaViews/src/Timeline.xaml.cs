@@ -82,6 +82,9 @@ namespace Zenbera.Views
             }
         }
 
+        private void TimelinePaneCollapseButton_Click(Object sender, RoutedEventArgs e)
+            => IsCollapsed = TimelinePaneCollapseButton.IsChecked.GetValueOrDefault();
+
         private void ExpandCollapseButtonClick(Object sender, RoutedEventArgs e)
         {
             FrameworkElement element = (FrameworkElement)sender;
