@@ -378,6 +378,7 @@ public class SuperListBox : Panel {
 			if (item.rowDataContext != null) {
 				item.rowDataContext = null;
 				item.DataContext = item.initialDataContext;
+				item.Content = item.initialDataContext;
 			}
 		}
 		if (contexts.Count > 0) this.DynamicDataContextSource?.OnDataContextsHidden(contexts);
