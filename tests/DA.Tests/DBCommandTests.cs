@@ -38,6 +38,8 @@ SELECT @count = count(*) FROM da_item
 END");
 			db.ExecQry(@"CREATE PROCEDURE da_item_find @name varchar(20) AS
 SELECT id, name FROM da_item WHERE name LIKE @name ORDER BY id");
+			db.ExecQry(@"CREATE PROCEDURE da_item_name @id int, @name varchar(20) OUTPUT AS
+SELECT @name = name FROM da_item WHERE id = @id");
 		}
 
 		int Count(string where)
@@ -142,12 +144,17 @@ SELECT id, name FROM da_item WHERE name LIKE @name ORDER BY id");
 			DataTable table = db.StoTable("da_item_stock", args);
 			Assert.AreEqual(2, table.Rows.Count);
 			Assert.AreEqual("s2", table.Rows[1]["name"]);
+			Assert.AreEqual("s2", db.StoTable("da_item_stock", "stock", args).Rows[1]["name"]);
 			Assert.AreEqual(2, db.StoDataSet("da_item_stock", args).Tables[0].Rows.Count);
 			using (IDataReader reader = db.StoReader("da_item_stock", args))
 			{
 				Assert.IsTrue(reader.Read());
 				Assert.AreEqual(31, reader.GetInt32(0));
 			}
+			// a varchar output comes back whole when the caller gives its size
+			DBParameter name = Param("@name", DBParameterType.String, DBParameterDirection.Output, "B");
+			name.DBParamSize = 20;
+			Assert.AreEqual("s2", db.StoValue("da_item_name", new[] { Param("@id", DBParameterType.Int, DBParameterDirection.Input, 32), name }));
 			Assert.Throws<DBException>(() => db.ExecSto("no_such_procedure", null));
 		}
 

@@ -149,7 +149,8 @@ namespace DA
             DataTable dt = new DataTable();
             using (DataSet ds = StoDataSet(sStoName, cmdParams))
             {
-                dt = ds.Tables[sTableName];
+                dt = ds.Tables[0];
+                dt.TableName = sTableName;
             }
             return dt;
         }

@@ -149,8 +149,7 @@ namespace DA
 				}
 				catch (SqlException e)
 				{
-					// The caught exception is not rethrown here; what happens next depends on
-					// RaiseException, and Open returns normally if it does.
+					// RaiseException throws a DBException carrying the message.
 					this.RaiseException("SQL SERVER信息:数据库连接出错，请检查连接串!" + e.Message);
 				}
 			}
@@ -208,7 +207,7 @@ namespace DA
 		/// <param name="sSQL">SQL query string</param>
 		/// <param name="strParams">Parameter name array</param>
 		/// <param name="strValues">Parameter value array that has a corresponding order with the parameter array.</param>
-		/// <returns>Returns true if success or false if any error occurs. </returns>
+		/// <returns>Returns true if success; an error throws DBException.</returns>
 		public override bool ExecQry(string sSQL, string[] strParams, object[] strValues)
 		{
 			if (inTransaction)
@@ -260,7 +259,7 @@ namespace DA
 		/// <param name="sSQL">SQL query string</param>
 		/// <param name="strParam">Parameter name string</param>
 		/// <param name="objValue">Parameter value</param>
-		/// <returns>Returns true if success or false if any error occurs.</returns>
+		/// <returns>Returns true if success; an error throws DBException.</returns>
 		public override bool ExecQry(string sSQL, string strParam, object objValue)
 		{
 			if (inTransaction)
@@ -295,7 +294,7 @@ namespace DA
 		/// </summary>
 		/// <param name="sSQL">SQL query string</param>
 		/// <param name="cmdParams">An array. Each instance holds a parameter's name, type, direction and value</param>
-		/// <returns>Returns true if success or false if any error occurs.</returns>
+		/// <returns>Returns true if success; an error throws DBException.</returns>
 		public override bool ExecQry(string sSQL, DBParameter[] cmdParams)
 		{
 			if (inTransaction)
@@ -807,6 +806,8 @@ namespace DA
 						break ;
 
 				} //switch
+				if (cmdParam.DBParamSize > 0)
+					myParameter.Size = cmdParam.DBParamSize;
 				sqlCmd.Parameters.Add(myParameter);
 
 				// InputOutput, Output and ReturnValue are all collected, in array order.
@@ -838,7 +839,6 @@ namespace DA
 			SqlDataReader dr = (SqlDataReader)QueryReader(sSQL);
 			// Returned unchanged when the query yields no row.
 			string sDayTime = "0000-00-00 00:00:00";
-			// If QueryReader returned null after an error, this line throws.
 			if (dr.Read())
 				sDayTime = dr.GetString(0);
 			dr.Close();
