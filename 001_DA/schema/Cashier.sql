@@ -210,9 +210,9 @@ BEGIN
 		AND ((@p_seriallist <> '' AND ',' + @p_seriallist + ',' LIKE '%,' + cast(serial AS varchar(12)) + ',%') OR (@p_seriallist = '' AND folio = @p_folio))
 	IF @p_addrmfee = 1
 	BEGIN
-		INSERT INTO trans (acct, accttype, register, room, folio, transcode, amount, clerk, bdate, status, receiptno)
+		INSERT INTO trans (acct, accttype, register, room, folio, transcode, amount, clerk, bdate, status, receiptno, refer2)
 		SELECT acct, accttype, register, room, @p_folio, transcode, amount, clerk,
-			(SELECT value FROM systeminfo WHERE code = 'HotelDate'), 1, @mp_receiptno
+			(SELECT value FROM systeminfo WHERE code = 'HotelDate'), 1, @mp_receiptno, cast(@mp_receiptno AS varchar(12))
 		FROM trans_temp WHERE register = @p_register AND clerk = @p_clerk AND userid = @p_userid
 		DELETE FROM trans_temp WHERE register = @p_register AND clerk = @p_clerk AND userid = @p_userid
 		UPDATE register SET addrmfee = 1 WHERE register = @p_register
@@ -391,13 +391,15 @@ CREATE PROCEDURE hy2005_cashier_p_YuJie_backPreSettle
 	@mp_room varchar(10), @mp_clerk varchar(5), @mp_success int OUTPUT
 AS
 BEGIN
-	-- Takes a pre-settle back: its items open again (the room fee it charged is dropped when
-	-- @mp_addRmFeeMark = 1), the receipt is cancelled and the departure date becomes @mp_newDate.
+	-- Takes a pre-settle back: its items open again (the room fee it charged, marked by refer2 =
+	-- its receipt number, is dropped when @mp_addRmFeeMark = 1), the receipt is cancelled and the
+	-- departure date becomes @mp_newDate.
 	SET @mp_success = 0
 	IF NOT EXISTS (SELECT * FROM receipt WHERE receiptno = @mp_invoice AND acct = @mp_acct AND kind = 'P' AND status = 0) RETURN
 	IF @mp_addRmFeeMark = 1
 		DELETE FROM trans WHERE receiptno = @mp_invoice
 			AND transcode = (SELECT cast(value AS smallint) FROM systeminfo WHERE code = 'RmFeeCode')
+			AND refer2 = cast(@mp_invoice AS varchar(12))
 	UPDATE trans SET status = 0, receiptno = 0 WHERE receiptno = @mp_invoice
 	UPDATE receipt SET status = 1 WHERE receiptno = @mp_invoice
 	UPDATE register SET dptdate = @mp_newDate, addrmfee = 0 WHERE register = @mp_register
@@ -501,7 +503,7 @@ BEGIN
 	-- account comes back in the outputs and @mp_transfercomm names it. Refused (0) for an account
 	-- that is not in house or is frozen, and for an unknown code. @p_opt1..6 and @p_text1..2 are
 	-- the fixed slots the caller fills with constants.
-	DECLARE @type varchar(3), @amt money, @fr int, @fg int, @fc int, @far int, @ff varchar(1), @bdate varchar(10)
+	DECLARE @type varchar(3), @amt money, @fr int, @fg int, @fc int, @far int, @ff varchar(1), @bdate varchar(10), @src varchar(1)
 	SELECT @mp_success = 0, @mp_transerial = 0, @mp_realacct = @p_acct, @mp_realregister = @p_register,
 		@mp_realaccttype = @p_accttype, @mp_transfercomm = ''
 	IF NOT EXISTS (SELECT * FROM account WHERE acct = @p_acct AND status = 'I' AND frozen = 0) RETURN
@@ -519,18 +521,20 @@ BEGIN
 		SELECT @mp_realacct = @fc, @mp_realregister = 0, @mp_realaccttype = 3
 	IF @p_ignore = 0 AND @mp_realacct = @p_acct AND @far <> 0
 		SELECT @mp_realacct = @far, @mp_realregister = 0, @mp_realaccttype = 4
+	SET @src = @p_folio
 	IF @mp_realacct <> @p_acct
 		SELECT @mp_transfercomm = 'transferred to account ' + cast(@mp_realacct AS varchar(12)),
 			@p_folio = CASE WHEN isnull(@ff, '') = '' THEN 'A' ELSE @ff END
 	IF isnull(@p_date, '') = '' SELECT @bdate = value FROM systeminfo WHERE code = 'HotelDate'
 	ELSE SET @bdate = left(@p_date, 10)
 	INSERT INTO trans (acct, accttype, register, room, folio, transcode, subtranscode, amount, refer, comment,
-		clerk, module, bdate, txfracct, txfraccttype, txfrregister)
+		clerk, module, bdate, txfracct, txfraccttype, txfrregister, txfrfolio)
 	VALUES (@mp_realacct, @mp_realaccttype, @mp_realregister, @p_room, @p_folio, @p_transcode, @p_subtranscode,
 		@amt, @p_refer, @p_remarks, @p_clerk, @p_module, @bdate,
 		CASE WHEN @mp_realacct <> @p_acct THEN @p_acct ELSE 0 END,
 		CASE WHEN @mp_realacct <> @p_acct THEN @p_accttype ELSE 0 END,
-		CASE WHEN @mp_realacct <> @p_acct THEN @p_register ELSE 0 END)
+		CASE WHEN @mp_realacct <> @p_acct THEN @p_register ELSE 0 END,
+		CASE WHEN @mp_realacct <> @p_acct THEN @src ELSE '' END)
 	SELECT @mp_transerial = SCOPE_IDENTITY(), @mp_success = 1
 END
 GO

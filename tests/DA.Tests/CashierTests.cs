@@ -141,27 +141,28 @@ namespace DA.Tests
 			Assert.AreEqual(2, da.GetBatchGstListDA("5103", "", "", "", "", "", "", "I", "0", "0", "1", "").Tables[0].Rows.Count);
 			Assert.AreEqual(0, da.IfAddHourRoomFeeDA("51030"));
 
-			// pre-settle two days of room fee in advance with the open charge, then take it back
+			// pre-settle two days of room fee in advance with the open charges, one a posted room fee, then take it back
 			Guest(5102, 51020, "5102", "Guest A");
 			Post(5102, 51020, "5102", 1001, "50", "C1");
+			Post(5102, 51020, "5102", 1000, "300", "C1");
 			string[] fee = da.GetForeordainRoomFeeDA("5102", "51020", "1", "5102", "1", "2", "C1");
-			Assert.AreEqual(new[] { 600m, 650m }, new[] { Dec(fee[0]), Dec(fee[1]) });
+			Assert.AreEqual(new[] { 600m, 950m }, new[] { Dec(fee[0]), Dec(fee[1]) });
 			Assert.AreEqual("1", fee[2]);
 			Assert.AreEqual(600m, Dec(da.PreCalRmFeeDA("5102", "1", "51020", "5102", "1", "2", "C1", "u1")[0]));
 			// without the prepared room fee the payment is too much
 			da.DeleteTransTempDA("51020", "C1", "u1");
-			CollectionAssert.AreEqual(new[] { 0, 0 }, da.inCashierPreSettleDA("5102", "51020", "1", "5102", "A", "9000", "650", "", "", "",
+			CollectionAssert.AreEqual(new[] { 0, 0 }, da.inCashierPreSettleDA("5102", "51020", "1", "5102", "A", "9000", "950", "", "", "",
 				"", "", "", "C1", "u1", "2026-12-15 12:00:00", "1"));
 			da.PreCalRmFeeDA("5102", "1", "51020", "5102", "1", "2", "C1", "u1");
-			int[] pre = da.inCashierPreSettleDA("5102", "51020", "1", "5102", "A", "9000", "650", "", "", "", "", "", "",
+			int[] pre = da.inCashierPreSettleDA("5102", "51020", "1", "5102", "A", "9000", "950", "", "", "", "", "", "",
 				"C1", "u1", "2026-12-15 12:00:00", "1");
 			Assert.AreEqual(1, pre[0]);
 			Assert.AreEqual(1, da.GetPreReceiptListDA("5102", "1", "51020").Tables[0].Rows.Count);
 			Assert.AreEqual(new DateTime(2026, 12, 15, 12, 0, 0), DateTime.Parse(da.GetMaxCompleteDateFromReceiptDA("51020")));
 			Assert.AreEqual(0, da.GetTransItemNumberDA("51020", "5102", "1"));
 			Assert.AreEqual(1, da.OperBackPreSettledDA("5102", "51020", pre[1].ToString(), "2026-12-14", "1", "5102", "C1"));
-			// the charge and the payment are open again, the advance room fee is gone
-			Assert.AreEqual(new[] { 50m, -650m }, Items(5102).Select(r => Dec(r["amount"])).ToArray());
+			// the charges and the payment are open again, only the advance room fee is gone
+			Assert.AreEqual(new[] { 50m, 300m, -950m }, Items(5102).Select(r => Dec(r["amount"])).ToArray());
 		}
 
 		[Test]
@@ -247,9 +248,11 @@ namespace DA.Tests
 			Seed("INSERT INTO folio (acct, accttype, code, descp, txtoregister, txtype, totalcomm) VALUES (5301, 1, 'B', 'Bar', 53020, 2, '20')");
 			Assert.AreEqual(1, da.GetTransFolioListForAutoTransDA("5301", "1").Tables[0].Rows.Count);
 			Assert.AreEqual("B", da.GetParamByTransGstAcctDA("5301", "1", "53010"));
-			string[] cap = da.GetAutoTransferTotalAmountDA("5301", "53010", "1", "B", "30", "C3");
+			// what the folio passed on at posting counts against its cap
+			Post(5301, 53010, "5301", 1002, "5", "C3", "B");
+			string[] cap = da.GetAutoTransferTotalAmountDA("5301", "53010", "1", "B", "18", "C3");
 			Assert.AreEqual("0", cap[0]);
-			Assert.AreEqual(20m, Dec(cap[1]));
+			Assert.AreEqual(15m, Dec(cap[1]));
 			int[] auto = da.JieZhangAutoTrTransferDA("5301", "53010", "1", "5301", "B", "C3", "u3", "m");
 			Assert.AreEqual(1, auto[0]);
 			Assert.AreEqual(25m, Dec(Items(5302)[0]["amount"]));
