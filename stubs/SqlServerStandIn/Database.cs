@@ -26,30 +26,13 @@ namespace SqlServerStandIn {
 			cn.Open();
 			cn.CreateCollation("TSQL", (a, b) => string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), StringComparison.OrdinalIgnoreCase));
 			cn.CreateFunction("getdate", () => Fmt(DateTime.Now), false);
-			cn.CreateFunction("getutcdate", () => Fmt(DateTime.UtcNow), false);
-			cn.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant(), false);
 			cn.CreateFunction<object, object>("dt", x => Dt(x), true);
 			cn.CreateFunction<string, object, object>("tsql_convert", (t, x) => Convert(t, x, null), true);
 			cn.CreateFunction<string, object, object, object>("tsql_convert", (t, x, s) => Convert(t, x, s), true);
 			cn.CreateFunction<string, object, object, object>("dateadd", (p, n, x) => DateAdd(p, n, x), true);
-			cn.CreateFunction<string, object, object, object>("datediff", (p, a, b) => DateDiff(p, a, b), true);
-			cn.CreateFunction<string, object, object>("datepart", (p, x) => DatePart(p, x), true);
 			cn.CreateFunction<object, object>("year", x => DatePart("year", x), true);
-			cn.CreateFunction<object, object>("month", x => DatePart("month", x), true);
-			cn.CreateFunction<object, object>("day", x => DatePart("day", x), true);
 			cn.CreateFunction<object, object>("len", x => Null(x) ? null : (object)(long)Str(x).TrimEnd(' ').Length, true);
 			cn.CreateFunction<object, object, object>("tsql_left", (x, n) => Null(x) || Null(n) ? null : Left(Str(x), (int)Long(n)), true);
-			cn.CreateFunction<object, object, object>("tsql_right", (x, n) => {
-				if (Null(x) || Null(n)) return null;
-				var s = Str(x); int k = Math.Max(0, Math.Min(s.Length, (int)Long(n)));
-				return s.Substring(s.Length - k);
-			}, true);
-			cn.CreateFunction<object, object>("str", x => StrF(x, 10, 0), true);
-			cn.CreateFunction<object, object, object>("str", (x, l) => StrF(x, l, 0), true);
-			cn.CreateFunction<object, object, object, object>("str", (x, l, d) => StrF(x, l, d), true);
-			cn.CreateFunction<object, object, object>("charindex", (a, b) => CharIndex(a, b, 1L), true);
-			cn.CreateFunction<object, object, object, object>("charindex", (a, b, s) => CharIndex(a, b, s), true);
-			cn.CreateFunction<object, object>("floor", x => Null(x) ? null : x is long ? x : Math.Floor(Dbl(x)), true);
 			cn.CreateFunction<object, object>("ceiling", x => Null(x) ? null : x is long ? x : Math.Ceiling(Dbl(x)), true);
 			using (var c = cn.CreateCommand()) {
 				c.CommandText = "PRAGMA trusted_schema=ON";
@@ -277,25 +260,6 @@ namespace SqlServerStandIn {
 			});
 		}
 
-		static object DateDiff(string p, object a, object b) {
-			if (Null(a) || Null(b)) return null;
-			var x = Date(Dt(a)).Value;
-			var y = Date(Dt(b)).Value;
-			static long Ticks(DateTime d, long unit) => d.Ticks / unit;
-			return Part(p) switch {
-				"year" => (long)(y.Year - x.Year),
-				"quarter" => (long)((y.Year - x.Year) * 4 + (y.Month - 1) / 3 - (x.Month - 1) / 3),
-				"month" => (long)((y.Year - x.Year) * 12 + y.Month - x.Month),
-				"day" or "dayofyear" or "weekday" => (long)(y.Date - x.Date).TotalDays,
-				"week" => (long)(y.Date.AddDays(-(int)y.DayOfWeek) - x.Date.AddDays(-(int)x.DayOfWeek)).TotalDays / 7,
-				"hour" => Ticks(y, TimeSpan.TicksPerHour) - Ticks(x, TimeSpan.TicksPerHour),
-				"minute" => Ticks(y, TimeSpan.TicksPerMinute) - Ticks(x, TimeSpan.TicksPerMinute),
-				"second" => Ticks(y, TimeSpan.TicksPerSecond) - Ticks(x, TimeSpan.TicksPerSecond),
-				"millisecond" => Ticks(y, TimeSpan.TicksPerMillisecond) - Ticks(x, TimeSpan.TicksPerMillisecond),
-				_ => throw new TsqlError(155, "'" + p + "' is not a recognized datediff option.")
-			};
-		}
-
 		static object DatePart(string p, object x) {
 			if (Null(x)) return null;
 			var d = Date(Dt(x)).Value;
@@ -305,21 +269,6 @@ namespace SqlServerStandIn {
 				"hour" => d.Hour, "minute" => d.Minute, "second" => d.Second, "millisecond" => d.Millisecond,
 				_ => throw new TsqlError(155, "'" + p + "' is not a recognized datepart option.")
 			});
-		}
-
-		static object StrF(object x, object len, object dec) {
-			if (Null(x)) return null;
-			int l = (int)Long(len), k = (int)Long(dec);
-			var s = Math.Round(Dbl(x), k, MidpointRounding.AwayFromZero).ToString("F" + k, Inv);
-			return s.Length > l ? new string('*', l) : s.PadLeft(l);
-		}
-
-		static object CharIndex(object a, object b, object start) {
-			if (Null(a) || Null(b)) return null;
-			int s = Math.Max(1, (int)Long(start)) - 1;
-			var h = Str(b);
-			if (s > h.Length) return 0L;
-			return (long)(h.IndexOf(Str(a), s, StringComparison.OrdinalIgnoreCase) + 1);
 		}
 	}
 }

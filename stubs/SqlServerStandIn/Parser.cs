@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 
 namespace SqlServerStandIn {
-	enum K { Word, Var, Sys, Str, Num, Sym, Bin }
+	enum K { Word, Var, Sys, Str, Num, Sym }
 
 	struct Tok {
 		public K K;
@@ -31,20 +31,17 @@ namespace SqlServerStandIn {
 	class Sql : St { public string Kind, Table; public List<Tok> Toks; }
 	class If : St { public List<Tok> Cond; public St Then, Else; }
 	class While : St { public List<Tok> Cond; public St Body; }
-	class Jump : St { public bool Break; }
 	class Return : St { public List<Tok> Expr; }
 	class RaiseError : St { public List<List<Tok>> Args; }
 	class Exec : St { public string RetVar, Proc; public List<Tok> Dynamic; public List<(string Name, List<Tok> Expr, bool Output)> Args = new(); }
 	class CreateTable : St { public string Name; public List<Tok> Def; }
-	class Drop : St { public string What, Name; }
-	class Tran : St { public string Op; }
 	class Nop : St { }
 	class Proc : St { public string Name; public List<(string Name, string Type, List<Tok> Default, bool Output)> Params = new(); public List<St> Body; }
 
 	class Parser {
 		static readonly HashSet<string> Kw = new(StringComparer.OrdinalIgnoreCase) {
 			"select", "insert", "update", "delete", "declare", "set", "if", "else", "while", "begin", "end", "return", "raiserror",
-			"exec", "execute", "print", "create", "drop", "truncate", "commit", "rollback", "break", "continue", "use", "go"
+			"exec", "execute", "create"
 		};
 		readonly List<Tok> t;
 		int p;
@@ -87,13 +84,6 @@ namespace SqlServerStandIn {
 					if (At(j) == '@') j++;
 					while (j < n && IdChar(s[j])) j++;
 					r.Add(new Tok(At(i + 1) == '@' ? K.Sys : K.Var, s.Substring(i, j - i)));
-					i = j;
-					continue;
-				}
-				if (c == '0' && (At(i + 1) == 'x' || At(i + 1) == 'X')) {
-					int j = i + 2;
-					while (j < n && Uri.IsHexDigit(s[j])) j++;
-					r.Add(new Tok(K.Bin, s.Substring(i + 2, j - i - 2)));
 					i = j;
 					continue;
 				}
@@ -208,10 +198,7 @@ namespace SqlServerStandIn {
 					if (x.Is("case")) cs++;
 					else if (x.Is("end") && cs > 0) cs--;
 					else if (cs == 0 && stops.Any(x.Is)) break;
-					else if (cs == 0 && Kw.Contains(x.T)) {
-						if (x.Is("select") && p > s && (t[p - 1].Is("union") || t[p - 1].Is("all") || t[p - 1].Is("except") || t[p - 1].Is("intersect"))) continue;
-						break;
-					}
+					else if (cs == 0 && Kw.Contains(x.T)) break;
 				}
 			}
 			return t.GetRange(s, p - s);
@@ -225,11 +212,6 @@ namespace SqlServerStandIn {
 			switch (k.T.ToLowerInvariant()) {
 			case "begin": {
 				p++;
-				if (Is("tran") || Is("transaction")) {
-					p++;
-					if (p < t.Count && (t[p].K == K.Word && !Kw.Contains(t[p].T) || t[p].K == K.Var)) p++;
-					return new Tran { Op = "begin" };
-				}
 				var b = new Block();
 				while (!Is("end")) {
 					if (p >= t.Count) throw Syntax();
@@ -238,14 +220,6 @@ namespace SqlServerStandIn {
 				}
 				p++;
 				return b;
-			}
-			case "commit": case "rollback": {
-				p++;
-				if (Is("tran") || Is("transaction") || Is("work")) {
-					p++;
-					if (p < t.Count && (t[p].K == K.Word && !Kw.Contains(t[p].T) || t[p].K == K.Var)) p++;
-				}
-				return new Tran { Op = k.T.ToLowerInvariant() };
 			}
 			case "declare": {
 				p++;
@@ -293,7 +267,7 @@ namespace SqlServerStandIn {
 					while (true) {
 						sa.Names.Add(t[p].T);
 						p += 2;
-						query.AddRange(Scan(true, "from", "where", "group", "order", "having", "union", "into"));
+						query.AddRange(Scan(true, "from", "where", "group", "order", "having", "into"));
 						if (!AtSym(",")) break;
 						query.Add(t[p++]);
 						if (p + 1 >= t.Count || t[p].K != K.Var || !t[p + 1].Sym("=")) throw Syntax();
@@ -332,11 +306,6 @@ namespace SqlServerStandIn {
 				if (!toks[1].Is("from")) toks.Insert(1, new Tok(K.Word, "FROM"));
 				return new Sql { Kind = "delete", Table = Name(toks[2]), Toks = toks };
 			}
-			case "truncate": {
-				p += 2;
-				var table = t[p++];
-				return new Sql { Kind = "delete", Table = Name(table), Toks = new List<Tok> { new Tok(K.Word, "DELETE"), new Tok(K.Word, "FROM"), table } };
-			}
 			case "if": {
 				p++;
 				var st = new If { Cond = Scan() };
@@ -351,7 +320,6 @@ namespace SqlServerStandIn {
 				var cond = Scan();
 				return new While { Cond = cond, Body = Stmt() };
 			}
-			case "break": case "continue": p++; return new Jump { Break = k.Is("break") };
 			case "return": {
 				p++;
 				var r = new Return();
@@ -389,15 +357,6 @@ namespace SqlServerStandIn {
 						ex.Args.Add((name, e, output));
 					}
 				return ex;
-			}
-			case "print": p++; Scan(); return new Nop();
-			case "use": p += 2; return new Nop();
-			case "go": p++; return new Nop();
-			case "drop": {
-				p++;
-				var what = t[p++].T.ToLowerInvariant();
-				var name = Name(t[p++]);
-				return new Drop { What = what.StartsWith("proc") ? "procedure" : what, Name = name };
 			}
 			case "create": {
 				p++;

@@ -305,22 +305,22 @@ namespace SqlServerStandIn {
 
 		public void StatementDone(bool inProc, ushort cmd, long count, bool noCount) => Done(inProc ? (byte)0xFF : (byte)0xFD, (ushort)(noCount ? 0x01 : 0x11), cmd, count);
 
-		void Message(byte token, int number, string msg, byte cls, byte state, string proc) {
+		void Message(byte token, int number, string msg, byte cls, byte state) {
 			var body = new Reply();
 			body.W.Write(number);
 			body.W.Write(state);
 			body.W.Write(cls);
 			body.USVarChar(msg.Length > 4000 ? msg.Substring(0, 4000) : msg);
 			body.BVarChar("SqlServerStandIn");
-			body.BVarChar(proc ?? "");
+			body.BVarChar("");
 			body.W.Write(1);
 			W.Write(token);
 			W.Write((ushort)body.Buf.Length);
 			W.Write(body.Buf.ToArray());
 		}
 
-		public void Error(int number, string msg, byte cls, byte state, string proc = null) => Message(0xAA, number, msg, cls, state, proc);
-		public void Info(int number, string msg, byte cls, byte state) => Message(0xAB, number, msg, cls, state, null);
+		public void Error(int number, string msg, byte cls, byte state) => Message(0xAA, number, msg, cls, state);
+		public void Info(int number, string msg, byte cls, byte state) => Message(0xAB, number, msg, cls, state);
 
 		public void EnvChange(byte type, byte[] newValue, byte[] oldValue) {
 			W.Write((byte)0xE3);

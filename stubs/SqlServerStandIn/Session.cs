@@ -13,7 +13,7 @@ namespace SqlServerStandIn {
 	// statement that touches data (and each expression) is translated and run on this session's SQLite connection,
 	// with the @variables bound as SQLite parameters.
 	class Session : IDisposable {
-		enum Flow { Next, Break, Continue, Return }
+		enum Flow { Next, Return }
 		readonly Database db;
 		public readonly SqliteConnection Cn;
 		public Reply Out;
@@ -116,11 +116,9 @@ namespace SqlServerStandIn {
 			case While w:
 				while (Cond(w.Cond, sc)) {
 					var f = Run(w.Body, sc);
-					if (f == Flow.Break) break;
 					if (f == Flow.Return) return f;
 				}
 				break;
-			case Jump j: return j.Break ? Flow.Break : Flow.Continue;
 			case Return r:
 				status = r.Expr == null ? 0 : (int)Database.Long(Eval(r.Expr, sc) ?? 0L);
 				return Flow.Return;
@@ -136,18 +134,6 @@ namespace SqlServerStandIn {
 			case Exec ex: RunExec(ex, sc); break;
 			case CreateTable ct: db.CreateTable(Cn, ct.Name, ct.Def); break;
 			case Proc pr: db.Procs[pr.Name] = pr; break;
-			case Drop dr:
-				if (dr.What == "procedure") db.Procs.TryRemove(dr.Name, out _);
-				else {
-					Plain("DROP " + dr.What + " [" + dr.Name + "]");
-					db.Tables.TryRemove(dr.Name, out _);
-				}
-				break;
-			case Tran t:
-				if (t.Op == "begin") Begin();
-				else if (t.Op == "commit") Commit();
-				else Rollback();
-				break;
 			}
 			return Flow.Next;
 		}
@@ -208,7 +194,7 @@ namespace SqlServerStandIn {
 			return new TsqlError(e.SqliteErrorCode == 1 ? 102 : 50000, inner);
 		}
 
-		// ---- transactions: the client's begin/commit/rollback (TM requests or T-SQL text) ----
+		// ---- transactions: the client's begin/commit/rollback (TM requests) ----
 		public void Begin() {
 			if (tranCount++ > 0) return;
 			Plain("BEGIN");
@@ -273,7 +259,7 @@ namespace SqlServerStandIn {
 			return p;
 		}
 
-		static readonly HashSet<string> StringFuncs = new(StringComparer.OrdinalIgnoreCase) { "ltrim", "rtrim", "upper", "lower", "replace", "str", "char", "nchar", "newid", "reverse" };
+		static readonly HashSet<string> StringFuncs = new(StringComparer.OrdinalIgnoreCase) { "ltrim", "rtrim" };
 
 		// T-SQL expression/statement tokens to SQLite text: @variables become parameters, T-SQL functions become
 		// SQLite or stand-in functions, TOP becomes LIMIT, + between strings becomes ||.
@@ -285,7 +271,6 @@ namespace SqlServerStandIn {
 				switch (k.K) {
 				case K.Str: parts.Add((Parser.Quote(k.T), true, false)); break;
 				case K.Num: parts.Add((k.T, false, false)); break;
-				case K.Bin: parts.Add(("X'" + (k.T.Length % 2 == 1 ? "0" : "") + k.T + "'", false, false)); break;
 				case K.Var: {
 					var v = Get(cur, k.T);
 					bool str = IsStringType(v.Type); // compared as T-SQL does: ignoring case and trailing spaces
@@ -294,12 +279,7 @@ namespace SqlServerStandIn {
 				}
 				case K.Sys:
 					parts.Add((k.T.ToLowerInvariant() switch {
-						"@@identity" => Bind("__identity", identity),
 						"@@rowcount" => Bind("__rowcount", rowcount),
-						"@@error" => "0",
-						"@@trancount" => tranCount.ToString(),
-						"@@spid" => "52",
-						"@@version" => "'SQL Server stand-in (SQLite " + Cn.ServerVersion + ")'",
 						_ => throw new TsqlError(137, "Must declare the scalar variable \"" + k.T + "\".")
 					}, false, false));
 					break;
@@ -319,11 +299,9 @@ namespace SqlServerStandIn {
 							i += 2;
 							if (l[i].Sym("(")) { int j = Parser.Match(l, i); limit = Tr(l, i + 1, j).Sql; i = j; }
 							else limit = Tr(l, i, i + 1).Sql;
-							if (i + 1 < e && l[i + 1].Is("percent")) throw new TsqlError(102, "TOP ... PERCENT is not supported by the stand-in.");
 						}
 						break;
 					}
-					if (k.Is("with") && i + 1 < e && l[i + 1].Sym("(")) { i = Parser.Match(l, i + 1); break; } // table hints
 					if (i + 1 < e && l[i + 1].Sym("(")) {
 						int j = Parser.Match(l, i + 1);
 						var fr = Func(k, l, i + 2, j);
@@ -351,7 +329,6 @@ namespace SqlServerStandIn {
 			List<string> Args(int from = 0) => (s == e ? new List<List<Tok>>() : Parser.Split(l, s, e)).Skip(from).Select(a => Tr(a, 0, a.Count).Sql).ToList();
 			string Part() => "'" + l[s].T.ToLowerInvariant() + "'";
 			switch (name) {
-			case "getdate": case "getutcdate": case "sysdatetime": return (name == "getutcdate" ? "getutcdate()" : "getdate()", false);
 			case "isnull": case "coalesce": {
 				var a = Parser.Split(l, s, e).Select(x => Tr(x, 0, x.Count)).ToList();
 				return ((name == "isnull" ? "ifnull" : "coalesce") + "(" + string.Join(", ", a.Select(x => x.Sql)) + ")", a.Any(x => x.Str));
@@ -372,10 +349,9 @@ namespace SqlServerStandIn {
 				var type = Parser.TypeText(l, ref i);
 				return ("tsql_convert(" + Parser.Quote(type) + ", " + Tr(l, s, a).Sql + ")", IsStringType(type));
 			}
-			case "dateadd": case "datediff": case "datepart": return (name + "(" + Part() + ", " + string.Join(", ", Args(1)) + ")", false);
-			case "datename": return ("tsql_convert('varchar', datepart(" + Part() + ", " + string.Join(", ", Args(1)) + "))", true);
+			case "dateadd": return (name + "(" + Part() + ", " + string.Join(", ", Args(1)) + ")", false);
 			case "substring": return ("substr(" + string.Join(", ", Args()) + ")", true);
-			case "left": case "right": return ("tsql_" + name + "(" + string.Join(", ", Args()) + ")", true);
+			case "left": return ("tsql_" + name + "(" + string.Join(", ", Args()) + ")", true);
 			case "len": return ("len(" + string.Join(", ", Args()) + ")", false);
 			case "scope_identity": return (Bind("__identity", identity), false);
 			}
