@@ -190,6 +190,8 @@ namespace SqlServerStandIn {
 			case 1299: return new TsqlError(515, "Cannot insert the value NULL into column '" + inner.Substring(inner.LastIndexOf('.') + 1) + "', table 'dbo." + table + "'; column does not allow nulls. (" + inner + ")");
 			case 787: case 275: return new TsqlError(547, "The statement conflicted with a FOREIGN KEY or CHECK constraint on table 'dbo." + table + "'. (" + inner + ")");
 			}
+			if (inner.StartsWith("no such table: ")) return new TsqlError(208, "Invalid object name '" + inner.Substring(15) + "'.");
+			if (inner.StartsWith("no such column: ")) return new TsqlError(207, "Invalid column name '" + inner.Substring(16) + "'.");
 			if (inner.StartsWith("Conversion failed") || inner.StartsWith("Error converting")) return new TsqlError(inner.Contains("date") ? 241 : 245, inner); // from a stand-in function
 			return new TsqlError(e.SqliteErrorCode == 1 ? 102 : 50000, inner);
 		}

@@ -183,7 +183,7 @@ namespace DA.Tests
 
 			SqlException e = Assert.Throws<SqlException>(() => SqlHelper.db.DTQuerry("select * from no_such_table"));
 			MESException wrapped = new MESException("SC", 1, e, new string[0]);
-			Assert.AreEqual(e.Number, wrapped.NativeErrorCode);
+			Assert.AreEqual(208, wrapped.NativeErrorCode);
 		}
 
 		[Test]
