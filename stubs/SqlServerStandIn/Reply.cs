@@ -153,13 +153,13 @@ namespace SqlServerStandIn {
 			case 0x68: case 0x32: return new[] { (byte)(Database.Long(v) != 0 ? 1 : 0) };
 			case 0x6D: case 0x3E: case 0x3B: return MaxLen == 4 ? BitConverter.GetBytes((float)Database.Dbl(v)) : BitConverter.GetBytes(Database.Dbl(v));
 			case 0x6E: case 0x3C: case 0x7A: {
-				long m = (long)Math.Round(Database.Dbl(v) * 10000);
+				long m = (long)Math.Round(Database.Dbl(v) * 10000, MidpointRounding.AwayFromZero);
 				if (MaxLen == 4) return BitConverter.GetBytes(checked((int)m));
 				return BitConverter.GetBytes((int)(m >> 32)).Concat(BitConverter.GetBytes((uint)m)).ToArray();
 			}
 			case 0x6A: case 0x6C: {
 				var d = v is string s ? decimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture) : (decimal)Database.Dbl(v);
-				var m = new BigInteger(Math.Round(Math.Abs(d) * (decimal)Math.Pow(10, Scale)));
+				var m = new BigInteger(Math.Round(Math.Abs(d) * (decimal)Math.Pow(10, Scale), MidpointRounding.AwayFromZero));
 				var bytes = new byte[MaxLen];
 				bytes[0] = (byte)(d < 0 ? 0 : 1);
 				var mb = m.ToByteArray(isUnsigned: true);
