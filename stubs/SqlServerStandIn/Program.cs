@@ -2,7 +2,7 @@
 // speaks the part of SqlClient's protocol (TDS 7.x without encryption) that the data-access code uses, and hands
 // the SQL work to SQLite (Microsoft.Data.Sqlite), one fresh database per run. At start it loads T-SQL schema
 // files (tables and stored procedures, batches separated by lines holding only GO); batches and procedures run
-// through a small T-SQL interpreter (TSql.cs) that sends each statement, translated, to SQLite.
+// through a small T-SQL interpreter (Parser.cs parses, Session.cs runs) that sends each statement, translated, to SQLite.
 // Start: dotnet SqlServerStandIn.dll --port <n> --schema <file.sql> [--schema <file2.sql> ...]
 // It prints READY on stdout once it accepts connections.
 using System;
