@@ -15,7 +15,6 @@ using NUnit.Framework;
 [SetUpFixture]
 public class StandInServer
 {
-	public static string RepoRoot;
 	static Process server;
 
 	[OneTimeSetUp]
@@ -24,7 +23,6 @@ public class StandInServer
 		string dir = TestContext.CurrentContext.TestDirectory;
 		while (!File.Exists(Path.Combine(dir, "Zenbera.sln")))
 			dir = Path.GetDirectoryName(dir);
-		RepoRoot = dir;
 		string port = ConfigurationManager.AppSettings["ServerName"].Split(',')[1];
 		string dll = new DirectoryInfo(Path.Combine(dir, "stubs", "SqlServerStandIn", "bin"))
 			.GetFiles("SqlServerStandIn.dll", SearchOption.AllDirectories)
