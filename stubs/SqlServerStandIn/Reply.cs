@@ -153,13 +153,13 @@ namespace SqlServerStandIn {
 			case 0x68: case 0x32: return new[] { (byte)(Database.Long(v) != 0 ? 1 : 0) };
 			case 0x6D: case 0x3E: case 0x3B: return MaxLen == 4 ? BitConverter.GetBytes((float)Database.Dbl(v)) : BitConverter.GetBytes(Database.Dbl(v));
 			case 0x6E: case 0x3C: case 0x7A: {
-				long m = (long)Math.Round(Database.Dbl(v) * 10000);
+				long m = (long)Math.Round(Database.Dbl(v) * 10000, MidpointRounding.AwayFromZero);
 				if (MaxLen == 4) return BitConverter.GetBytes(checked((int)m));
 				return BitConverter.GetBytes((int)(m >> 32)).Concat(BitConverter.GetBytes((uint)m)).ToArray();
 			}
 			case 0x6A: case 0x6C: {
 				var d = v is string s ? decimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture) : (decimal)Database.Dbl(v);
-				var m = new BigInteger(Math.Round(Math.Abs(d) * (decimal)Math.Pow(10, Scale)));
+				var m = new BigInteger(Math.Round(Math.Abs(d) * (decimal)Math.Pow(10, Scale), MidpointRounding.AwayFromZero));
 				var bytes = new byte[MaxLen];
 				bytes[0] = (byte)(d < 0 ? 0 : 1);
 				var mb = m.ToByteArray(isUnsigned: true);
@@ -305,22 +305,22 @@ namespace SqlServerStandIn {
 
 		public void StatementDone(bool inProc, ushort cmd, long count, bool noCount) => Done(inProc ? (byte)0xFF : (byte)0xFD, (ushort)(noCount ? 0x01 : 0x11), cmd, count);
 
-		void Message(byte token, int number, string msg, byte cls, byte state, string proc) {
+		void Message(byte token, int number, string msg, byte cls, byte state) {
 			var body = new Reply();
 			body.W.Write(number);
 			body.W.Write(state);
 			body.W.Write(cls);
 			body.USVarChar(msg.Length > 4000 ? msg.Substring(0, 4000) : msg);
 			body.BVarChar("SqlServerStandIn");
-			body.BVarChar(proc ?? "");
+			body.BVarChar("");
 			body.W.Write(1);
 			W.Write(token);
 			W.Write((ushort)body.Buf.Length);
 			W.Write(body.Buf.ToArray());
 		}
 
-		public void Error(int number, string msg, byte cls, byte state, string proc = null) => Message(0xAA, number, msg, cls, state, proc);
-		public void Info(int number, string msg, byte cls, byte state) => Message(0xAB, number, msg, cls, state, null);
+		public void Error(int number, string msg, byte cls, byte state) => Message(0xAA, number, msg, cls, state);
+		public void Info(int number, string msg, byte cls, byte state) => Message(0xAB, number, msg, cls, state);
 
 		public void EnvChange(byte type, byte[] newValue, byte[] oldValue) {
 			W.Write((byte)0xE3);
