@@ -52,13 +52,23 @@ public class GanttControl : UserControl, GanttControlGeometry.IGanttGeometryRows
     }
 
     /// <summary>
-    /// The control registers itself with each controller bound to it.
+    /// The control registers itself with each controller bound to it, and redraws whenever the
+    /// controller's current interval and instant change; it stops listening to the previous one.
     /// </summary>
     private static void onControllerChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
     {
+        var control = (GanttControl)sender;
+        if (args.OldValue is GanttController previous)
+            previous.OnCurrentAndTargetChanged -= control.Controller_OnCurrentAndTargetChanged;
         if (args.NewValue is GanttController controller)
-            controller.Control = (GanttControl)sender;
+        {
+            controller.Control = control;
+            controller.OnCurrentAndTargetChanged += control.Controller_OnCurrentAndTargetChanged;
+            control.tileControl.Render();
+        }
     }
+
+    private void Controller_OnCurrentAndTargetChanged() => this.tileControl.Render();
 
     private static void onRenderOptionChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args) =>
         ((GanttControl)sender).tileControl.Render();
