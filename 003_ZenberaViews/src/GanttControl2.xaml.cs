@@ -1095,11 +1095,7 @@ namespace Zenbera.Views {
 				this.laneShadingGeometryPool.Push(shadingGeom);
 			}
 			this.laneShadingGeometryByProfileId.Clear();
-			int fullRowIndex = 0;
-			for (int i = 1; i < request.TileRows.Count; i++) {
-				if (request.TileRows[i].Tiles.Count > request.TileRows[fullRowIndex].Tiles.Count) fullRowIndex = i;
-			}
-			var shadingParams = GanttControlGeometry.getLaneShadingParams(request, request.TileRows[fullRowIndex], session.baseDate);
+			var shadingParams = GanttControlGeometry.getLaneShadingParams(request, session.baseDate);
 			GanttControlGeometry.LaneShadingGeometry shadingFor(int profileIdx) => GanttControlGeometry.getLaneShadingGeometry(
 					profileIdx, session.laneShadingProfiles, shadingParams,
 					this.laneShadingGeometryByProfileId, this.laneShadingGeometryPool, this.culledDemarcatedIntervalsIS);

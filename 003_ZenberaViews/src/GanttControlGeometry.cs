@@ -51,17 +51,6 @@ public static partial class GanttControlGeometry
         {
             var numRows = rowsManager.NumVisibleRows;
 
-            var fullRowIndex = 0;
-            {
-                // The tile row with the most tiles supplies the column boundaries for lane
-                // shading. On a tie, the first such row is kept.
-                for (var i = 1; i < request.TileRows.Count; i++)
-                {
-                    if (request.TileRows[i].Tiles.Count > request.TileRows[fullRowIndex].Tiles.Count)
-                        fullRowIndex = i;
-                }
-            }
-
             // The extent of OUR content. This does not include area reserved for
             // highlight, selection and focus in the Gantt Control's WPF layer.
             var realTopLaneIS = Math.Max(0, (int)Math.Floor(request.TileRows[0].Tiles[0].Tile.ExtentIS.Top));
@@ -90,7 +79,6 @@ public static partial class GanttControlGeometry
             args.BottomLaneIS = realBotLaneIS;
             args.RegionTopLaneIS = topLaneIS;
             args.RegionBottomLaneIS = bottomLaneIS;
-            args.FullRowIndex = fullRowIndex;
 
             args.RegionRowIds.Clear();
             // AddVisibleRowIdsToBuffer is only called with a non-empty range.
@@ -178,7 +166,8 @@ public static partial class GanttControlGeometry
     internal record LaneShadingParams(
         CoordinateInterval renderExtentXIS,
         double dayWidthRS,
-        Row fullRow,
+        int firstColumnTileXCoordinate,
+        int numColumns,
         DateTime firstRenderExtentDay,
         int firstRenderExtentDayStartXIS,
         double minShadedIntervalWidthIS);
@@ -191,7 +180,7 @@ public static partial class GanttControlGeometry
     {
         var renderX = shadingParams.renderExtentXIS;
         var dayWidthRS = shadingParams.dayWidthRS;
-        var fullRow = shadingParams.fullRow;
+        var numColumns = shadingParams.numColumns;
         var firstRenderExtentDay = shadingParams.firstRenderExtentDay;
         var firstRenderExtentDayStartXIS = shadingParams.firstRenderExtentDayStartXIS;
         var minShadedIntervalWidthIS = shadingParams.minShadedIntervalWidthIS;
@@ -199,12 +188,18 @@ public static partial class GanttControlGeometry
         var shadedIntervalsXIS = shadingGeom.ShadedIntervalsXIS;
         var demarcatedIntervalsXIS = shadingGeom.DemarcatedIntervalsXIS;
 
-        shadingGeom.FirstColumnTileXCoordinate = fullRow.Tiles[0].Tile.Coordinates.Item1;
+        shadingGeom.FirstColumnTileXCoordinate = shadingParams.firstColumnTileXCoordinate;
 
+        // The column boundaries are the left edge of each tile column of the render extent, then
+        // its right edge, then int.MaxValue, so the list can get one more entry than there are
+        // columns. Tile columns are all one width.
+        double columnBoundary(int idx) => idx < numColumns
+            ? renderX.Start + idx * (renderX.Width / numColumns)
+            : idx == numColumns ? renderX.Finish : int.MaxValue;
         var currentShadedIntervalsColumnStartIdxsCount = 0;
         // Holds the next column boundary still to be crossed, starting at the left edge of the
         // first tile.
-        var currentTileRight = fullRow.Tiles[currentShadedIntervalsColumnStartIdxsCount].Tile.ExtentIS.Left;
+        var currentTileRight = columnBoundary(currentShadedIntervalsColumnStartIdxsCount);
         var shadedIntervalsColumnStartIdxs = (List<int>)shadingGeom.ShadedIntervalsColumnStartIdxs;
 
         // When a day spans more than 4 render pixels, the per-day patterns are expanded. Narrower
@@ -245,18 +240,12 @@ public static partial class GanttControlGeometry
                     {
                         var limit = currentRegularInterval.Finish;
                         // Each column boundary that this interval's finish passes records the
-                        // interval's index as that column's start. The boundaries are the left
-                        // edge of each tile in the full row, then the last tile's right edge, then
-                        // int.MaxValue, so the list can get one more entry than there are tiles.
+                        // interval's index as that column's start.
                         while (limit > currentTileRight)
                         {
                             shadedIntervalsColumnStartIdxs.Add(shadedIntervalsXIS.Count);
                             ++currentShadedIntervalsColumnStartIdxsCount;
-                            currentTileRight = currentShadedIntervalsColumnStartIdxsCount < fullRow.Tiles.Count
-                                ? fullRow.Tiles[currentShadedIntervalsColumnStartIdxsCount].Tile.ExtentIS.Left
-                                : currentShadedIntervalsColumnStartIdxsCount == fullRow.Tiles.Count
-                                    ? fullRow.Tiles[currentShadedIntervalsColumnStartIdxsCount - 1].Tile.ExtentIS.Right
-                                    : int.MaxValue;
+                            currentTileRight = columnBoundary(currentShadedIntervalsColumnStartIdxsCount);
                         }
 
                         shadedIntervalsXIS.Add(currentRegularInterval);
@@ -335,11 +324,7 @@ public static partial class GanttControlGeometry
                 {
                     shadedIntervalsColumnStartIdxs.Add(shadedIntervalsXIS.Count);
                     ++currentShadedIntervalsColumnStartIdxsCount;
-                    currentTileRight = currentShadedIntervalsColumnStartIdxsCount < fullRow.Tiles.Count
-                        ? fullRow.Tiles[currentShadedIntervalsColumnStartIdxsCount].Tile.ExtentIS.Left
-                        : currentShadedIntervalsColumnStartIdxsCount == fullRow.Tiles.Count
-                            ? fullRow.Tiles[currentShadedIntervalsColumnStartIdxsCount - 1].Tile.ExtentIS.Right
-                            : int.MaxValue;
+                    currentTileRight = columnBoundary(currentShadedIntervalsColumnStartIdxsCount);
                 }
 
                 shadedIntervalsXIS.Add(currentRegularInterval);
@@ -363,11 +348,7 @@ public static partial class GanttControlGeometry
                     {
                         shadedIntervalsColumnStartIdxs.Add(shadedIntervalsXIS.Count);
                         ++currentShadedIntervalsColumnStartIdxsCount;
-                        currentTileRight = currentShadedIntervalsColumnStartIdxsCount < fullRow.Tiles.Count
-                            ? fullRow.Tiles[currentShadedIntervalsColumnStartIdxsCount].Tile.ExtentIS.Left
-                            : currentShadedIntervalsColumnStartIdxsCount == fullRow.Tiles.Count
-                                ? fullRow.Tiles[currentShadedIntervalsColumnStartIdxsCount - 1].Tile.ExtentIS.Right
-                                : int.MaxValue;
+                        currentTileRight = columnBoundary(currentShadedIntervalsColumnStartIdxsCount);
                     }
 
                     shadedIntervalsXIS.Add(interval);
@@ -378,7 +359,7 @@ public static partial class GanttControlGeometry
 
         // Columns that no interval reached get the index of the last interval. That index is -1
         // when nothing was emitted.
-        for (var i = currentShadedIntervalsColumnStartIdxsCount; i < fullRow.Tiles.Count; i++)
+        for (var i = currentShadedIntervalsColumnStartIdxsCount; i < numColumns; i++)
             shadedIntervalsColumnStartIdxs.Add(shadedIntervalsXIS.Count - 1);
 
         // Leaves the caller's buffer empty for the next profile.
@@ -394,17 +375,22 @@ public static partial class GanttControlGeometry
         Array.Empty<CoordinateInterval>());
 
     /// <summary>
-    /// The render extent is the full row's span. Days are counted from baseDate, as IS x values are
-    /// minutes from it, and the narrowest interval kept is one render pixel wide.
+    /// The render extent runs from the leftmost to the rightmost tile column of the request, so it
+    /// holds the column of every requested tile, and the columns between them that hold none. Days
+    /// are counted from baseDate, as IS x values are minutes from it, and the narrowest interval
+    /// kept is one render pixel wide.
     /// </summary>
-    internal static LaneShadingParams getLaneShadingParams(RenderRequest request, Row fullRow, DateTime baseDate)
+    internal static LaneShadingParams getLaneShadingParams(RenderRequest request, DateTime baseDate)
     {
-        var renderExtentXIS = new CoordinateInterval(fullRow.Tiles[0].Tile.ExtentIS.Left, fullRow.Tiles[^1].Tile.ExtentIS.Right);
+        var firstTile = request.TileColumns[0].Tiles[0].Tile;
+        var lastTile = request.TileColumns[^1].Tiles[0].Tile;
+        var renderExtentXIS = new CoordinateInterval(firstTile.ExtentIS.Left, lastTile.ExtentIS.Right);
         var firstRenderExtentDay = baseDate.AddMinutes(renderExtentXIS.Start).Date;
         return new LaneShadingParams(
             renderExtentXIS,
             1440 * request.ISToRS.M11,
-            fullRow,
+            firstTile.Coordinates.Item1,
+            lastTile.Coordinates.Item1 - firstTile.Coordinates.Item1 + 1,
             firstRenderExtentDay,
             (int)Math.Floor((firstRenderExtentDay - baseDate).TotalMinutes),
             request.RSToIS.M11);
@@ -834,7 +820,6 @@ public static partial class GanttControlGeometry
         public int BottomLaneIS { get; set; }
         public int RegionTopLaneIS { get; set; }
         public int RegionBottomLaneIS { get; set; }
-        public int FullRowIndex { get; set; }
         public readonly List<int> RegionRowIds = new();
         public readonly List<RowGeometry> RegionRowGeometry = new();
         public readonly List<bool> RegionRowsAreCollapsed = new();
@@ -991,7 +976,7 @@ public static partial class GanttControlGeometry
                 add(tileGeometryByTileId[tile.Tile.Resources.Id], (p1, p2));
         }
 
-        var shadingParams = getLaneShadingParams(request, request.TileRows[args.FullRowIndex], args.BaseDate);
+        var shadingParams = getLaneShadingParams(request, args.BaseDate);
         LaneShadingGeometry shadingFor(int profileIdx) => getLaneShadingGeometry(
             profileIdx, args.LaneShadingProfiles, shadingParams,
             args.LaneShadingGeometryByProfileIdx, args.LaneShadingGeometryPool, args.CulledDemarcatedIntervalsIS);
@@ -1043,6 +1028,9 @@ public static partial class GanttControlGeometry
             if (row.rowType == RowType.LaneOnly) continue;
 
             var isGhost = row.rowType == RowType.Inactive;
+            // A collapsed summary row rolls up the rows folded under it, so it is closed at both
+            // ends in the roll-up colour, as a double bounder is.
+            var isDoubleBounder = row.isDoubleBounder || args.RegionRowsAreCollapsed[i];
             var barTopRS = topRS + barMarginRS;
             IntRect barRect(IntCoordinateInterval xIS)
             {
@@ -1067,7 +1055,7 @@ public static partial class GanttControlGeometry
                         addToRect(rect, geom => geom.ActualDiamonds.Add((rect, row.isPhantom)));
                         break;
                     default:
-                        addToRect(rect, geom => geom.ActualSummaryRects.Add(new SummaryGeometry(rect, row.isDoubleBounder, isGhost)));
+                        addToRect(rect, geom => geom.ActualSummaryRects.Add(new SummaryGeometry(rect, isDoubleBounder, isGhost)));
                         break;
                 }
             }
@@ -1085,7 +1073,7 @@ public static partial class GanttControlGeometry
                         addToRect(rect, geom => geom.ForecastDiamonds.Add(new MilestoneForecastGeometry(rect, row.shade, row.isPhantom, row.isDrivingTarget)));
                         break;
                     default:
-                        addToRect(rect, geom => geom.ForecastSummaryRects.Add(new SummaryGeometry(rect, row.isDoubleBounder, isGhost)));
+                        addToRect(rect, geom => geom.ForecastSummaryRects.Add(new SummaryGeometry(rect, isDoubleBounder, isGhost)));
                         break;
                 }
 
@@ -1189,8 +1177,10 @@ public static partial class GanttControlGeometry
 
                 if (link.toFinish)
                 {
-                    var topRight = new IntPoint(toXRS + ArrowheadWidth, y2 - ArrowHeadHeight / 2);
-                    var tailEnd = new IntPoint(toXRS + ArrowheadWidth, y2);
+                    // The head takes the ArrowheadWidth columns from the bar's end outward, so its
+                    // tip touches the bar, as the start-side head's does.
+                    var topRight = new IntPoint(toXRS + ArrowheadWidth - 1, y2 - ArrowHeadHeight / 2);
+                    var tailEnd = new IntPoint(topRight.X, y2);
                     addHorizontalLine(corner2, tailEnd, (geom, line) => geom.ArrowTailLinesLeft(link.style).Add(line));
                     addToRect(new IntRect(toXRS, topRight.Y, ArrowheadWidth + 1, ArrowHeadHeight),
                         geom => geom.LeftArrowheads(link.style).Add((topRight, ArrowheadType.Normal)));
