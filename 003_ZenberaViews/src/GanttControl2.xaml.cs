@@ -501,6 +501,7 @@ namespace Zenbera.Views {
 		/// </summary>
 		public void StartNewSession(GanttControl2SessionParams session) {
 			this.Table.Rows.Clear();
+			this.pathInfoRowIdsBuffer.Clear();
 			this.Table.ClearColumns();
 			this.Table.DataSource = new SuperGridBoxDataSource(session.repository, this.columnKinds, this.columnIds);
 			this.Table.AddColumns(this.columnsBuffer);
@@ -539,6 +540,9 @@ namespace Zenbera.Views {
 					);
 					if (row.isSelected) {
 						idToSelect = row.rowId;
+					}
+					if (row.rowType == GanttControl2RowType.Path) {
+						this.pathInfoRowIdsBuffer.Add(row.rowId);
 					}
 				}
 				this.Table.Rows.AddRange(this.itemsBuffer);
@@ -623,6 +627,7 @@ namespace Zenbera.Views {
 
 		public void ClearRows() {
 			this.Table.Rows.Clear();
+			this.pathInfoRowIdsBuffer.Clear();
 		}
 
 		public void CollectAllCollapsedRowIds(ICollection<int> coll) {
@@ -1116,9 +1121,6 @@ namespace Zenbera.Views {
 			int barMarginRS = (int)Math.Round(GanttControlGeometry.BarMarginYIS * laneHeightRS);
 			int barHeightRS = (int)Math.Round(GanttControlGeometry.BarHeightIS * laneHeightRS);
 			int laneTopRS(int laneIS) => (int)Math.Round(ISToRS.M22 * laneIS + ISToRS.OffsetY);
-			void addToRect(IntRect rectRS, Action<TileGeometry> add) {
-				foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, rectRS)) add(geom);
-			}
 
 			// Lanes, in tile space, for the rows crossing each tile.
 			foreach (var tileRow in request.TileRows) {
@@ -1138,6 +1140,8 @@ namespace Zenbera.Views {
 				}
 			}
 
+			// Bars first, so that a link to a row of the region can find that row's bars.
+			this.regionBarExtentsRS.Clear();
 			foreach (var rowGeom in rowGeoms) {
 				int? lane = this.Table.Rows.GetVisibleIndex(rowGeom.rowId);
 				if (!lane.HasValue) continue;
@@ -1145,8 +1149,17 @@ namespace Zenbera.Views {
 				int centerYRS = topRS + laneHeightRS / 2;
 				var barBandRS = new IntRect(0, topRS + barMarginRS, 0, barHeightRS);
 				int labelXRS = int.MinValue;
+				bool isPathRow = this.pathInfoRowIdsBuffer.Contains(rowGeom.rowId);
 
-				// Arrow backgrounds come first in Rects, so the row's bars are drawn over them.
+				if (request.ShowDebug) {
+					string rowIdText = rowGeom.rowId.ToString();
+					foreach (TileGeometry geom in this.getCollidedGeomsHorizontalRegionRS(request, new IntInterval(topRS, topRS + laneHeightRS - 1))) {
+						geom.DebugTexts.Add((new IntPoint(geom.ExtentRS.Value.Left + 2, topRS + 2), rowIdText));
+					}
+				}
+
+				// Arrow backgrounds come first in Rects, so the row's bars are drawn over them. A
+				// path row's lie under links and labels as well, in ArrowBackgroundRects.
 				foreach (var arrow in rowGeom.arrows) {
 					int x1 = xRS(arrow.startXIS);
 					int x2 = xRS(arrow.finishXIS);
@@ -1161,7 +1174,9 @@ namespace Zenbera.Views {
 					var arrowGeom = new ArrowGeometry(
 							arrow.arrowId, x1, x2, y, styleIntervalRS, arrow.style, arrow.finishXIS >= arrow.startXIS,
 							arrow.isDimmed ? ArrowOpactity.Medium : ArrowOpactity.Full);
-					addToRect(arrowGeom.BoundingBoxRS, geom => geom.Arrows.Add(arrowGeom));
+					foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, arrowGeom.BoundingBoxRS)) {
+						geom.Arrows.Add(arrowGeom);
+					}
 					var backgroundRS = new IntRect(Math.Min(x1, x2), barBandRS.Top, Math.Abs(x2 - x1) + 1, barBandRS.Height);
 					int? backgroundColor = arrow.style switch {
 						ArrowStyle.Red => RedArrowBackground,
@@ -1174,8 +1189,16 @@ namespace Zenbera.Views {
 						ArrowStyle.Purple => PurpleArrowDottedBorder,
 						_ => null,
 					};
-					if (backgroundColor.HasValue) addToRect(backgroundRS, geom => geom.Rects.Add((backgroundRS, backgroundColor.Value)));
-					if (borderColor.HasValue) addToRect(backgroundRS, geom => geom.ArrowDottedBackgroundRects.Add((backgroundRS, borderColor.Value)));
+					if (backgroundColor.HasValue) {
+						foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, backgroundRS)) {
+							(isPathRow ? geom.ArrowBackgroundRects : geom.Rects).Add((backgroundRS, backgroundColor.Value));
+						}
+					}
+					if (borderColor.HasValue) {
+						foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, backgroundRS)) {
+							geom.ArrowDottedBackgroundRects.Add((backgroundRS, borderColor.Value));
+						}
+					}
 				}
 
 				foreach (var bar in rowGeom.bars) {
@@ -1183,27 +1206,39 @@ namespace Zenbera.Views {
 					int x2 = xRS(bar.finishXIS);
 					labelXRS = Math.Max(labelXRS, x2);
 					var centerRS = new Point(x1, centerYRS);
-					// The diamond and anchor paths are 23 pixels high, centred on the point.
+					// The diamond and anchor paths are 23 pixels high, centred on the point. markRS
+					// finds the tiles they touch, with a pixel to spare; rectRS, the bar or mark
+					// itself, is what links to the row end at.
 					var markRS = new IntRect(x1 - 12, centerYRS - 12, 25, 25);
+					var rectRS = bar.barType == BarType2.Bar
+							? new IntRect(x1, barBandRS.Top, Math.Max(1, x2 - x1), barBandRS.Height)
+							: new IntRect(x1 - 11, centerYRS - 11, 23, 23);
+					this.regionBarExtentsRS[rowGeom.rowId] = this.regionBarExtentsRS.TryGetValue(rowGeom.rowId, out IntRect barsRS)
+							? barsRS.ExpandToCover(rectRS)
+							: rectRS;
 					switch (bar.barType) {
 					case BarType2.Bar:
-						var rectRS = new IntRect(x1, barBandRS.Top, Math.Max(1, x2 - x1), barBandRS.Height);
 						bool alternate = bar.colorScheme == ColorScheme.AlternateColors;
 						int color = !bar.isActual
 								? (alternate ? ForecastPartAlternateBackground : ForecastPartBackground)
 								: bar.isTransparent
 										? (alternate ? ActualPartTransparentAlternateBackground : ActualPartTransparentBackground)
 										: (alternate ? ActualPartAlternateBackground : ActualPartBackground);
-						addToRect(rectRS, geom => geom.Rects.Add((rectRS, color)));
+						foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, rectRS)) {
+							geom.Rects.Add((rectRS, color));
+						}
 						break;
 					case BarType2.LeftDiamond:
 						int diamondColor = bar.colorScheme == ColorScheme.AlternateColors ? ActualPartAlternateBackground : ActualPartBackground;
-						if (bar.isActual) addToRect(markRS, geom => geom.ActualDiamonds.Add((centerRS, diamondColor)));
-						else addToRect(markRS, geom => geom.ForecastDiamonds.Add(centerRS));
+						foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, markRS)) {
+							if (bar.isActual) geom.ActualDiamonds.Add((centerRS, diamondColor));
+							else geom.ForecastDiamonds.Add(centerRS);
+						}
 						break;
 					case BarType2.Anchor:
-						if (bar.isActual) addToRect(markRS, geom => geom.ActualAnchors.Add(centerRS));
-						else addToRect(markRS, geom => geom.ForecastAnchors.Add(centerRS));
+						foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, markRS)) {
+							(bar.isActual ? geom.ActualAnchors : geom.ForecastAnchors).Add(centerRS);
+						}
 						break;
 					}
 				}
@@ -1211,27 +1246,48 @@ namespace Zenbera.Views {
 				if (!string.IsNullOrEmpty(rowGeom.label) && labelXRS != int.MinValue) {
 					var labelPosRS = new IntPoint(labelXRS, centerYRS);
 					// Wide enough for a typical label, which is drawn from 5 pixels right of the bar.
-					addToRect(new IntRect(labelXRS, centerYRS - 10, 400, 20), geom => geom.Labels.Add((labelPosRS, rowGeom.label)));
+					foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, new IntRect(labelXRS, centerYRS - 10, 400, 20))) {
+						geom.Labels.Add((labelPosRS, rowGeom.label));
+					}
 				}
+			}
 
-				// A link runs along this row from fromX to toX, then down or up to the target bar's
-				// edge, where its arrowhead is. Links to rows that are not shown are left out.
+			// A link runs along its row from fromX to toX, then down or up to the edge of the
+			// target's bars (of its bar band when they lie outside the region), where its
+			// arrowhead is. A link to a row that is not shown ends in an ellipsis instead: a
+			// vertical one when the row is folded under a collapsed row, a horizontal one, pointing
+			// the link's way, when the row is left out of the table.
+			foreach (var rowGeom in rowGeoms) {
+				int? lane = this.Table.Rows.GetVisibleIndex(rowGeom.rowId);
+				if (!lane.HasValue) continue;
+				int centerYRS = laneTopRS(lane.Value) + laneHeightRS / 2;
 				foreach (var link in rowGeom.links) {
 					int? toLane = this.Table.Rows.GetVisibleIndex(link.toRowId);
-					if (!toLane.HasValue || toLane.Value == lane.Value) continue;
+					if (toLane == lane) continue;
 					LineStyle lineStyle = link.style switch {
 						LinkStyle2.DarkSolid => LineStyle.SolidPrimary,
 						LinkStyle2.Solid => LineStyle.SolidSecondary,
 						_ => LineStyle.Broken,
 					};
-					bool isDown = toLane.Value > lane.Value;
-					int toTopRS = laneTopRS(toLane.Value);
 					var p1 = new IntPoint(xRS(link.fromXIS), centerYRS);
 					var p2 = new IntPoint(xRS(link.toXIS), centerYRS);
-					var tip = new IntPoint(p2.X, isDown ? toTopRS + barMarginRS - 1 : toTopRS + barMarginRS + barHeightRS);
 					foreach (TileGeometry geom in this.getCollidedGeomsHorizontalRegionRS(request, new IntInterval(p1.Y, p1.Y))) {
 						geom.HorizontalLines(lineStyle).Add((p1, p2));
 					}
+					if (!toLane.HasValue) {
+						bool isFolded = this.Table.Rows.HasId(link.toRowId);
+						IntPoint ellipsisRS = isFolded || p2.X >= p1.X ? p2 : p2 - new IntVector(12, 0);
+						foreach (TileGeometry geom in this.GetCollidingTilesRectRS(request, new IntRect(ellipsisRS.X - 1, ellipsisRS.Y - 1, 15, 15))) {
+							(isFolded ? geom.VerticalEllipses : geom.HorizontalEllipses).Add(ellipsisRS);
+						}
+						continue;
+					}
+					bool isDown = toLane.Value > lane.Value;
+					int toTopRS = laneTopRS(toLane.Value);
+					int tipYRS = this.regionBarExtentsRS.TryGetValue(link.toRowId, out IntRect toBarsRS)
+							? (isDown ? toBarsRS.Top - 1 : toBarsRS.Bottom)
+							: (isDown ? toTopRS + barMarginRS - 1 : toTopRS + barMarginRS + barHeightRS);
+					var tip = new IntPoint(p2.X, tipYRS);
 					foreach (TileGeometry geom in this.getCollidedGeomsVerticalRegionRS(request, new IntInterval(p2.X - 4, p2.X + 4))) {
 						geom.VerticalLines(lineStyle).Add((p2, tip));
 						(isDown ? geom.DownLeftArrowHeads : geom.UpLeftArrowHeads).Add((tip, lineStyle == LineStyle.SolidPrimary));
@@ -1266,9 +1322,9 @@ namespace Zenbera.Views {
 
 		/// <summary>
 		/// Tile geometry is stored in RS and shifted by RSToTSOffset into tile pixels. The drawing
-		/// order is the stacking order: lane stripes, texts, instant lines, dotted and secondary
-		/// lines, uncut arrowheads, primary lines, cut arrowheads, bars, ellipses, dotted borders,
-		/// diamonds, anchors, and dependency arrows last.
+		/// order is the stacking order: lane stripes, path rows' arrow backgrounds, texts, instant
+		/// lines, dotted and secondary lines, uncut arrowheads, primary lines, cut arrowheads,
+		/// bars, ellipses, dotted borders, diamonds, anchors, and dependency arrows last.
 		/// </summary>
 		private void drawTile(TiledRenderControl.GridRenderTile gridTile, TileGeometry geom, Matrix ISToRS, bool showDebug) {
 			var renderTile = gridTile.Tile;
@@ -1287,6 +1343,11 @@ namespace Zenbera.Views {
 					ISToRS,
 					this.laneShadingCache
 			);
+
+			foreach ((IntRect rect, int color) in geom.ArrowBackgroundRects) {
+				IntRect rect1 = rect + tileOrigin;
+				g.FillRectangle(this.getSolidBrush(color), rect1.ToSdRect());
+			}
 
 			foreach ((IntPoint posRS, string text) in geom.DebugTexts) {
 				g.DrawString(text, this.debugFont, System.Drawing.Brushes.Purple, (posRS + tileOrigin).ToPointF());
