@@ -30,7 +30,7 @@ namespace SqlServerStandIn {
 			cn.CreateFunction<string, object, object>("tsql_convert", (t, x) => Convert(t, x, null), true);
 			cn.CreateFunction<string, object, object, object>("tsql_convert", (t, x, s) => Convert(t, x, s), true);
 			cn.CreateFunction<string, object, object, object>("dateadd", (p, n, x) => DateAdd(p, n, x), true);
-			cn.CreateFunction<object, object>("year", x => DatePart("year", x), true);
+			cn.CreateFunction<object, object>("year", x => Null(x) ? null : (object)(long)Date(Dt(x)).Value.Year, true);
 			cn.CreateFunction<object, object>("len", x => Null(x) ? null : (object)(long)Str(x).TrimEnd(' ').Length, true);
 			cn.CreateFunction<object, object, object>("tsql_left", (x, n) => Null(x) || Null(n) ? null : Left(Str(x), (int)Long(n)), true);
 			cn.CreateFunction<object, object>("ceiling", x => Null(x) ? null : x is long ? x : Math.Ceiling(Dbl(x)), true);
@@ -257,17 +257,6 @@ namespace SqlServerStandIn {
 				"day" or "dayofyear" or "weekday" => d.AddDays(k), "week" => d.AddDays(7 * k), "hour" => d.AddHours(k),
 				"minute" => d.AddMinutes(k), "second" => d.AddSeconds(k), "millisecond" => d.AddMilliseconds(k),
 				_ => throw new TsqlError(155, "'" + p + "' is not a recognized dateadd option.")
-			});
-		}
-
-		static object DatePart(string p, object x) {
-			if (Null(x)) return null;
-			var d = Date(Dt(x)).Value;
-			return (long)(Part(p) switch {
-				"year" => d.Year, "quarter" => (d.Month - 1) / 3 + 1, "month" => d.Month, "dayofyear" => d.DayOfYear, "day" => d.Day,
-				"week" => (d.DayOfYear + (int)new DateTime(d.Year, 1, 1).DayOfWeek - 1) / 7 + 1, "weekday" => (int)d.DayOfWeek + 1,
-				"hour" => d.Hour, "minute" => d.Minute, "second" => d.Second, "millisecond" => d.Millisecond,
-				_ => throw new TsqlError(155, "'" + p + "' is not a recognized datepart option.")
 			});
 		}
 	}

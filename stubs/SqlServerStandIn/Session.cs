@@ -192,6 +192,7 @@ namespace SqlServerStandIn {
 			}
 			if (inner.StartsWith("no such table: ")) return new TsqlError(208, "Invalid object name '" + inner.Substring(15) + "'.");
 			if (inner.StartsWith("no such column: ")) return new TsqlError(207, "Invalid column name '" + inner.Substring(16) + "'.");
+			if (inner.Contains(" has no column named ")) return new TsqlError(207, "Invalid column name '" + inner.Substring(inner.LastIndexOf(' ') + 1) + "'.");
 			if (inner.StartsWith("Conversion failed") || inner.StartsWith("Error converting")) return new TsqlError(inner.Contains("date") ? 241 : 245, inner); // from a stand-in function
 			return new TsqlError(e.SqliteErrorCode == 1 ? 102 : 50000, inner);
 		}

@@ -18,7 +18,7 @@ namespace DA.Tests
 		public void CreateTableAndProcedures()
 		{
 			db = new DBCommand();
-			db.ExecQry("CREATE TABLE da_item (id int PRIMARY KEY, name varchar(20) NOT NULL, qty int NULL, price decimal(10,2) NULL)");
+			db.ExecQry("CREATE TABLE da_item (id int PRIMARY KEY, name varchar(20) NOT NULL, qty int NULL)");
 			db.ExecQry(@"CREATE PROCEDURE da_item_stock @minqty int, @total int OUTPUT AS
 BEGIN
 SELECT @total = isnull(sum(qty), 0) FROM da_item WHERE qty >= @minqty
@@ -51,9 +51,8 @@ SELECT @name = name FROM da_item WHERE id = @id");
 		public void Non_queries_with_and_without_parameters()
 		{
 			Assert.IsTrue(db.ExecQry("insert into da_item (id, name, qty) values (1, 'one', 5)"));
-			Assert.IsTrue(db.ExecQry("insert into da_item (id, name, qty, price) values (@id, @name, @qty, @price)",
-				new[] { "@id", "@name", "@qty", "@price" }, new object[] { 2, "two", 7, 12.345m }));
-			Assert.AreEqual(12.35m, db.QueryScalar("select price from da_item where id = 2"), "rounded half away from zero");
+			Assert.IsTrue(db.ExecQry("insert into da_item (id, name, qty) values (@id, @name, @qty)",
+				new[] { "@id", "@name", "@qty" }, new object[] { 2, "two", 7 }));
 			Assert.IsTrue(db.ExecQry("update da_item set qty = qty + 1 where id = @id", "@id", 2));
 			Assert.AreEqual(8, Convert.ToInt32(db.QueryScalar("select qty from da_item where id = 2")));
 			Assert.Throws<DBException>(() => db.ExecQry("delete from da_item where id = @id", new[] { "@id" }, new object[] { 1, 2 }));

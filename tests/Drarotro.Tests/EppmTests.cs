@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using Microsoft.FSharp.Core;
 using Xunit;
 using static Drarotro.EppmApi.ApiResponse;
@@ -51,6 +50,8 @@ public class EppmTests
         Same(Calendar(), Calendar());
         Before(Calendar("07:00-12:00"), Calendar());
         Before(Calendar(holiday: "2024-01-02"), Calendar());
+        // Nested arrays of other lengths (two holidays against one) order instead of throwing.
+        Assert.True(Calendar().CompareTo(Calendar(holiday: "2024-01-03,2024-01-04")) < 0);
 
         Same(new ApiRelationship("1", "a", "b", "p", "p", "FS", "0"), new ApiRelationship("1", "a", "b", "p", "p", "FS", "0"));
         Before(new ApiRelationship("1", "a", "b", "p", "p", "FS", "10"), new ApiRelationship("1", "a", "b", "p", "p", "FS", "2"));
@@ -77,13 +78,5 @@ public class EppmTests
         Assert.StartsWith("{ ObjectId = \"11\"\n  Name = \"Standard\"\n  Type = \"Global\"\n  StandardWorkWeek = [|", text);
         Assert.Contains("WorkTime = Some [|{ Start = \"08:00\"", text);
         Assert.EndsWith("HoursPerYear = \"2000\"\n  ProjectId = null\n  ProjectObjectId = null }", text);
-    }
-
-    [Fact]
-    public void CalendarsWithNestedArraysOfOtherLengthsSort()
-    {
-        var calendars = new List<ApiCalendar> { Calendar(holiday: "2024-01-03,2024-01-04"), Calendar() };
-        calendars.Sort();
-        Assert.Equal(Calendar(), calendars[0]);
     }
 }

@@ -58,6 +58,9 @@ public class ProcessedCalendarTests
         var full = new ReferenceProcessedCalendar(0, FullDays(Holiday(4)), 0, Base);
         Assert.Equal(4 * 1440, full.GetRealTimeDistanceToNextNonworkingPeriod(0));
         Assert.Equal(int.MaxValue, new ReferenceProcessedCalendar(0, FullDays(), 0, Base).GetRealTimeDistanceToNextNonworkingPeriod(100));
+        // Touching shifts are one stretch: 22:00-06:00 and 06:00-10:00 work from Monday 22:00 until Tuesday 10:00.
+        var crew = new ReferenceProcessedCalendar(0, EveryDay(new[] { new WorkShift(0, 360), new WorkShift(360, 600), new WorkShift(1320, 1440) }), 0, Base);
+        Assert.Equal(720, crew.GetRealTimeDistanceToNextNonworkingPeriod(1320));
     }
 
     [Fact]
@@ -67,6 +70,9 @@ public class ProcessedCalendarTests
         var cal = new ReferenceProcessedCalendar(0, TwoShifts(), 0, Base);
         Assert.Equal(600 + 720, cal.GetRealTimeDistanceToNextNonworkingPeriodForNegative(-600));
         Assert.Equal(cal.GetRealTimeDistanceToNextNonworkingPeriod(600), cal.GetRealTimeDistanceToNextNonworkingPeriodForNegative(600));
+        // Touching shifts 08-12 and 12-16 are one stretch.
+        var day = new ReferenceProcessedCalendar(0, EveryDay(new[] { new WorkShift(480, 720), new WorkShift(720, 960) }), 0, Base);
+        Assert.Equal(480, day.GetRealTimeDistanceToNextNonworkingPeriodForNegative(480));
 
         var full = new ReferenceProcessedCalendar(0, FullDays(Holiday(4)), 0, Base);
         Assert.Equal(600 + 4 * 1440, full.GetRealTimeDistanceToNextNonworkingPeriodForNegative(-600));
@@ -99,15 +105,5 @@ public class ProcessedCalendarTests
         // Nights 22:00-06:00, Wednesday a holiday; the buffers end on Tuesday 23:59.
         var cal = new ReferenceProcessedCalendar(0, EveryDay(new[] { new WorkShift(0, 360), new WorkShift(1320, 1440) }, Holiday(2)), Tue, Base);
         Assert.Equal(Tue + 1439, cal.ShiftToNextStartOrFinish(Tue + 1439));
-    }
-
-    [Fact]
-    public void TouchingShiftsAreOneStretchOfWork()
-    {
-        // 22:00-06:00 and 06:00-10:00: from Monday 22:00, work runs until Tuesday 10:00.
-        var crew = new ReferenceProcessedCalendar(0, EveryDay(new[] { new WorkShift(0, 360), new WorkShift(360, 600), new WorkShift(1320, 1440) }), 0, Base);
-        Assert.Equal(720, crew.GetRealTimeDistanceToNextNonworkingPeriod(1320));
-        var day = new ReferenceProcessedCalendar(0, EveryDay(new[] { new WorkShift(480, 720), new WorkShift(720, 960) }), 0, Base);
-        Assert.Equal(480, day.GetRealTimeDistanceToNextNonworkingPeriodForNegative(480));
     }
 }

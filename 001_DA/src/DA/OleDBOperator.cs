@@ -752,6 +752,8 @@ namespace DA
 					case DBParameterType.Cursor:
 						break;
 				}
+				if(sqlPara.DBParamSize > 0)
+					para.Size = sqlPara.DBParamSize;
 				oleCmd.Parameters.Add(para);
 				if(para.Direction == ParameterDirection.Output)
 					OutParams.Add(para);
