@@ -90,11 +90,19 @@ public sealed class NetworkRenderInputs {
 
   /// <summary>
   /// Holds the inputs' lock until the returned scope is disposed, on the same thread; disposing
-  /// releases it and then raises submittedEvent.
+  /// releases it and then raises Submitted.
   /// </summary>
   public IDisposable Submit() {
     Monitor.Enter(syncRoot);
     return new ViewModelComparers.SubmitScope { @this = this };
+  }
+
+  /// <summary>
+  /// Raised when a scope from Submit is disposed, after the lock is released.
+  /// </summary>
+  public event EventHandler Submitted {
+    add => submittedEvent.Publish.AddHandler(value);
+    remove => submittedEvent.Publish.RemoveHandler(value);
   }
 
   public void CopyColorSetsTo(List<int> target) => target.AddRange(colorSets);
