@@ -81,10 +81,6 @@ public class GanttControl : UserControl, GanttControlGeometry.IGanttGeometryRows
     /// </summary>
     private readonly List<int> rowIds = new();
     private readonly Dictionary<int, SuperListBoxItem> itemsById = new();
-    /// <summary>
-    /// The parent id of each row, or null for a top row, from the last structure encoding.
-    /// </summary>
-    private readonly Dictionary<int, int?> parentIds = new();
     private bool boundsUpdatePending;
 
     public GanttControlSessionParams? SessionParams { get; private set; }
@@ -214,18 +210,17 @@ public class GanttControl : UserControl, GanttControlGeometry.IGanttGeometryRows
     public void AddRowsAndUpdateRowStructure(IReadOnlyCollection<int> newRowIds, ReadOnlySpan<int> structureEncoding)
     {
         this.rowIds.AddRange(newRowIds);
-        this.parentIds.Clear();
-        for (var i = 0; i < this.rowIds.Count && i < structureEncoding.Length; i++)
-            this.parentIds[this.rowIds[i]] = structureEncoding[i] < 0 ? null : this.rowIds[structureEncoding[i]];
-
         var collapsed = new HashSet<int>();
         this.table.Rows.CollectAllCollapsedRowIds(collapsed);
         var selectedId = this.table.Rows.SelectedId;
         this.table.Rows.Clear();
         this.itemsById.Clear();
         var items = new List<SuperListBoxItem>();
-        foreach (var id in this.rowIds)
-            items.Add(this.createItem(id, this.parentIds.TryGetValue(id, out var parentId) ? parentId : null));
+        for (var i = 0; i < this.rowIds.Count; i++)
+        {
+            int? parentId = i < structureEncoding.Length && structureEncoding[i] >= 0 ? this.rowIds[structureEncoding[i]] : null;
+            items.Add(this.createItem(this.rowIds[i], parentId));
+        }
         this.table.Rows.AddRange(items);
         this.table.Rows.Collapse(collapsed, true);
         this.table.Rows.Select(selectedId, SuperListBoxSelectionOffsetMode.None, false);
@@ -294,7 +289,6 @@ public class GanttControl : UserControl, GanttControlGeometry.IGanttGeometryRows
     {
         this.rowIds.Clear();
         this.itemsById.Clear();
-        this.parentIds.Clear();
         this.table.Rows.Clear();
     }
 

@@ -89,6 +89,15 @@ public static class CalendarHelpers
         }
     }
 
+    /// <summary>
+    /// The last shift of the run of touching shifts that starts at shiftIdx; shifts that touch
+    /// make one run of work.
+    /// </summary>
+    private static int lastShiftOfTouchingRun(WorkShift[] shifts, int shiftIdx)
+    {
+        while (shiftIdx < shifts.Length - 1 && shifts[shiftIdx].end == shifts[shiftIdx + 1].start) ++shiftIdx;
+        return shiftIdx;
+    }
     public static int getNextNonworkingPeriodOffsetIfNot24HrCal(Span<CalendarException> remExceptions, WorkShift[][] standardShifts, DateOnly currDay, int currOffset, bool inNonworkingPeriod)
     {
         while (true)
@@ -110,8 +119,7 @@ public static class CalendarHelpers
                 default:
                     // Shifts that touch make one run of work, so the run's end is the next
                     // non-working time, unless it reaches midnight.
-                    int runEnd = 0;
-                    while (runEnd < dayShifts.Length - 1 && dayShifts[runEnd].end == dayShifts[runEnd + 1].start) ++runEnd;
+                    int runEnd = lastShiftOfTouchingRun(dayShifts, 0);
                     // With a first shift that starts after midnight and no preceding non-working time,
                     // the non-working period starts right at midnight of this day.
                     if (!inNonworkingPeriod && dayShifts[0].start > 0) return currOffset;
@@ -189,7 +197,7 @@ public static class CalendarHelpers
         int shiftIdx = Array.FindIndex(todayShifts, shift => shift.end > minOfCurrDay);
         // shifts should be sorted, so the first one ending after now, with any shifts touching it,
         // is where the working time ends, unless it runs to midnight and the next day goes on working.
-        while (shiftIdx >= 0 && shiftIdx < todayShifts.Length - 1 && todayShifts[shiftIdx].end == todayShifts[shiftIdx + 1].start) ++shiftIdx;
+        if (shiftIdx >= 0) shiftIdx = lastShiftOfTouchingRun(todayShifts, shiftIdx);
         if (shiftIdx >= 0 && todayShifts[shiftIdx].end < OneDayInMinutes)
             return (todayShifts[shiftIdx].end - minOfCurrDay);
         // case where the working time runs to midnight or the remaining part of the day is

@@ -70,12 +70,15 @@ public class SuperGridBoxRow : Panel {
 	private readonly SuperGridBox box;
 	private readonly Dictionary<int, ContentPresenter> cells = new();
 	private readonly bool isHeader;
+	/// <summary>The RowItemTemplate's presenter, under the cells; null in the header.</summary>
+	private readonly ContentPresenter background;
 
 	internal SuperGridBoxRow(SuperGridBox box, bool isHeader) {
 		this.box = box;
 		this.isHeader = isHeader;
 		if (!isHeader && box.RowItemTemplate != null) {
-			this.InternalChildren.Add(new ContentPresenter { ContentTemplate = box.RowItemTemplate });
+			this.background = new ContentPresenter { ContentTemplate = box.RowItemTemplate };
+			this.InternalChildren.Add(this.background);
 		}
 	}
 
@@ -112,9 +115,7 @@ public class SuperGridBoxRow : Panel {
 			}
 			width = column.Left + column.Width;
 		}
-		foreach (UIElement child in this.InternalChildren) {
-			if (child is ContentPresenter p && !this.cells.ContainsValue(p)) p.Measure(new Size(width, SuperListBox.RowHeight));
-		}
+		this.background?.Measure(new Size(width, SuperListBox.RowHeight));
 		return new Size(width, SuperListBox.RowHeight);
 	}
 
@@ -127,10 +128,10 @@ public class SuperGridBoxRow : Panel {
 				placed.Add(cell);
 			}
 		}
-		foreach (UIElement child in this.InternalChildren) {
-			if (placed.Contains(child)) continue;
-			child.Arrange(this.cells.ContainsValue((ContentPresenter)child) ? new Rect() : new Rect(finalSize));
+		foreach (ContentPresenter cell in this.cells.Values) {
+			if (!placed.Contains(cell)) cell.Arrange(new Rect());
 		}
+		this.background?.Arrange(new Rect(finalSize));
 		return finalSize;
 	}
 
@@ -164,6 +165,8 @@ public class SuperGridBox : FrameworkElement {
 	private readonly SuperGridBoxRow header;
 	private List<ColumnLayout> layout = new();
 	private double layoutWidth = double.NaN;
+	/// <summary>Set while AddColumns adds its columns, which rebuild the box once at the end.</summary>
+	private bool addingColumns;
 	private SuperGridBoxController controller;
 	private UIElement content;
 	private Brush oddRowZoneBackground;
@@ -179,7 +182,9 @@ public class SuperGridBox : FrameworkElement {
 		this.AddLogicalChild(this.root);
 		this.AddVisualChild(this.root);
 
-		this.Columns.CollectionChanged += (_, _) => this.onColumnsChanged();
+		this.Columns.CollectionChanged += (_, _) => {
+			if (!this.addingColumns) this.onColumnsChanged();
+		};
 		this.Rows.RowsRealized = this.fillRows;
 		this.Rows.ViewportTopYChanged += y => this.ViewportTopYChanged?.Invoke(y);
 		this.Rows.ItemsExpandedOrCollapsedByUser += args => this.ItemsExpandedOrCollapsedByUser?.Invoke(args);
@@ -233,8 +238,15 @@ public class SuperGridBox : FrameworkElement {
 
 	public void ClearColumns() => this.Columns.Clear();
 
+	/// <summary>The header and the rows on screen are rebuilt once, after the last column.</summary>
 	public void AddColumns(IEnumerable<SuperGridBoxColumn> columns) {
-		foreach (SuperGridBoxColumn column in columns) this.Columns.Add(column);
+		this.addingColumns = true;
+		try {
+			foreach (SuperGridBoxColumn column in columns) this.Columns.Add(column);
+		} finally {
+			this.addingColumns = false;
+		}
+		this.onColumnsChanged();
 	}
 
 	/// <summary>Lays the rows out again and reloads the cells of the rows on screen.</summary>

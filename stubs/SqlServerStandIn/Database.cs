@@ -216,16 +216,8 @@ namespace SqlServerStandIn {
 			if (Null(x)) return null;
 			var b = Parser.BaseType(type);
 			int n = Parser.TypeLength(type);
-			switch (b) {
-			case "int": case "bigint": case "smallint": case "tinyint": return Long(x);
-			case "bit": return Long(x) != 0 ? 1L : 0L;
-			case "float": case "real": return Dbl(x);
-			case "decimal": case "numeric": return Math.Round(Dbl(x), Parser.TypeScale(type), MidpointRounding.AwayFromZero);
-			case "money": case "smallmoney": return Math.Round(Dbl(x), 4, MidpointRounding.AwayFromZero);
-			case "datetime": case "smalldatetime": case "datetime2": return Dt(x);
-			case "date": return Null(Dt(x)) ? null : Fmt(Date(x).Value.Date);
-			case "binary": case "varbinary": case "image": return x is byte[] ? x : Encoding.UTF8.GetBytes(Str(x));
-			}
+			if (b == "date") return Null(Dt(x)) ? null : Fmt(Date(x).Value.Date);
+			if (Scalar(b, type, x) is object r) return r;
 			var s = Str(x);
 			if (!Null(style) && x is string && Date(x) is DateTime d) {
 				var f = Long(style) switch {
@@ -239,6 +231,18 @@ namespace SqlServerStandIn {
 			if (n >= 0 && (b == "char" || b == "nchar")) s = s.PadRight(n);
 			return s;
 		}
+
+		// a value (not null) of a numeric, date-and-time or binary type; null for the other types
+		public static object Scalar(string baseType, string type, object x) => baseType switch {
+			"int" or "bigint" or "smallint" or "tinyint" => Long(x),
+			"bit" => Long(x) != 0 ? 1L : 0L,
+			"float" or "real" => Dbl(x),
+			"decimal" or "numeric" => Math.Round(Dbl(x), Parser.TypeScale(type), MidpointRounding.AwayFromZero),
+			"money" or "smallmoney" => Math.Round(Dbl(x), 4, MidpointRounding.AwayFromZero),
+			"datetime" or "smalldatetime" or "date" or "datetime2" => Dt(x),
+			"binary" or "varbinary" or "image" => x is byte[] ? x : Encoding.UTF8.GetBytes(Str(x)),
+			_ => null
+		};
 
 		static string Part(string p) => p.ToLowerInvariant() switch {
 			"yy" or "yyyy" or "year" => "year", "qq" or "q" or "quarter" => "quarter", "mm" or "m" or "month" => "month",

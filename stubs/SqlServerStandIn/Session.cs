@@ -365,16 +365,7 @@ namespace SqlServerStandIn {
 		// a value assigned to a variable or parameter takes the variable's type
 		public static object Coerce(object v, string type) {
 			if (Database.Null(v)) return null;
-			var b = Parser.BaseType(type);
-			switch (b) {
-			case "int": case "bigint": case "smallint": case "tinyint": return Database.Long(v);
-			case "bit": return Database.Long(v) != 0 ? 1L : 0L;
-			case "float": case "real": return Database.Dbl(v);
-			case "decimal": case "numeric": return Math.Round(Database.Dbl(v), Parser.TypeScale(type), MidpointRounding.AwayFromZero);
-			case "money": case "smallmoney": return Math.Round(Database.Dbl(v), 4, MidpointRounding.AwayFromZero);
-			case "datetime": case "smalldatetime": case "date": case "datetime2": return Database.Dt(v);
-			case "binary": case "varbinary": case "image": return v is byte[] ? v : Encoding.UTF8.GetBytes(Database.Str(v));
-			}
+			if (Database.Scalar(Parser.BaseType(type), type, v) is object r) return r;
 			if (!IsStringType(type)) return v;
 			var s = Database.Str(v);
 			int n = Parser.TypeLength(type);

@@ -286,9 +286,8 @@ namespace Drarotro
                 public int GetHashCode(IEqualityComparer comp)
                 {
                     int hash = 0;
-                    hash = -1640531527 + ((Finish == null ? 0 : Finish.GetHashCode()) + ((hash << 6) + (hash >> 2)));
-                    hash = -1640531527 + ((Start == null ? 0 : Start.GetHashCode()) + ((hash << 6) + (hash >> 2)));
-                    return hash;
+                    hash = CombineHash(hash, HashString(Finish));
+                    return CombineHash(hash, HashString(Start));
                 }
 
                 public override int GetHashCode()
