@@ -442,10 +442,10 @@ namespace KeyLibrary.New {
 							key = null;
 							logger.Error(ex, "new key from belrovel.com is not a license key because {badKeyReason}", ex.ToString());
 						}
+						if ((key != null) && !key.Products.Contains(productInfo.Product)) {
+							logger.Error("the stored license key is for the wrong product");
+						}
 						if (key != null) {
-							if (!key.Products.Contains(productInfo.Product)) {
-								logger.Error("the stored license key is for the wrong product");
-							}
 							oldKey = key;
 							licenseKey = newKey;
 							isTrial = key.IsTrial;

@@ -164,8 +164,11 @@ public static class CalendarHelpers
                         maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) * OneDayInMinutes + exShifts[0].end);
                     break;
                 default:
+                    // Shifts that touch make one run of work: its end is the break, unless it reaches midnight.
+                    int runEnd = lastShiftOfTouchingRun(exShifts, 0);
                     if (!inInterval && exShifts[0].start > 0) maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) * OneDayInMinutes);
-                    else maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) * OneDayInMinutes + exShifts[0].end);
+                    else if (exShifts[runEnd].end < OneDayInMinutes)
+                        maybeDiff = FSharpValueOption<int>.NewValueSome((currExn.date.DayNumber - currDay.DayNumber) * OneDayInMinutes + exShifts[runEnd].end);
                     break;
             }
 

@@ -48,6 +48,10 @@ public class CalendarHelpersTests
         var lateStart = FullDays(new CalendarException(Monday.AddDays(2), new[] { new WorkShift(300, 1440) }, false));
         Assert.Equal(2 * 1440, CalendarHelpers.getNextNonworkingPeriodOffset(lateStart.exceptions, lateStart.standardShifts, Monday, false));
 
+        // Touching shifts 00-06 and 06-10 are one run: the break starts at 10:00.
+        var touching = FullDays(new CalendarException(Monday.AddDays(2), new[] { new WorkShift(0, 360), new WorkShift(360, 600) }, false));
+        Assert.Equal(2 * 1440 + 600, CalendarHelpers.getNextNonworkingPeriodOffset(touching.exceptions, touching.standardShifts, Monday, false));
+
         // Inside a run of holidays the period lasts until the holidays end, then no break follows.
         var twoHolidays = FullDays(Holiday(0), Holiday(1));
         Assert.Equal(int.MaxValue, CalendarHelpers.getNextNonworkingPeriodOffset(twoHolidays.exceptions, twoHolidays.standardShifts, Monday, true));
