@@ -272,6 +272,8 @@ namespace DA.Tests
 			Assert.AreEqual(2, da.GetScribeOrCancleDA("C4").Tables[0].Rows.Count);
 			Assert.AreEqual(1, da.RightMenuTransWriteOffDA("5401", "54010", "1", "5401", "A", s[2], "boss", "bad debt", "", "", "", "m", "C4"));
 			Assert.AreEqual(0, da.RightMenuTransWriteOffDA("5401", "54010", "1", "5401", "A", s[2], "boss", "again", "", "", "", "m", "C4"));
+			// a failed call (here a blank account) is reported, not taken for a refusal
+			Assert.Throws<ApplicationException>(() => da.RightMenuTransWriteOffDA("", "54010", "1", "5401", "A", s[2], "boss", "again", "", "", "", "m", "C4"));
 			Assert.AreEqual(1, da.RightMenuTransUpdateCommentDA("5401", "54010", "1", "5401", "dinner", "", "V1", "", s[0], "m", "C4"));
 			Assert.AreEqual(3, da.GetTransReferIsNullDA("C4").Tables[0].Rows.Count);
 

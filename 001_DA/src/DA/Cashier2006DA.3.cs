@@ -368,12 +368,11 @@ namespace DA
             }
             catch(Exception e)
             {
-                // Unlike the other methods, this catch builds an ApplicationException without
-                // throwing it, so any failure from Open's later steps, ExecuteNonQuery or the
-                // success conversion is swallowed and the method returns 0. Callers therefore
-                // cannot tell a database error from a procedure that reported 0 through
+                // As in the other methods, any failure from ExecuteNonQuery or the success
+                // conversion is rethrown as an ApplicationException. Callers can therefore
+                // tell a database error from a procedure that reported 0 through
                 // @mp_success.
-                new ApplicationException(e.ToString());
+                throw new ApplicationException(e.ToString());
             }
             finally
             {
