@@ -132,7 +132,7 @@ namespace DA
 			comm.Parameters["@mp_phone"].Value=strPhone;
 			comm.Parameters["@mp_clerk"].Value=strClerk;
 			comm.Parameters["@mp_top"].Value=strTop;
-			comm.Parameters["@mp_nopost"].Value=strNoPost;
+			comm.Parameters["@mp_nopost"].Value=(strNoPost=="")?"0":strNoPost;
 			//2007-8-25添加分页功能
 			comm.Parameters["@mp_pageNumber"].Value= strPageNumber;
 			comm.Parameters["@mp_pageRows"].Value=strPageRows;
