@@ -113,9 +113,8 @@ namespace DA
 			{
 				string sTemp;
 				sTemp = e.Message.ToString();
-				// The output value is returned even when Fill fails, so a value set before the
-				// error, or an empty string for DBNull, can come back looking like a success.
-				return cmd.Parameters[ReturnParamValue].Value.ToString();
+				// The original error is passed on to the caller when Fill fails.
+				throw;
 			}
 			finally
 			{
