@@ -159,6 +159,22 @@ SELECT @name = name FROM da_item WHERE id = @id");
 		}
 
 		[Test]
+		public void Stored_procedures_run_inside_the_open_transaction()
+		{
+			DBOperator op = new SqlDBOperator(System.Configuration.ConfigurationManager.AppSettings["ConnStr"]);
+			op.Open();
+			op.BeginTrans();
+			DBParameter flag = Param("@Flag", DBParameterType.String, DBParameterDirection.Output, "0");
+			flag.DBParamSize = 1;
+			Assert.IsTrue(op.ExecSto("da_item_add", new[] { Param("@id", DBParameterType.Int, DBParameterDirection.Input, 51),
+				Param("@name", DBParameterType.String, DBParameterDirection.Input, "t1"), flag,
+				Param("@count", DBParameterType.Int, DBParameterDirection.Output, 0) }));
+			op.RollbackTrans();
+			op.Close();
+			Assert.AreEqual(0, Count("id = 51"));
+		}
+
+		[Test]
 		public void Stored_procedure_with_the_Hashtable_convention()
 		{
 			Hashtable args = new Hashtable();

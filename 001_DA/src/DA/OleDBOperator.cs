@@ -512,10 +512,11 @@ namespace DA
 		/// <returns>bool对象</returns>
 		public override bool ExecSto(string sStoName,DBParameter[] cmdParams)
 		{
+			if(inTransaction)
+				oleCmd.Transaction = trans;
+
 			try
 			{
-				// The stored procedure overloads never bind trans, so they run outside a
-				// transaction begun with BeginTrans.
 				oleCmd.Parameters.Clear();
 
 				oleCmd.CommandText = sStoName;
@@ -542,6 +543,9 @@ namespace DA
 		/// <returns>IDataReader对象</returns>
 		public override IDataReader StoReader(string sStoName,DBParameter[] cmdParams)
 		{
+			if(inTransaction)
+				oleCmd.Transaction = trans;
+
 			try
 			{
 				oleCmd.Parameters.Clear();
@@ -569,6 +573,9 @@ namespace DA
 		/// <returns>DataSet对象</returns>
 		public override DataSet StoDataSet(string sStoName, DBParameter[] cmdParams)
 		{
+			if(inTransaction)
+				oleCmd.Transaction = trans;
+
 			try
 			{
 				DataSet Ds = new DataSet();
@@ -604,6 +611,9 @@ namespace DA
 		/// <returns>输出参数的值</returns>
 		public override object[] StoValues(string sStoName, DBParameter[] cmdParams)
 		{
+			if(inTransaction)
+				oleCmd.Transaction = trans;
+
 			try
 			{
 				oleCmd.Parameters.Clear();

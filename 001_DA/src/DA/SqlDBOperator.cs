@@ -582,8 +582,11 @@ namespace DA
 		/// <returns></returns>
 		public override bool ExecSto(string sStoName, DBParameter[] cmdParams)
 		{
-			// Unlike the query methods, the stored-procedure methods never attach trans, so they
-			// run outside any transaction that BeginTrans began.
+			// Like the query methods, this attaches trans so the procedure runs inside any
+			// transaction that BeginTrans began.
+			if (inTransaction)
+				sqlCmd.Transaction = trans;
+
 			try
 			{
 				sqlCmd.Parameters.Clear();
@@ -612,6 +615,9 @@ namespace DA
 		/// <returns></returns>
 		public override IDataReader StoReader(string sStoName, DBParameter[] cmdParams)
 		{
+			if (inTransaction)
+				sqlCmd.Transaction = trans;
+
 			try
 			{
 				sqlCmd.Parameters.Clear();
@@ -639,6 +645,9 @@ namespace DA
 		/// <returns></returns>
 		public override DataSet StoDataSet(string sStoName, DBParameter[] cmdParams)
 		{
+			if (inTransaction)
+				sqlCmd.Transaction = trans;
+
 			try
 			{
 				DataSet ds = new DataSet() ;
@@ -672,6 +681,9 @@ namespace DA
 		/// <returns></returns>
 		public override object[] StoValues(string sStoName, DBParameter[] cmdParams)
 		{
+			if (inTransaction)
+				sqlCmd.Transaction = trans;
+
 			try
 			{
 				sqlCmd.Parameters.Clear();
