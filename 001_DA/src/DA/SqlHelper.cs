@@ -18,7 +18,8 @@ namespace DA
         public static SqlHelper db = new SqlHelper();
         #endregion
         /// <summary>
-        /// One connection shared by ExecFill and ExecAddU, read from ConnectionStrings["conn"],
+        /// Holds the connection string from which ExecFill and ExecAddU each open their own
+        /// connection per call, read from ConnectionStrings["conn"],
         /// while the instance methods read AppSettings["ConnStr"], so the two groups can reach
         /// different databases.
         /// </summary>
@@ -141,12 +142,13 @@ namespace DA
         /// <returns></returns>
         public static DataTable ExecFill(SqlManager manger)
         {
+            SqlConnection connection = new SqlConnection(SqlHelper.connection.ConnectionString);
             using (SqlDataAdapter sda = new SqlDataAdapter())
             {
                 sda.SelectCommand = GetCommand(manger, connection);    ////配置SqlDataAdapter类的对象，利用已经配置好的SqlCommand类型
                 using (DataTable dt = new DataTable())
                 {
-                    // Fill opens the shared connection if it is closed and closes it again
+                    // Fill opens the connection if it is closed and closes it again
                     // afterwards, so no Open call is needed here.
                     sda.Fill(dt);
                     return dt;
@@ -160,11 +162,11 @@ namespace DA
         /// </param>
         public static int ExecAddU(SqlManager manager)
         {
+            SqlConnection connection = new SqlConnection(SqlHelper.connection.ConnectionString);
             SqlCommand cmd = GetCommand(manager, connection);
             try
             {
-                // Open throws if the shared connection is already open, and the catch below then
-                // turns that into 0.
+                // If Open throws, the catch below turns that into 0.
                 connection.Open();
                 return cmd.ExecuteNonQuery();
             }
