@@ -70,7 +70,7 @@ namespace DA.Tests
 			Assert.AreEqual("b", StringFunc.StrCompartDivide("a,b,a", "a", ","));
 			Assert.AreEqual("a,b", StringFunc.strCompartDistAdd("a,b", "b", ","));
 			Assert.AreEqual("a,b,c", StringFunc.strCompartDistAdd("a,b", "c", ","));
-			Assert.AreEqual("", StringFunc.strCompartDistAdd("", "c", ","));
+			Assert.AreEqual("c", StringFunc.strCompartDistAdd("", "c", ","));
 		}
 
 		[Test]

@@ -167,7 +167,7 @@ namespace My.StringUtil
 			string sTemporary1 = "";
 			bool flag = false;
 			sTemporary = sSource + sCompart;
-			sTemporary1 = sSource;
+			sTemporary1 = sSource.Length > 0 ? sSource : sAdd;
 			if(sTemporary != sCompart)
 			{
 				if(sTemporary.IndexOf(sCompart, 0) > 0)
@@ -185,7 +185,7 @@ namespace My.StringUtil
 
 					}
 					// When the source is empty, the loop guard above is not passed, so an empty
-					// source stays empty.
+					// source yields sAdd alone.
 					if(flag == false)
 					
 						sTemporary1 = sSource + sCompart + sAdd ;
