@@ -50,6 +50,7 @@ public partial class ActivityDetailsControlNavigationButtons : UserControl
         selectIconSelectedBrush = BrushCache.GetSolidColorBrush(Color.FromArgb(255, 116, 167, 128));
 
         Loaded += ActivityDetailsControlNavigationButtons_Loaded;
+        Unloaded += ActivityDetailsControlNavigationButtons_Unloaded;
         
         // Icons start unhighlighted until the first mouse-over change arrives.
         this.FindIcon.Foreground = findIconUnselectedBrush;
@@ -79,11 +80,12 @@ public partial class ActivityDetailsControlNavigationButtons : UserControl
                 rowsList = box.Rows;
                 
                 // Subscribes to changes of MouseOverRowId, so every row's buttons recolor whenever
-                // the pointer moves to another row. The subscription is added on each Loaded and
-                // is never removed.
-                DependencyPropertyDescriptor
-                    .FromProperty(SuperListBox.mouseOverRowIdProperty, typeof(SuperListBox))
-                    .AddValueChanged(box.Rows, onMouseOverRowIdChanged);
+                // the pointer moves to another row. The subscription is replaced on each Loaded and
+                // removed on Unloaded.
+                var descriptor = DependencyPropertyDescriptor
+                    .FromProperty(SuperListBox.mouseOverRowIdProperty, typeof(SuperListBox));
+                descriptor.RemoveValueChanged(box.Rows, onMouseOverRowIdChanged);
+                descriptor.AddValueChanged(box.Rows, onMouseOverRowIdChanged);
                 
                 gridBox = box;
                 
@@ -102,6 +104,16 @@ public partial class ActivityDetailsControlNavigationButtons : UserControl
         
         // Reached only when no SuperGridBox ancestor exists.
         throw new Exception("must be a descendent of SuperGridBox");
+    }
+
+    private void ActivityDetailsControlNavigationButtons_Unloaded(object sender, RoutedEventArgs e)
+    {
+        if (rowsList != null)
+        {
+            DependencyPropertyDescriptor
+                .FromProperty(SuperListBox.mouseOverRowIdProperty, typeof(SuperListBox))
+                .RemoveValueChanged(rowsList, onMouseOverRowIdChanged);
+        }
     }
 
     private void onViewModelChanged()
