@@ -360,8 +360,10 @@ namespace Zenbera.Views
 
                 var placedLabelsForPage = new List<(int PointId, Point Center)>();
                 var candidates = new List<PlacedLabel>();
+                int lpIdx = -1;
                 foreach (var lp in labelledPointsForPage)
                 {
+                    lpIdx++;
                     // A page holds at most 24 labels. Whatever is still queued moves on to the
                     // next page.
                     if (placedLabelsForPage.Count >= MaxPlacementsPerPage)
@@ -374,9 +376,16 @@ namespace Zenbera.Views
                     lp.GetCandidatePlacements(allowTailLineCrossover, candidates);
                     numTotalCandidates += candidates.Count;
                     // The page ends at the first point with no candidates. That point stays at the
-                    // front of the queue and is retried on the next page with fresh free space.
+                    // front of the queue and is retried on the next page with fresh free space. If
+                    // nothing has been placed on the page yet, a retry cannot help, so it is left
+                    // unlabelled.
                     if (candidates.Count == 0)
                     {
+                        if (placedLabelsForPage.Count == 0)
+                        {
+                            remainingPointsToLabel.Dequeue();
+                            continue;
+                        }
                         break;
                     }
 
@@ -385,7 +394,7 @@ namespace Zenbera.Views
                     foreach (var candidate in candidates)
                     {
                         double worstCase = double.PositiveInfinity;
-                        foreach (var otherlp in labelledPointsForPage.Skip(1))
+                        foreach (var otherlp in labelledPointsForPage.Skip(lpIdx + 1))
                         {
                             double worstCaseWithThisOtherPoint =
                                 otherlp.PreviewFreeSpaceAfterAvoidingCollisionWithLabel(candidate);
@@ -406,7 +415,7 @@ namespace Zenbera.Views
                     }
 
                     placedLabelsForPage.Add((lp.PointId, bestCandidate.Center));
-                    foreach (var lp2 in labelledPointsForPage.Skip(1))
+                    foreach (var lp2 in labelledPointsForPage.Skip(lpIdx + 1))
                     {
                         lp2.AvoidCollisionWithLabel(bestCandidate);
                     }
@@ -1768,7 +1777,10 @@ namespace Zenbera.Views
 
                 for (int idx = removeFromIdx; idx < removeFromIdx + removeCount; idx++)
                 {
-                    space += this.measureFreeSpace(intervals[idx]);
+                    if (idx != containingIdx && idx != containingIdxEnd)
+                    {
+                        space += this.measureFreeSpace(intervals[idx]);
+                    }
                 }
 
                 return space;
