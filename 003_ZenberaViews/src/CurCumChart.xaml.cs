@@ -369,6 +369,13 @@ public partial class CurCumChart {
             ? "project finish date"
             : Data.targetActivityId + " finish date";
 
+        highlightedInterval = null;
+
+        HoverPopup.IsOpen = false;
+        HoverPopup.DataContext = null;
+
+        Cursor = Cursors.Arrow;
+
         updateChart(true);
     }
 
