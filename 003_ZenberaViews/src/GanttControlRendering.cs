@@ -123,8 +123,9 @@ public static partial class GanttControlRendering {
         var startYTS = Math.Max(0, Math.Min(wbr.PixelHeight - 1, mergedLaneGeom.StartYTS));
         var finishYTS = Math.Max(0, Math.Min(wbr.PixelHeight, mergedLaneGeom.FinishYTS + 1));
         // The row count is finishYTS - startYTS; when the lane sits wholly above or below the tile
-        // it becomes zero or negative, and the copy loops then do nothing.
+        // nothing is drawn.
         var linesLeft = finishYTS - startYTS;
+        if (linesLeft <= 0 || mergedLaneGeom.StartYTS >= wbr.PixelHeight) { return; }
         var shadingGeom = mergedLaneGeom.ShadingGeometry;
         var baseAddr = tileBufferEntries + (startYTS * colorDataRowStride);
 
@@ -520,7 +521,7 @@ public static partial class GanttControlRendering {
         // modStart is where the clamped start falls within the 4-pixel period (2 on, 2 off). With
         // a phase of 1, only the second on-pixel is left to draw before the next period.
         var modStart = (startXClamped - startX) % 4;
-        var range = finishXClamped - startXClamped;
+        var range = finishXClamped - startXClamped - (modStart != 0 ? 4 - modStart : 0);
         var steps = range / 4;
         var odds = range % 4;
 
