@@ -36,7 +36,8 @@ namespace Zenbera.Views
                 "MinLengthInDays",
                 typeof(double),
                 typeof(ProjectCompressionChart),
-                new FrameworkPropertyMetadata(365.0, FrameworkPropertyMetadataOptions.AffectsRender)
+                new FrameworkPropertyMetadata(365.0, FrameworkPropertyMetadataOptions.AffectsRender,
+                    (sender, args) => ((ProjectCompressionChart)sender).updateChart(true))
             );
 
         public double MinLengthInDays
@@ -341,7 +342,7 @@ namespace Zenbera.Views
             // and the downward ticks then run to this line rather than to chartFinishY.
             double verticalCenter = centerText ? Math.Round(chartFinishY + 8.0) + 0.5 : chartFinishY;
 
-            double yScale = chartHeight / (yMaxLeft - yMinLeft);
+            double yScale = chartHeight * yRangeInvLeft;
 
             // Ticks are spaced one label height plus YAxisLabelMinSeparation apart, so labels
             // never overlap. yAxisTickSpacing is in compression units and snappedYAxisTickSpacing
@@ -360,9 +361,9 @@ namespace Zenbera.Views
                 lastY - 0.5 * lastCompressionText.Height,
                 lastY + 0.5 * lastCompressionText.Height);
 
-            // A zero vertical range makes yScale infinite, yAxisTickSpacing zero and
-            // snappedYAxisTickSpacing NaN. The second test catches that case, since every
-            // comparison with NaN is false. Either way only a bare axis is drawn, without ticks.
+            // yScale uses the same yRangeInvLeft as transformYLeft, so a near-flat series gets
+            // the same scale for ticks as for the plotted line. When the spacing is degenerate
+            // only a bare axis is drawn, without ticks.
             if (snappedYAxisTickSpacing < 1.0 || yAxisTickSpacing < 1.0 / 1_000)
             {
                 dc.DrawLine(axisPen, new Point(chartStartX, 15), new Point(chartStartX, ActualHeight - 30));
