@@ -356,6 +356,10 @@ public partial class ProjectRemDurChart : UserControl
 
     private void onDataChanged()
     {
+        highlightedInterval = null;
+        HoverPopup.IsOpen = false;
+        HoverPopup.DataContext = null;
+        Cursor = Cursors.Arrow;
         updateChart(invalidateVisual: true);
     }
 
