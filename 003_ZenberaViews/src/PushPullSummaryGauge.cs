@@ -145,9 +145,13 @@ public class PushPullSummaryGauge : Canvas
 
   void onPushPullSummaryPropertyChanged ()
   {
-    // A null summary leaves the text and its position as they were and skips the redraw request.
+    // A null summary hides the text, leaving its position as it was, and requests a redraw.
     if (PushPullSummary is not PushPullSummary info)
+    {
+      valueTextBlock.Visibility = Visibility.Collapsed;
+      InvalidateVisual();
       return;
+    }
 
     // With both push and pull at zero there is nothing to report, so the text is hidden rather
     // than showing a zero net.
