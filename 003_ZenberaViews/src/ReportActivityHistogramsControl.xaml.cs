@@ -222,6 +222,11 @@ public partial class ReportActivityHistogramsControl : UserControl {
             previousController.Control = null;
         }
 
+        if (repository != null) {
+            ClearColumns();
+            ClearRows();
+        }
+
         repository = null;
         Controller.Control = this;
     }
