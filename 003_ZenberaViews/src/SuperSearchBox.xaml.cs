@@ -152,7 +152,7 @@ namespace Zenbera.Views
                 }
                 else
                 {
-                    (var filteredInHandles, numberOfMatchedResults, var handleType, var searchText, var itemSetId) = await vt.ConfigureAwait(false);
+                    (var filteredInHandles, numberOfMatchedResults, var handleType, var searchText, var itemSetId) = await vt;
                     // The provider finished later, so the text or the list's item set may have
                     // changed meanwhile. A result for an older query or item set is dropped so it
                     // cannot overwrite a newer filter.
