@@ -1333,7 +1333,7 @@ public partial class TiledRenderControl : UserControl
             // allocate bitmap view for rapid, independent WPF rendering
             global::System.Drawing.Bitmap bitmap = new global::System.Drawing.Bitmap(writeableBitmap.PixelWidth,
                         writeableBitmap.PixelHeight, writeableBitmap.BackBufferStride,
-                        global::System.Drawing.Imaging.PixelFormat.Format32bppArgb, writeableBitmap.BackBuffer);
+                        global::System.Drawing.Imaging.PixelFormat.Format32bppPArgb, writeableBitmap.BackBuffer);
 
             // allocate graphics abstraction for GDI+.NET rendering
             global::System.Drawing.Graphics graphics = global::System.Drawing.Graphics.FromImage(bitmap);
