@@ -776,7 +776,7 @@ namespace Zenbera.Views
                     }
                     break;
                 case ForecastDurationChangedDescription props:
-                    if (props.isStarted)
+                    if (!props.isStarted)
                     {
                         inl.Add("The following unstarted activity had its forecast duration revised from ");
                         inl.Add(new Run
