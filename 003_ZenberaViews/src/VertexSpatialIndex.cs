@@ -60,8 +60,9 @@ namespace Zenbera.Views
             for (var i = 0; i < vertices.Length; i++)
             {
                 var v = toRenderSpace.Transform(vertices[i].center);
-                int cellCol = (int)(v.X * cellWidthRecip);
-                int cellRow = (int)(v.Y * cellHeightRecip);
+                // Vertices outside the rendering area go into the nearest edge cell, so points near the edge can still hit them.
+                int cellCol = (int)Math.Min(numCols - 1, Math.Max(0.0, v.X * cellWidthRecip));
+                int cellRow = (int)Math.Min(numRows - 1, Math.Max(0.0, v.Y * cellHeightRecip));
                 var cell = cells[cellRow, cellCol];
                 if (cell == null)
                 {
