@@ -33,6 +33,10 @@ public class InterviewByteStringSet : System.Collections.Generic.IEqualityCompar
 
     public int GetOrAdd(ReadOnlySpan<byte> byteStr)
     {
+        if (byteStr.Length > short.MaxValue)
+        {
+            throw new ArgumentException("byteStr.Length must not exceed short.MaxValue");
+        }
         // Keeps at least 64 KiB of headroom past the new string and doubles the buffer, up to 1
         // GiB.
         if (this.bufferOffset + byteStr.Length + BufferSizeIncrement > this.buffer.Length)
