@@ -58,7 +58,7 @@ public class TaskDebouncer<T>
             isProcessing = true;
             // Start processing tasks. Yield to give the caller a chance to decide what it should do before the
             // result/cancellation of this first task.
-            SynchronizationContext.Current?.Post(
+            (SynchronizationContext.Current ?? new SynchronizationContext()).Post(
                 param => Processing = this.processTasks(),
                 null
             );

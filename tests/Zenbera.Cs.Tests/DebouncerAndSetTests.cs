@@ -43,6 +43,11 @@ public class TaskDebouncerTests
         var result = UiThreadContext.Run(async () => await new TaskDebouncer<int>().TryExecute(async ct => { await Task.Yield(); return 42; }));
         Assert.True(result.IsFresh);
         Assert.Equal(42, result.Value);
+
+        // A thread-pool thread has no synchronization context; the result still arrives.
+        var fromPool = Task.Run(() => new TaskDebouncer<int>().TryExecute(ct => Task.FromResult(7)));
+        Assert.True(fromPool.Wait(TimeSpan.FromSeconds(10)));
+        Assert.Equal(7, fromPool.Result.Value);
     }
 
     [Fact]
