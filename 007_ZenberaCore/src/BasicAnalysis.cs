@@ -665,9 +665,9 @@ namespace Zenbera.Core {
                     }
 
                     case (ActivityStatus.Started, ActivityStatus.NotStarted): {
-                        // This uses the later of the data date and the actual start, unlike
-                        // addPeriodActualStartArrow, which uses the earlier.
-                        var actualStart = periodStartDataDate < periodStartAct.actualStartR ? periodStartAct.actualStartR : periodStartDataDate;
+                        // This uses the earlier of the data date and the actual start, as
+                        // addPeriodActualStartArrow does.
+                        var actualStart = periodStartDataDate < periodStartAct.actualStartR ? periodStartDataDate : periodStartAct.actualStartR;
                         addArrow(ProgressArrowType.ActualStart, actualStart, halfStepCandidateStart, ProgressArrowFlags.ActualStart | virtualSyntheticFlags);
                         if (halfStepCandidateStart != syntheticStart) {
                             if (isNegativeLag) {
