@@ -187,6 +187,9 @@ public class EngineTests
         Assert.Equal(expected, Engine.computeRemainingLagWithInputs(s, succ, rel));
         // Nothing is left once both have finished, and all of it before the predecessor has begun.
         Assert.Equal(0, Engine.computeRemainingLagWithInputs(s, Act(1, actualFinish: 800), rel));
+        // A started start milestone has no finish, so its lag runs from its start, as the forward pass takes it.
+        var milestone = Inputs(new[] { Act(0, ActivityType.StartMilestone, actualStart: 480), succ }, new[] { rel }, new[] { 480 }, 900);
+        Assert.Equal(120, Engine.computeRemainingLagWithInputs(milestone, succ, rel));
         s = Inputs(new[] { Act(0), succ }, new[] { rel }, new[] { 480 }, 900);
         Assert.Equal(480, Engine.computeRemainingLagWithInputs(s, succ, rel));
         Assert.Equal(0, Engine.computeRemainingLagWithInputs(s, succ, Rel(0, type, 0, IsFinal)));

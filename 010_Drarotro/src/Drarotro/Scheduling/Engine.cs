@@ -95,7 +95,7 @@ namespace Drarotro.Scheduling
             var predId = predRelationship.relatedId;
             var lag = schedule.lags.rawArrayUnsafe[relIdOf(predRelationship)];
             var pred = schedule.activities.rawArrayUnsafe[predId];
-            var relType = relTypeOf(predRelationship);
+            var relType = correctRelTypeForPredType(activityTypeOf(pred), relTypeOf(predRelationship));
             var calendar = getLagCalendar(schedule, pred, activity);
 
             if (relType == RelationshipType.FinishStart)
