@@ -21,6 +21,8 @@ public class CycleTests
         var cycle = EngineHelpers.DetectCycle(Network(a, new[] { 1 }, new[] { 2 }, new[] { 0 }, new[] { 0 }));
         Assert.True(cycle.IsSome);
         Assert.Equal(new[] { a[0], a[2], a[1], a[0] }, cycle.Item);
+        // 1 is pushed by both 0 and 2; the loop 0 <- 2 <- 1 <- 0 lists it once.
+        Assert.Equal(new[] { a[0], a[1], a[2], a[0] }, EngineHelpers.DetectCycle(Network(a, new[] { 1, 2 }, new[] { 0 }, new[] { 1 })).Item);
 
         Assert.True(EngineHelpers.DetectCycle(Network(a, new[] { 1, 2 }, new[] { 2 }, new int[0], new[] { 0, 2 })).IsNone);
         Assert.True(EngineHelpers.DetectCycle(Network(new Activity[0])).IsNone);

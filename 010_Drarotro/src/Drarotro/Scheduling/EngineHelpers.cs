@@ -283,6 +283,7 @@ namespace Drarotro.Scheduling
                         if (states.rawArrayUnsafe[predecessor].IsVisiting)
                         {
                           list.Add(schedule.Activities.rawArrayUnsafe[predecessor]);
+                          states.rawArrayUnsafe[predecessor] = VisitState.Visited;
                         }
 
                         // Popping stops at the activity that closed the loop, so entries below it
