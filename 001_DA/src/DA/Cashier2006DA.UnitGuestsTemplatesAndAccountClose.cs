@@ -192,7 +192,7 @@ namespace DA
 			DataSet Mytemp=new DataSet ();
 			try
 			{
-				((System.Data.Common.DataAdapter)(commandAdp)).Fill (Mytemp);
+				commandAdp.Fill (Mytemp);
 			}
 			catch(Exception exp)
 			{
@@ -219,7 +219,7 @@ namespace DA
 			DataSet Mytemp=new DataSet ();
 			try
 			{
-				((System.Data.Common.DataAdapter)(commandAdp)).Fill (Mytemp);
+				commandAdp.Fill (Mytemp);
 			}
 			catch(Exception exp)
 			{
@@ -364,7 +364,7 @@ namespace DA
 			commandAdp.SelectCommand=tSqlCmm;
 			try
 			{
-				((System.Data.Common.DataAdapter)(commandAdp)).Fill (Mytemp);
+				commandAdp.Fill (Mytemp);
 			}
 			catch(Exception exp)
 			{
@@ -457,7 +457,7 @@ namespace DA
 			//得到数据
 			try
 			{
-				((System.Data.Common.DataAdapter)(commandAdp)).Fill (Mytemp);
+				commandAdp.Fill (Mytemp);
 			}
 			catch(Exception exp)
 			{

@@ -105,7 +105,7 @@ namespace DA
 			{
 				// Compares the state's name as text, so any state other than Open, including
 				// Connecting or Executing, leads to another Open call.
-				if ( ((object)conn.State).ToString().ToUpper() !="OPEN" )
+				if ( conn.State.ToString().ToUpper() !="OPEN" )
 					conn.Open();
 			}
 			catch(OleDbException oleExc)
@@ -123,7 +123,7 @@ namespace DA
 			{
 				// Both the pooled flag and an open state are required; otherwise the connection is
 				// left as it is.
-				if(!pooled && ((object)conn.State).ToString().ToUpper() == "OPEN")
+				if(!pooled && conn.State.ToString().ToUpper() == "OPEN")
 					conn.Close();
 			}
 			catch(OleDbException oleExc)
@@ -142,7 +142,7 @@ namespace DA
 		{
 			// The connection must already be open; the transaction is later bound to the command
 			// by each call that checks inTransaction.
-			this.trans = (OleDbTransaction)conn.BeginTransaction();
+			this.trans = conn.BeginTransaction();
 			inTransaction = true;
 		}
 
@@ -435,7 +435,7 @@ namespace DA
 					if(sSQLArray[i] != null && !sSQLArray[i].Trim().Equals(""))
 					{
 						sSql = sSQLArray[i];
-						oleCmd.CommandText = sSQLArray[i].ToString();
+						oleCmd.CommandText = sSQLArray[i];
 						oleCmd.CommandType = CommandType.Text;
 						daOle.SelectCommand = oleCmd;
 						daOle.MissingSchemaAction = MissingSchemaAction.AddWithKey;
@@ -628,9 +628,8 @@ namespace DA
 
 				// Values come only from parameters marked Output, in array order. InputOutput and
 				// ReturnValue values are left out.
-				object[] values = OutputParameterValues();
 
-				return values;
+				return OutputParameterValues();
 			}
 			catch(OleDbException oleExc)
 			{

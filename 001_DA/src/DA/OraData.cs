@@ -30,17 +30,15 @@ namespace DA
 			conn.Open();
 			cmd.CommandType = CommandType.StoredProcedure;
 			IDictionaryEnumerator enumerator = HT.GetEnumerator();
-			object value =null;
 
 			OracleParameter parameter = cmd.Parameters.Add(new OracleParameter(ReturnParameter, ParamType ));
 			parameter.Direction = ParameterDirection.Output;
 
 			while (enumerator.MoveNext())
 			{
-				value = enumerator.Value;
 				// Parameters are bound by name, and Hashtable order is unspecified, so every key
 				// must match a procedure parameter name.
-				parameter = cmd.Parameters.Add(new OracleParameter(enumerator.Key.ToString(),value));
+				cmd.Parameters.Add(new OracleParameter(enumerator.Key.ToString(),enumerator.Value));
 
 			}
 
@@ -54,10 +52,8 @@ namespace DA
 			return true;
 		}
 		
-			catch(Exception e)
+			catch
 		{
-			string sTemp;
-			sTemp = e.Message.ToString();
 			return false;
 		}
 		finally
@@ -81,7 +77,6 @@ namespace DA
 			conn.Open();
 			cmd.CommandType = CommandType.StoredProcedure;
 			IDictionaryEnumerator enumerator = HT.GetEnumerator();
-			object value =null;
 
 			OracleParameter parameter = cmd.Parameters.Add(new OracleParameter(ReturnParameter, ParamType ));
 			parameter.Direction = ParameterDirection.Output;
@@ -94,8 +89,7 @@ namespace DA
 
 			while (enumerator.MoveNext())
 			{
-				value = enumerator.Value;
-				parameter = cmd.Parameters.Add(new OracleParameter(enumerator.Key.ToString(),value));
+				cmd.Parameters.Add(new OracleParameter(enumerator.Key.ToString(),enumerator.Value));
 
 			}
 
@@ -109,10 +103,8 @@ namespace DA
 				return cmd.Parameters[ReturnParamValue].Value.ToString();
 			}
 		
-			catch(Exception e)
+			catch
 			{
-				string sTemp;
-				sTemp = e.Message.ToString();
 				// The original error is passed on to the caller when Fill fails.
 				throw;
 			}
@@ -134,7 +126,6 @@ namespace DA
 			conn.Open();
 			cmd.CommandType = CommandType.StoredProcedure;
 			IDictionaryEnumerator enumerator = HT.GetEnumerator();
-			object value =null;
 
 			OracleParameter parameter = cmd.Parameters.Add(new OracleParameter(ReturnParameter, ParamType ));
 			parameter.Direction = ParameterDirection.Output;
@@ -144,8 +135,7 @@ namespace DA
 
 			while (enumerator.MoveNext())
 			{
-				value = enumerator.Value;
-				parameter = cmd.Parameters.Add(new OracleParameter(enumerator.Key.ToString(),value));
+				cmd.Parameters.Add(new OracleParameter(enumerator.Key.ToString(),enumerator.Value));
 
 			}
 
@@ -156,10 +146,8 @@ namespace DA
 				return cmd.Parameters[ReturnParameter].Value.ToString();
 			}
 		
-					catch(Exception e)
+					catch
 		{
-			string sTemp;
-			sTemp = e.Message.ToString();
 			// An empty string here cannot be told apart from a procedure that returned an empty or
 			// null output.
 			return "";
@@ -183,11 +171,9 @@ namespace DA
 			conn.Open();
 			cmd.CommandType = CommandType.StoredProcedure;
 			IDictionaryEnumerator enumerator = HT.GetEnumerator();
-			object value =null;
 			while (enumerator.MoveNext())
 			{
-				value = enumerator.Value;
-				OracleParameter parameter = cmd.Parameters.Add(new OracleParameter(enumerator.Key.ToString(),value));
+				cmd.Parameters.Add(new OracleParameter(enumerator.Key.ToString(),enumerator.Value));
 
 			}
 		    try
@@ -198,10 +184,8 @@ namespace DA
 				return true;
 			}
 		
-			catch(Exception e)
+			catch
 			{
-				string sTemp;
-				sTemp = e.Message.ToString();
 				return false;
 			}
 			finally

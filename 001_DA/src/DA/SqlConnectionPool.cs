@@ -141,7 +141,7 @@ namespace DA
                 ((SqlDBOperator)objRet).Connection.Dispose();
                 objRet = null;
             }
-            return (DBOperator)objRet;
+            return objRet;
         }
 
         #endregion

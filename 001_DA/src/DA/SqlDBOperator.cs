@@ -39,8 +39,7 @@ namespace DA
 		/// </summary>
 		public SqlDBOperator()
 		{
-			string DSN = AppConfig.DBConnectionString;
-			conn = new SqlConnection(DSN);
+			conn = new SqlConnection(AppConfig.DBConnectionString);
 			sqlCmd.Connection = conn;
 		}
 
@@ -501,7 +500,7 @@ namespace DA
 						// Accumulates every statement run so far, so the error text lists the
 						// whole batch up to the failure.
 						sError = sError + sSQLArray[i]+";" ;
-						sqlCmd.CommandText = sSQLArray[i].ToString() ;
+						sqlCmd.CommandText = sSQLArray[i] ;
 						sqlCmd.CommandType = CommandType.Text;
 						daSQL.SelectCommand = sqlCmd;
 						daSQL.MissingSchemaAction = MissingSchemaAction.AddWithKey;
@@ -696,8 +695,7 @@ namespace DA
 				sqlCmd.ExecuteNonQuery();
 				// Reads the values PrepareParameter collected, in the order of the non-Input
 				// entries of cmdParams.
-				object[] objs = OutputParameterValues();
-				return objs;
+				return OutputParameterValues();
 			}
 			catch (SqlException e)
 			{

@@ -17,7 +17,6 @@ namespace My.StringUtil
         public static string getFileName(string sFileName)
         {
             int iPos = 0;
-            string sRetVal = "";
 
             for (int i = sFileName.Length - 1; i >= 0; i--)
             {
@@ -29,8 +28,7 @@ namespace My.StringUtil
                 }
             }
 
-            sRetVal = sFileName.Substring(sFileName.Length - iPos, iPos);
-            return sRetVal;
+            return sFileName.Substring(sFileName.Length - iPos, iPos);
         }
 	}
 }

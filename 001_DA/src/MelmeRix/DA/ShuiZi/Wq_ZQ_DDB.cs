@@ -128,7 +128,7 @@ namespace MelmeRix.DA.ShuiZi
             System.Collections.Generic.List<String> str=new System.Collections.Generic.List<String>();
             if (rst.HasRows)
             {
-                for (int i = 0; rst.Read(); i++)
+                while (rst.Read())
                 {
                     str.Add(System.DateTime.Parse(rst["getm"].ToString().Trim()).Month.ToString());
                 }
