@@ -19,8 +19,8 @@ namespace DA.Tests
 				{
 					ExcelWorksheet ws = package.Workbook.Worksheets.Add("Externals");
 					int row = 2, col = 3;
-					ExternalsProject.cxt(ws, ref row, ref col, "Project", Color.Black, Color.LightGray);
-					ExternalsProject.cxt(ws, ref row, ref col, 42, Color.Red, Color.Yellow);
+					ExternalsProject.writeLabelCell(ws, ref row, ref col, "Project", Color.Black, Color.LightGray);
+					ExternalsProject.writeLabelCell(ws, ref row, ref col, 42, Color.Red, Color.Yellow);
 					Assert.AreEqual(2, row);
 					Assert.AreEqual(5, col);
 					package.SaveAs(new FileInfo(file));

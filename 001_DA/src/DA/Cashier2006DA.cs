@@ -332,11 +332,10 @@ namespace DA
             SqlTransaction trans;
             trans = oCommand.Connection.BeginTransaction();
             oCommand.Transaction = trans;
-            // iMsg is the same array as iMsgTemp. If no row is processed (for example, every
+            // If no row is processed (for example, every
             // register entry is null or the array is empty), {0, 0} is returned and read as not
             // successful.
-            int[] iMsgTemp = new int[2];
-            int[] iMsg = iMsgTemp;
+            int[] iMsg = new int[2];
 
             try
             {
@@ -886,12 +885,11 @@ namespace DA
 				oCommand.Connection.Close();
 			}
 
-			// Despite the variable names, element 0 is the success flag and element 1 is the fee
-			// text.
-			string Hourfee = oCommand.Parameters["@mp_success"].Value.ToString();
-			string Hourfeefor2 = oCommand.Parameters["@mp_Rmfee"].Value.ToString();
+			// Element 0 is the success flag and element 1 is the fee text.
+			string success = oCommand.Parameters["@mp_success"].Value.ToString();
+			string roomFee = oCommand.Parameters["@mp_Rmfee"].Value.ToString();
 
-			string[] iMsg ={Hourfee,Hourfeefor2};
+			string[] iMsg ={success,roomFee};
 			return iMsg;
 		}
 

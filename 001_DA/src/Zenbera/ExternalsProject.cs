@@ -6,7 +6,7 @@ namespace Zenbera;
 
 public static partial class ExternalsProject
 {
-    internal static void cxt<T>(ExcelWorksheet ws, ref int row, ref int col, T label, Color labelColor, Color fillColor)
+    internal static void writeLabelCell<T>(ExcelWorksheet ws, ref int row, ref int col, T label, Color labelColor, Color fillColor)
     {
         // col advances past this cell, so the caller's next call writes one column right; row
         // never changes.

@@ -43,7 +43,7 @@ namespace Zenbera
                 }
                 else
                 {
-                    node = node.afn[node.afn.Length - 0 - 1];
+                    node = node.afn[node.afn.Length - 1];
                 }
             }
         }
@@ -62,13 +62,13 @@ namespace Zenbera
                 // Yielding the node before its children gives a pre-order listing. A parent always
                 // appears ahead of all of its descendants.
                 yield return node;
-                foreach (var enum0 in node.afn)
+                foreach (var child in node.afn)
                 {
                     // Each nested level adds another iterator layer, so the cost of listing grows
                     // with the depth of the tree.
-                    foreach (var node_1 in traverse(enum0))
+                    foreach (var descendant in traverse(child))
                     {
-                        yield return node_1;
+                        yield return descendant;
                     }
                 }
             }
@@ -91,11 +91,11 @@ namespace Zenbera
             }
             else
             {
-                foreach (var enum0 in node.afn)
+                foreach (var child in node.afn)
                 {
-                    foreach (var tupledArg_1 in traverseLeaves(enum0))
+                    foreach (var leaf in traverseLeaves(child))
                     {
-                        yield return tupledArg_1;
+                        yield return leaf;
                     }
                 }
             }
@@ -105,21 +105,19 @@ namespace Zenbera
         /* traverseForest : seq<SyntheticEventNode> -> seq<SyntheticEventNode> */
         public static IEnumerable<SyntheticEventNode> traverseForest(IEnumerable<SyntheticEventNode> forest)
         {
-            var forest_1 = forest;
             var mapping = new SyntheticForest.TraverseFunc();
             // Collect runs lazily. Each tree is walked only when enumeration reaches it, and the
             // trees are concatenated in forest order.
-            return SeqModule.Collect<SyntheticEventNode, IEnumerable<SyntheticEventNode>, SyntheticEventNode>(mapping, forest_1);
+            return SeqModule.Collect<SyntheticEventNode, IEnumerable<SyntheticEventNode>, SyntheticEventNode>(mapping, forest);
         }
 
         /* traverseLeavesInForest : seq<SyntheticEventNode> -> seq<struct (SyntheticEvent * SyntheticEventNode)> */
         public static IEnumerable<ValueTuple<SyntheticEvent, SyntheticEventNode>> traverseLeavesInForest(IEnumerable<SyntheticEventNode> forest)
         {
-            var forest_1 = forest;
             var mapping = new SyntheticForest.TraverseLeavesFunc();
             // Leaves from each tree follow the leaves of the tree before it, in the same order the
             // trees appear in the forest.
-            return SeqModule.Collect<SyntheticEventNode, IEnumerable<ValueTuple<SyntheticEvent, SyntheticEventNode>>, ValueTuple<SyntheticEvent, SyntheticEventNode>>(mapping, forest_1);
+            return SeqModule.Collect<SyntheticEventNode, IEnumerable<ValueTuple<SyntheticEvent, SyntheticEventNode>>, ValueTuple<SyntheticEvent, SyntheticEventNode>>(mapping, forest);
         }
 
         /// <summary>

@@ -29,9 +29,9 @@ namespace MelmeRix.DA.ShuiZi
 			SqlParameter param_equipmentCheckupDate = commandAdp.InsertCommand.Parameters.Add("@equipmentCheckupDate", SqlDbType.VarChar,50);
 			param_equipmentCheckupDate.Value = equipmentCheckupData.equipmentCheckupDate;
 			con.Open();
-			int aa=commandAdp.InsertCommand.ExecuteNonQuery();
+			int rst=commandAdp.InsertCommand.ExecuteNonQuery();
 			con.Close();
-			return aa;
+			return rst;
 		}
 
 		public int  update(EquipmentCheckupData equipmentCheckupData)
@@ -48,9 +48,9 @@ namespace MelmeRix.DA.ShuiZi
 			SqlParameter param_equipmentCheckupDate = commandAdp.UpdateCommand.Parameters.Add("@equipmentCheckupDate", SqlDbType.VarChar,50);
 			param_equipmentCheckupDate.Value = equipmentCheckupData.equipmentCheckupDate;
 			con.Open();
-			int aa=commandAdp.UpdateCommand.ExecuteNonQuery();
+			int rst=commandAdp.UpdateCommand.ExecuteNonQuery();
 			con.Close();
-			return aa;
+			return rst;
 		}
 
 		public int  delete(int assetsID)
@@ -59,9 +59,9 @@ namespace MelmeRix.DA.ShuiZi
 			SqlParameter param_assetsID = commandAdp.DeleteCommand.Parameters.Add("@assetsID", SqlDbType.Int);
 			param_assetsID.Value = assetsID;
 			con.Open();
-			int aa=commandAdp.DeleteCommand.ExecuteNonQuery();
+			int rst=commandAdp.DeleteCommand.ExecuteNonQuery();
 			con.Close();
-			return aa;
+			return rst;
 		}
 		
 		public  SqlDataReader selectByAssetsID(int assetsID)

@@ -34,9 +34,9 @@ namespace MelmeRix.DA.ShuiZi
 			SqlParameter param_stdate                  = commandAdp.InsertCommand.Parameters.Add("@stdate", SqlDbType.VarChar, 50);
 			param_stdate.Value                         = sttype_bData.stdate;
 			con.Open();
-			int aa=commandAdp.InsertCommand.ExecuteNonQuery();
+			int rst=commandAdp.InsertCommand.ExecuteNonQuery();
 			con.Close();
-			return aa;
+			return rst;
 		}
 	}
 }

@@ -36,9 +36,9 @@ namespace MelmeRix.DA.ShuiZi
 			SqlParameter param_ZYCBXM                  = commandAdp.InsertCommand.Parameters.Add("@ZYCBXM", SqlDbType.Char, 255);
 			param_ZYCBXM.Value                         = wq_ster_eData.ZYCBXM;
 			con.Open();
-			int aa=commandAdp.InsertCommand.ExecuteNonQuery();
+			int rst=commandAdp.InsertCommand.ExecuteNonQuery();
 			con.Close();
-			return aa;
+			return rst;
 		}
 		
 		public int  update(WQ_STER_EData wq_ster_eData)
@@ -57,9 +57,9 @@ namespace MelmeRix.DA.ShuiZi
 			SqlParameter param_ZYCBXM                  = commandAdp.UpdateCommand.Parameters.Add("@ZYCBXM", SqlDbType.Char, 255);
 			param_ZYCBXM.Value                         = wq_ster_eData.ZYCBXM;
 			con.Open();
-			int aa=commandAdp.UpdateCommand.ExecuteNonQuery();
+			int rst=commandAdp.UpdateCommand.ExecuteNonQuery();
 			con.Close();
-			return aa;
+			return rst;
 		}
 
 		/// <summary>

@@ -52,9 +52,9 @@ namespace MelmeRix.DA.ShuiZi
 			SqlParameter param_SUBNM                   = commandAdp.InsertCommand.Parameters.Add("@SUBNM", SqlDbType.VarChar, 30);
 			param_SUBNM.Value                          = wq_Stinfo_bData.SUBNM;
 			con.Open();
-			int aa=commandAdp.InsertCommand.ExecuteNonQuery();
+			int rst=commandAdp.InsertCommand.ExecuteNonQuery();
 			con.Close();
-			return aa;
+			return rst;
 		}
 
 		public int  update(Wq_Stinfo_bData wq_Stinfo_bData)
@@ -93,9 +93,9 @@ namespace MelmeRix.DA.ShuiZi
 			SqlParameter param_SUBNM                   = commandAdp.UpdateCommand.Parameters.Add("@SUBNM", SqlDbType.VarChar, 30);
 			param_SUBNM.Value                          = wq_Stinfo_bData.SUBNM;
 			con.Open();
-			int aa=commandAdp.UpdateCommand.ExecuteNonQuery();
+			int rst=commandAdp.UpdateCommand.ExecuteNonQuery();
 			con.Close();
-			return aa;
+			return rst;
 		}
 
 		/// <summary>
