@@ -48,7 +48,7 @@ public static class Debugging
     
     
     
-    internal static void wf(Dictionary<int, FSharpList<int>> parentToChildren, Dictionary<int, Tuple<string, string>> idToName,
+    internal static void writeTreeNode(Dictionary<int, FSharpList<int>> parentToChildren, Dictionary<int, Tuple<string, string>> idToName,
         StringBuilder sb, int nodeId, string currentPath, string prefix, bool isLast, bool isRoot)
     {
         // Throws if nodeId was never recorded by buildTree, including a parent id that no node
@@ -83,7 +83,7 @@ public static class Debugging
             
             for (int child_idx = 0; child_idx < children.Length; child_idx++)
             {
-                wf(parentToChildren, idToName, sb, children[child_idx], nextPath, nextPrefix, child_idx == children.Length - 1, false);
+                writeTreeNode(parentToChildren, idToName, sb, children[child_idx], nextPath, nextPrefix, child_idx == children.Length - 1, false);
             }
         }
     }

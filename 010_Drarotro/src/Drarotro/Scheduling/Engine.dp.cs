@@ -12,94 +12,89 @@ public static partial class Engine
     /// </summary>
     internal static ValueTuple<int, int> dp(int dataDate, ActivityInputs activity, int logicalStart, int logicalFinish, ReferenceProcessedCalendar calendar, int remDuration, bool hasBackwardImpulse, Unit unitVar)
     {
-        int num = calendar.ToWorkingTime(logicalFinish);
-        int realIndex = num - remDuration;
-        int num5;
-        if (realIndex < 0)
+        int finishMark = calendar.ToWorkingTime(logicalFinish);
+        int startPoint = finishMark - remDuration;
+        int candidateStart;
+        if (startPoint < 0)
         {
             // Remaining work does not fit before the calendar begins; int.MinValue leaves the
-            // start unbounded, so realIndex below is always greater.
-            num5 = int.MinValue;
+            // start unbounded, so startPoint below is always greater.
+            candidateStart = int.MinValue;
         }
         else if (hasBackwardImpulse)
         {
-            num5 = calendar.ToRealTimeFinish(realIndex);
+            candidateStart = calendar.ToRealTimeFinish(startPoint);
         }
         else if ((activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt & 32) != 0)
         {
             // Bit 32 of the flags marks stableOnFinishMinutes in the field name; such activities
             // map to a finish boundary as a backward impulse does.
-            num5 = calendar.ToRealTimeFinish(realIndex);
+            candidateStart = calendar.ToRealTimeFinish(startPoint);
         }
         else
         {
-            num5 = calendar.ToRealTimeStart(realIndex);
+            candidateStart = calendar.ToRealTimeStart(startPoint);
         }
-        int num3 = num5;
-        num = calendar.ShiftToNextStartOrFinish(logicalFinish);
-        int num4;
+        finishMark = calendar.ShiftToNextStartOrFinish(logicalFinish);
+        int clampedStart;
         // Work is never placed before the status date, so a start in the past is pushed forward to
         // dataDate.
         if (logicalStart < dataDate)
         {
-            num4 = dataDate;
+            clampedStart = dataDate;
         }
         else
         {
-            num4 = logicalStart;
+            clampedStart = logicalStart;
         }
-        realIndex = num4;
-        if (realIndex > num3)
+        startPoint = clampedStart;
+        if (startPoint > candidateStart)
         {
-            int num6 = calendar.ToWorkingTime(realIndex);
-            int num8;
+            int workingStart = calendar.ToWorkingTime(startPoint);
+            int realStart;
             if (hasBackwardImpulse)
             {
-                num8 = calendar.ToRealTimeFinish(num6);
+                realStart = calendar.ToRealTimeFinish(workingStart);
             }
             else if ((activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt & 32) != 0)
             {
-                num8 = calendar.ShiftToNextStartOrFinish(realIndex);
+                realStart = calendar.ShiftToNextStartOrFinish(startPoint);
             }
             else
             {
-                num8 = calendar.ToRealTimeStart(num6);
+                realStart = calendar.ToRealTimeStart(workingStart);
             }
-            int num9 = num8;
-            int num10 = calendar.ToRealTimeFinish(num6 + remDuration);
-            int num12;
+            int forwardFinish = calendar.ToRealTimeFinish(workingStart + remDuration);
+            int latestFinish;
             // When pushed forward, the finish is at least start plus remDuration working units.
-            if (num9 < num10)
+            if (realStart < forwardFinish)
             {
-                num12 = num10;
+                latestFinish = forwardFinish;
             }
             else
             {
-                num12 = num9;
+                latestFinish = realStart;
             }
-            int num11 = num12;
-            int fst = num9;
-            int snd;
-            if (num11 < num)
+            int shiftedFinish;
+            if (latestFinish < finishMark)
             {
-                snd = num;
+                shiftedFinish = finishMark;
             }
             else
             {
-                snd = num11;
+                shiftedFinish = latestFinish;
             }
-            return new ValueTuple<int, int>(fst, snd);
+            return new ValueTuple<int, int>(realStart, shiftedFinish);
         }
-        int fst2 = num3;
-        int snd2;
-        if (num3 < num)
+        int resultFinish;
+        if (candidateStart < finishMark)
         {
-            snd2 = num;
+            resultFinish = finishMark;
         }
         else
         {
-            snd2 = num3;
+            resultFinish = candidateStart;
         }
-        return new ValueTuple<int, int>(fst2, snd2);
+        return new ValueTuple<int, int>(candidateStart, resultFinish);
     }
 }

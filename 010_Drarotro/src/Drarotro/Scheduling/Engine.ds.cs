@@ -36,12 +36,11 @@ namespace Drarotro.Scheduling
             {
                 candidateStart = calendar.ToRealTimeStart(startPoint);
             }
-            int backwardStart = candidateStart;
             finishMark = calendar.ShiftToNextStartOrFinish(inputLogicalFinish);
             // A logical start earlier than the data date is moved up to it, so remaining work is
             // never placed before status.
             startPoint = ((inputLogicalStart < dataDate) ? dataDate : inputLogicalStart);
-            if (startPoint > backwardStart)
+            if (startPoint > candidateStart)
             {
                 int workingStart = calendar.ToWorkingTime(startPoint);
                 int realStart;
@@ -57,29 +56,26 @@ namespace Drarotro.Scheduling
                 {
                     realStart = calendar.ToRealTimeStart(workingStart);
                 }
-                int forwardStart = realStart;
                 int forwardFinish = calendar.ToRealTimeFinish(workingStart + remDuration);
                 // Guards against a zero duration yielding a finish earlier than its start.
-                int latestFinish = ((forwardStart > forwardFinish) ? forwardStart : forwardFinish);
-                int shiftedStart = forwardStart;
+                int latestFinish = ((realStart > forwardFinish) ? realStart : forwardFinish);
                 // The finish never falls before the calendar-aligned logical finish.
                 int shiftedFinish = ((latestFinish < finishMark) ? finishMark : latestFinish);
-                return new ValueTuple<int, int>(shiftedStart, shiftedFinish);
+                return new ValueTuple<int, int>(realStart, shiftedFinish);
             }
 
-            int resultStart = backwardStart;
             int resultFinish;
             // The finish is the later of the backward start and the aligned finish, keeping start
             // ≤ finish.
-            if (backwardStart >= finishMark)
+            if (candidateStart >= finishMark)
             {
-                resultFinish = backwardStart;
+                resultFinish = candidateStart;
             }
             else
             {
                 resultFinish = finishMark;
             }
-            return new ValueTuple<int, int>(resultStart, resultFinish);
+            return new ValueTuple<int, int>(candidateStart, resultFinish);
         }
     }
 }

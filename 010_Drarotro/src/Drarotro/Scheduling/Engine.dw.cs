@@ -45,27 +45,24 @@ public static partial class Engine
     {
       var remCT = calendar.ToWorkingTime(logicalStart2);
 
-      int softStart2 =
+      int realStart =
         hasBackwardImpulse
           ? calendar.ToRealTimeFinish (remCT)
           : (activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes_isDissolved_isExempt & 32) != 0
             ? calendar.ShiftToNextStartOrFinish(logicalStart2)
             : calendar.ToRealTimeStart(remCT);
 
-      var realStart = softStart2;
       // Max keeps the finish from preceding the start.
       var realFinish = Math.Max(calendar.ToRealTimeFinish(remCT + remDuration), realStart);
-      var start = realStart;
       var finish = Math.Max(realFinish, logicalFinish);
 
-      return (start, finish);
+      return (realStart, finish);
     }
     else
     {
-      var realStart = softStart;
-      var realFinish = Math.Max(realStart, logicalFinish);
+      var realFinish = Math.Max(softStart, logicalFinish);
 
-      return (realStart, realFinish);
+      return (softStart, realFinish);
     }
   }
 }
