@@ -192,13 +192,12 @@ namespace Drarotro.Scheduling
             var nextExceptionIdx =Array.FindIndex( calendar.Exceptions, exn => exn.Date >= inputDate );
             var nextExceptions = nextExceptionIdx >= 0 ? new Span<CalendarException>(calendar.Exceptions).Slice( nextExceptionIdx ) : Span<CalendarException>.Empty;
 
-            var result = CalendarHelpers.getNextNonworkingPeriodOffsetPartial(
+            return CalendarHelpers.getNextNonworkingPeriodOffsetPartial(
                 nextExceptions,
                 calendar.StandardShifts,
                 inputDateTime,
                 prevMinWasNonworking: true
             );
-            return result;
         }
         #region Unsafe Methods
 
@@ -537,7 +536,7 @@ namespace Drarotro.Scheduling
             buffers.realTimeDistanceToNextNonworkingPeriod.CopyTo( new Span<int>(realTimeDistanceToNextNonworkingPeriod) );
             // True when the domain ends outside a shift, that is, when there are no shifts or the
             // last one finishes before the final day ends.
-            bool valueAtLastMinute = dayShifts.Count == 0 || dayShifts[dayShifts.Count-1].FinishMinute < ( (int)(24*60)*numDaysInInterval );
+            bool valueAtLastMinute = dayShifts.Count == 0 || dayShifts[dayShifts.Count-1].FinishMinute < ( 24*60*numDaysInInterval );
             var gapToNextNonworkingTime = CalendarHelpers.getNextNonworkingPeriodOffset(
                 exceptionsReadonlySpan,
                 calendar.StandardShifts,

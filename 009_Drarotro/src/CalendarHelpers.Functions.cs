@@ -129,7 +129,7 @@ public static class CalendarHelpers
                         if (isException) remExceptions = remExceptions.Slice(start: 1);
                         // The shift reaches the end of the day, so the next day starts right after
                         // working time and is not in a non-working period.
-                        currOffset += 1440;
+                        currOffset += OneDayInMinutes;
                         currDay = currDay.AddDays(1);
                         inNonworkingPeriod = false;
                         continue;

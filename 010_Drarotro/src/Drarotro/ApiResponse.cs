@@ -498,7 +498,7 @@ namespace Drarotro
                 // CombineHash(0, 7) = -1640531527 + 7 + 0 = -1640531520. Under default unchecked
                 // arithmetic, overflow wraps. The order of calls matters, so
                 // CombineHash(CombineHash(0, a), b) generally differs from the reverse.
-                return -1640531527 + (value + ((hash << 6) + (hash >> 2)));
+                return FieldHashSeed + (value + ((hash << 6) + (hash >> 2)));
             }
 
             /// <summary>

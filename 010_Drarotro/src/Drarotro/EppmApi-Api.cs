@@ -94,11 +94,11 @@ namespace Drarotro
                     // 0 the shift term is 0, so the first step gives -1640531527 + h(WorkTime).
                     // The sums wrap on overflow rather than throw.
                     int hash = 0;
-                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, WorkTime) + ((hash << 6) + (hash >> 2)));
+                    hash = FieldHashSeed + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, WorkTime) + ((hash << 6) + (hash >> 2)));
                     // string.GetHashCode is randomized per process on .NET 6, so this hash must
                     // not be persisted or compared across runs.
                     int dayHash = DayOfWeek == null ? 0 : DayOfWeek.GetHashCode();
-                    hash = -1640531527 + (dayHash + ((hash << 6) + (hash >> 2)));
+                    hash = FieldHashSeed + (dayHash + ((hash << 6) + (hash >> 2)));
                     return hash;
                 }
 
@@ -199,7 +199,7 @@ namespace Drarotro
                     int hash = 0;
                     // With a single field the result is -1640531527 + h(StandardWorkHours), since
                     // the starting hash of 0 adds nothing.
-                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, StandardWorkHours) + ((hash << 6) + (hash >> 2)));
+                    hash = FieldHashSeed + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, StandardWorkHours) + ((hash << 6) + (hash >> 2)));
                     return hash;
                 }
 
@@ -300,9 +300,9 @@ namespace Drarotro
                     int hash = 0;
                     // As in ApiStandardWorkHours, WorkTime is mixed in first and Date second.
                     // Date's hash is randomized per process and must not be stored.
-                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, WorkTime) + ((hash << 6) + (hash >> 2)));
+                    hash = FieldHashSeed + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, WorkTime) + ((hash << 6) + (hash >> 2)));
                     int dateHash = Date == null ? 0 : Date.GetHashCode();
-                    hash = -1640531527 + (dateHash + ((hash << 6) + (hash >> 2)));
+                    hash = FieldHashSeed + (dateHash + ((hash << 6) + (hash >> 2)));
                     return hash;
                 }
 
@@ -394,7 +394,7 @@ namespace Drarotro
                 public int GetHashCode(IEqualityComparer comp)
                 {
                     int hash = 0;
-                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, HolidayOrException) + ((hash << 6) + (hash >> 2)));
+                    hash = FieldHashSeed + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, HolidayOrException) + ((hash << 6) + (hash >> 2)));
                     return hash;
                 }
 

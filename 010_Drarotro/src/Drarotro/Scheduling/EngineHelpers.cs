@@ -45,7 +45,7 @@ namespace Drarotro.Scheduling
           var hash = 0;
 
           hash = 
-            -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Activity[]>(comp, (this as EngineHelpers.CycleDetectedExn).Data0) + ((hash << 6) + (hash >> 2));
+            -1640531527 + LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Activity[]>(comp, Data0) + ((hash << 6) + (hash >> 2));
 
           return hash;
         }
@@ -63,7 +63,7 @@ namespace Drarotro.Scheduling
           {
             var obj2 = obj as Exception;
             // Two of these exceptions are equal when their activity arrays are structurally equal.
-            return obj2 is EngineHelpers.CycleDetectedExn ? LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Activity[]>(comp, (this as EngineHelpers.CycleDetectedExn).Data0, (obj2 as EngineHelpers.CycleDetectedExn).Data0) : false;
+            return obj2 is EngineHelpers.CycleDetectedExn ? LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Activity[]>(comp, Data0, (obj2 as EngineHelpers.CycleDetectedExn).Data0) : false;
           }
 
           return false;
@@ -78,7 +78,7 @@ namespace Drarotro.Scheduling
         {
           if (obj != null)
           {
-            return obj is EngineHelpers.CycleDetectedExn ? LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Activity[]>((this as EngineHelpers.CycleDetectedExn).Data0, (obj as EngineHelpers.CycleDetectedExn).Data0) : false;
+            return obj is EngineHelpers.CycleDetectedExn ? LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Activity[]>(Data0, (obj as EngineHelpers.CycleDetectedExn).Data0) : false;
           }
 
           return false;
@@ -171,9 +171,7 @@ namespace Drarotro.Scheduling
 
       public int CompareTo(VisitState obj)
       {
-        var num = _tag;
-        var num2 = obj._tag;
-        return num != num2 ? num - num2 : 0;
+        return _tag != obj._tag ? _tag - obj._tag : 0;
       }
 
       public int CompareTo(object obj)
@@ -183,9 +181,8 @@ namespace Drarotro.Scheduling
 
       public int CompareTo(object obj, IComparer comp)
       {
-        var num = _tag;
-        var num2 = ((VisitState)obj)._tag;
-        return num != num2 ? num - num2 : 0;
+        var other = ((VisitState)obj)._tag;
+        return _tag != other ? _tag - other : 0;
       }
 
       public int GetHashCode(IEqualityComparer comp)
@@ -201,16 +198,12 @@ namespace Drarotro.Scheduling
       public bool Equals(object obj, IEqualityComparer comp)
       {
         if (!(obj is VisitState)) return false;
-        var num = _tag;
-        var num2 = ((VisitState)obj)._tag;
-        return num == num2;
+        return _tag == ((VisitState)obj)._tag;
       }
 
       public bool Equals(VisitState obj)
       {
-        var num = _tag;
-        var num2 = obj._tag;
-        return num == num2;
+        return _tag == obj._tag;
       }
 
       public override bool Equals(object obj)
@@ -335,8 +328,7 @@ namespace Drarotro.Scheduling
         // Only the loop signal becomes a result, and any other exception is rethrown unchanged.
         if ((cycleException = (ex as CycleDetectedExn)) != null)
         {
-          var cycle = cycleException.Data0;
-          return FSharpValueOption<Activity[]>.NewValueSome(cycle);
+          return FSharpValueOption<Activity[]>.NewValueSome(cycleException.Data0);
         }
 
         throw;
