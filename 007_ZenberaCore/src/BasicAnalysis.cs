@@ -220,11 +220,10 @@ namespace Zenbera.Core {
 
             // The fallback path pins the start to the minimum and takes the later of it and the
             // shifted logical finish.
-            var s = absoluteMinimumStart;
             var shiftedFinish = calendar.ShiftToNextStartOrFinish(logicalFinish);
             var f = absoluteMinimumStart < shiftedFinish ? shiftedFinish : absoluteMinimumStart;
 
-            return (s, f);
+            return (absoluteMinimumStart, f);
         }
 
         internal static int progressArrowsId {
@@ -357,7 +356,7 @@ namespace Zenbera.Core {
                     break;
             }
 
-            var v = flags | virtualSyntheticFlags;
+            var arrowFlags = flags | virtualSyntheticFlags;
 
             int b1 = cal.ToWorkingTime(beforeStart), b2 = cal.ToWorkingTime(beforeFinish),
                 a1WT = cal.ToWorkingTime(afterStart), a2WT = cal.ToWorkingTime(afterFinish);
@@ -365,13 +364,13 @@ namespace Zenbera.Core {
             // 480 and after 600 gives a 120 minute growth, drawn from working time a2WT-120.
             var b12 = b2 - b1; var a12 = a2WT - a1WT;
 
-            // Every connector ends at afterFinish. The virtual synthetic flag is already in v, so
+            // Every connector ends at afterFinish. The virtual synthetic flag is already in arrowFlags, so
             // OR-ing it in again changes nothing.
             void addArrow(int x1) {
                 ActivityProgressArrow arrow = new(
                     actVirtId, arrowType, x1, afterFinish,
                     cal.GetWorkingMinutesBetweenForPotentialNegativeStart(x1, afterFinish),
-                    v | virtualSyntheticFlags
+                    arrowFlags | virtualSyntheticFlags
                 );
                 activityArrows.Add(arrow);
             }
@@ -547,23 +546,22 @@ namespace Zenbera.Core {
                     var effectiveStart = commitDataDate < semiStart ? semiStart : commitDataDate;
                     var effectiveStartWT = cal.ToWorkingTime(effectiveStart);
 
-                    int before2;
+                    int logicOnlyStart;
                     if (activityType(periodStartAct) == ActivityType.FinishMilestone) {
                         var finish = cal.ToRealTimeFinishForPotentialNegative(effectiveStartWT);
-                        before2 = finish >= effectiveStart ? finish : cal.ToRealTimeStart(effectiveStartWT);
+                        logicOnlyStart = finish >= effectiveStart ? finish : cal.ToRealTimeStart(effectiveStartWT);
                     } else {
-                        before2 = cal.ToRealTimeStart(effectiveStartWT);
+                        logicOnlyStart = cal.ToRealTimeStart(effectiveStartWT);
                     }
-                    var before4 = periodCandidateStart;
 
                     // specialDurArrowId stays -1 when no arrow is added; later code tests it with
                     // >= 0.
-                    if (before2 != before4 && !activityFlag(act, 64)) {
+                    if (logicOnlyStart != periodCandidateStart && !activityFlag(act, 64)) {
                         var arrowType = periodStartAct.actualStartR < int.MaxValue
                                     ? ProgressArrowType.Duration
                                     : ProgressArrowType.Start;
                         specialDurArrowId = activityArrows.Count;
-                        addArrow(arrowType, before2, before4,
+                        addArrow(arrowType, logicOnlyStart, periodCandidateStart,
                             ProgressArrowFlags.AfterDataDate | ProgressArrowFlags.SyntheticDuration | virtualSyntheticFlags);
                     }
                 }
@@ -848,8 +846,7 @@ namespace Zenbera.Core {
             } else {
                 y = calendar.ToRealTimeFinish(finish);
             }
-            var x2 = start < y ? y : start;
-            return x2;
+            return start < y ? y : start;
         }
 
         /// <summary>
@@ -915,10 +912,10 @@ namespace Zenbera.Core {
                     if (isStartPast) {
                         var effectiveDataDate = dataDate < logicalStart ? logicalStart : dataDate;
                         var timeDataDate = calendar.ToWorkingTime(effectiveDataDate);
-                        var v5 = finishWork - timeDataDate;
+                        var workAfterDataDate = finishWork - timeDataDate;
                         // The offset is clamped at zero so that a finish before the data date
                         // yields no negative remaining work.
-                        var milestoneDurOffset = 0 < v5 ? v5 : 0;
+                        var milestoneDurOffset = 0 < workAfterDataDate ? workAfterDataDate : 0;
                         var dataDateStart = calendar.ToRealTimeStart(timeDataDate);
                         var connectorStart = dataDateStart <= finish ? dataDateStart : effectiveDataDate;
                         var segments = new ScheduledActivitySegments(start, finish, dataDate,
@@ -1355,9 +1352,9 @@ namespace Zenbera.Core {
                     segments.rawArrayUnsafe[i] = new ScheduledActivitySegments(start, remFinishes.rawArrayUnsafe[i], int.MinValue, start, int.MinValue);
                 }
             }
-            UtilFsCandidates.__n3961a1492aa7e91b258f7ea1<int>(periodStartInputsOutputs.ForwardPass.ActLogicalEarlyStarts, baseOutputs.logicalStarts);
-            UtilFsCandidates.__n3961a1492aa7e91b258f7ea1<int>(periodStartInputsOutputs.ForwardPass.ActRemEarlyStarts, baseOutputs.remEarlyStarts);
-            UtilFsCandidates.__n3961a1492aa7e91b258f7ea1<int>(periodStartInputsOutputs.ForwardPass.ActRemEarlyFinishes, baseOutputs.remEarlyFinishes);
+            UtilFsCandidates.copyInto<int>(periodStartInputsOutputs.ForwardPass.ActLogicalEarlyStarts, baseOutputs.logicalStarts);
+            UtilFsCandidates.copyInto<int>(periodStartInputsOutputs.ForwardPass.ActRemEarlyStarts, baseOutputs.remEarlyStarts);
+            UtilFsCandidates.copyInto<int>(periodStartInputsOutputs.ForwardPass.ActRemEarlyFinishes, baseOutputs.remEarlyFinishes);
 
             TypedIndexArray<bool> relIsDriving = periodStartInputsOutputs.BackwardPass.RelIsDriving;
             TypedIndexArray<RelDrivingStatusForwardPass> relDrivingStates = baseOutputs.relDrivingStatesForwardPass;
