@@ -446,25 +446,25 @@ public class GanttTableRow : Panel
         switch (kind)
         {
             case GanttColumnKind.BarChart:
-                var t1 = (ExpandCollapseTemplate)cellTemplate;
+                var expandCollapseTemplate = (ExpandCollapseTemplate)cellTemplate;
                 // The cell is hidden rather than removed so it can be reused from the pool.
-                t1.grid.Visibility = Visibility.Hidden;
-                this.expandCollapseTemplates.Push(t1);
+                expandCollapseTemplate.grid.Visibility = Visibility.Hidden;
+                this.expandCollapseTemplates.Push(expandCollapseTemplate);
                 break;
 
             case GanttColumnKind.Id:
-                if (cellTemplate is WbsIdTemplate t2)
+                if (cellTemplate is WbsIdTemplate wbsIdTemplate)
                 {
-                    t2.textBlock.Visibility = Visibility.Hidden;
-                    this.wbsIdCellTemplates.Push(t2);
+                    wbsIdTemplate.textBlock.Visibility = Visibility.Hidden;
+                    this.wbsIdCellTemplates.Push(wbsIdTemplate);
                 }
                 else
                 {
-                    var t20 = (TextBlockWithToolTipWhenTrimmed)cellTemplate;
-                    t20.Visibility = Visibility.Hidden;
+                    var idTextBlock = (TextBlockWithToolTipWhenTrimmed)cellTemplate;
+                    idTextBlock.Visibility = Visibility.Hidden;
                     // A plain Id cell is a string template, so it goes back into the shared string
                     // pool.
-                    this.stringCellTemplates.Push(t20);
+                    this.stringCellTemplates.Push(idTextBlock);
                 }
                 break;
 
@@ -476,9 +476,9 @@ public class GanttTableRow : Panel
             case GanttColumnKind.EarlyFinish:
             case GanttColumnKind.LateStart:
             case GanttColumnKind.LateFinish:
-                var t4 = (TextBlockWithToolTipWhenTrimmed)cellTemplate;
-                t4.Visibility = Visibility.Hidden;
-                this.stringCellTemplates.Push(t4);
+                var textBlock = (TextBlockWithToolTipWhenTrimmed)cellTemplate;
+                textBlock.Visibility = Visibility.Hidden;
+                this.stringCellTemplates.Push(textBlock);
                 break;
         }
     }
