@@ -111,7 +111,7 @@ namespace Zenbera.Shared
             WbsNodeNameChangedDescription other = (WbsNodeNameChangedDescription)obj;
             if (this != null)
             {
-                if ((WbsNodeNameChangedDescription)obj != null)
+                if (other != null)
                 {
                     int codeOrder = string.CompareOrdinal(_wbsCode, other._wbsCode);
                     if (codeOrder < 0)
@@ -142,7 +142,7 @@ namespace Zenbera.Shared
                 }
                 return 1;
             }
-            return ((WbsNodeNameChangedDescription)obj != null) ? (-1) : 0;
+            return (other != null) ? (-1) : 0;
         }
 
         public int GetHashCode(IEqualityComparer comp)

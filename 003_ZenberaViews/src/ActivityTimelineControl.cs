@@ -244,11 +244,11 @@ public class ActivityTimelineControl : FrameworkElement
         executionPen = PenCache.GetPen(Color.FromRgb(88, 121, 88), 3, null);
         outOfSequenceExecutionPen = PenCache.GetPen(Color.FromRgb(68, 96, 68), 1, null);
         inactivePen = PenCache.GetPen(Color.FromRgb(185, 185, 185), 1, null);
-        delayPen = PenCache.GetPen(Color.FromRgb(255, 80, 80), 7, null);
-        delayTopHalfPen = PenCache.GetPen(Color.FromRgb(255, 108, 108), 3, null);
-        delayNonCriticalPen = PenCache.GetPen(Color.FromRgb(187, 187, 187), 7, null);
-        accelerationPen = PenCache.GetPen(Color.FromRgb(92, 202, 255), 7, null);
-        accelerationNonCriticalPen = PenCache.GetPen(Color.FromRgb(187, 187, 187), 7, null);
+        delayPen = PenCache.GetPen(Color.FromRgb(255, 80, 80), DelayAccelThickness, null);
+        delayTopHalfPen = PenCache.GetPen(Color.FromRgb(255, 108, 108), DelayAccelTopHalfThickness, null);
+        delayNonCriticalPen = PenCache.GetPen(Color.FromRgb(187, 187, 187), DelayAccelThickness, null);
+        accelerationPen = PenCache.GetPen(Color.FromRgb(92, 202, 255), DelayAccelThickness, null);
+        accelerationNonCriticalPen = PenCache.GetPen(Color.FromRgb(187, 187, 187), DelayAccelThickness, null);
         delayBrush = BrushCache.GetSolidColorBrush(Color.FromRgb(255, 80, 80));
         delayTopHalfBrush = BrushCache.GetSolidColorBrush(Color.FromRgb(255, 108, 108));
         delayNonCriticalBrush = BrushCache.GetSolidColorBrush(Color.FromRgb(187, 187, 187));

@@ -365,37 +365,37 @@ namespace Zenbera.Views {
 		private readonly Brush actualAnchorBrush = new SolidBrush(Color.FromArgb(255, 161, 225, 225));
 		private readonly Brush redArrowBrush = new SolidBrush(Color.FromArgb(255, 80, 80));
 		private readonly Brush redArrowMediumDimBrush = new SolidBrush(Color.FromArgb(164, 255, 80, 80));
-		private readonly Brush redArrowVeryDimBrush = new SolidBrush(Color.FromArgb(96, 255, 80, 80));
+		private readonly Brush redArrowVeryDimBrush = new SolidBrush(Color.FromArgb(LowOpacity, 255, 80, 80));
 		private readonly Brush blueArrowBrush = new SolidBrush(Color.FromArgb(81, 186, 237));
 		private readonly Brush blueArrowMediumDimBrush = new SolidBrush(Color.FromArgb(164, 81, 186, 237));
-		private readonly Brush blueArrowVeryDimBrush = new SolidBrush(Color.FromArgb(96, 81, 186, 237));
+		private readonly Brush blueArrowVeryDimBrush = new SolidBrush(Color.FromArgb(LowOpacity, 81, 186, 237));
 		private readonly Brush grayArrowBrush = new SolidBrush(Color.FromArgb(176, 176, 176));
 		private readonly Brush grayArrowMediumDimBrush = new SolidBrush(Color.FromArgb(164, 176, 176, 176));
-		private readonly Brush grayArrowVeryDimBrush = new SolidBrush(Color.FromArgb(96, 176, 176, 176));
+		private readonly Brush grayArrowVeryDimBrush = new SolidBrush(Color.FromArgb(LowOpacity, 176, 176, 176));
 		private readonly Brush goldArrowBrush = new SolidBrush(Color.FromArgb(218, 165, 32));
 		private readonly Brush goldArrowMediumDimBrush = new SolidBrush(Color.FromArgb(164, 218, 165, 32));
-		private readonly Brush goldArrowVeryDimBrush = new SolidBrush(Color.FromArgb(96, 218, 165, 32));
+		private readonly Brush goldArrowVeryDimBrush = new SolidBrush(Color.FromArgb(LowOpacity, 218, 165, 32));
 		private readonly Brush purpleArrowBrush = new SolidBrush(Color.FromArgb(147, 112, 219));
 		private readonly Brush purpleArrowMediumDimBrush = new SolidBrush(Color.FromArgb(164, 147, 112, 219));
-		private readonly Brush purpleArrowVeryDimBrush = new SolidBrush(Color.FromArgb(96, 147, 112, 219));
+		private readonly Brush purpleArrowVeryDimBrush = new SolidBrush(Color.FromArgb(LowOpacity, 147, 112, 219));
 		private readonly Brush highlightArrowBrush = new SolidBrush(Color.FromArgb(255, 248, 236, 190));
 		private readonly Pen highlightArrowPen = new(Color.FromArgb(255, 248, 236, 190), 6);
 		private readonly Brush inactiveArrowBrush = new SolidBrush(Color.FromArgb(102, 0, 0, 0));
 		private readonly Pen redArrowPen = new(Color.FromArgb(255, 80, 80), 2);
 		private readonly Pen redArrowMediumDimPen = new(Color.FromArgb(164, 255, 80, 80), 2);
-		private readonly Pen redArrowVeryDimPen = new(Color.FromArgb(96, 255, 80, 80), 2);
+		private readonly Pen redArrowVeryDimPen = new(Color.FromArgb(LowOpacity, 255, 80, 80), 2);
 		private readonly Pen blueArrowPen = new(Color.FromArgb(81, 186, 237), 2);
 		private readonly Pen blueArrowMediumDimPen = new(Color.FromArgb(164, 81, 186, 237), 2);
-		private readonly Pen blueArrowVeryDimPen = new(Color.FromArgb(96, 81, 186, 237), 2);
+		private readonly Pen blueArrowVeryDimPen = new(Color.FromArgb(LowOpacity, 81, 186, 237), 2);
 		private readonly Pen grayArrowPen = new(Color.FromArgb(176, 176, 176), 2);
 		private readonly Pen grayArrowMediumDimPen = new(Color.FromArgb(164, 176, 176, 176), 2);
-		private readonly Pen grayArrowVeryDimPen = new(Color.FromArgb(96, 176, 176, 176), 2);
+		private readonly Pen grayArrowVeryDimPen = new(Color.FromArgb(LowOpacity, 176, 176, 176), 2);
 		private readonly Pen goldArrowPen = new(Color.FromArgb(218, 165, 32), 2);
 		private readonly Pen goldArrowMediumDimPen = new(Color.FromArgb(164, 218, 165, 32), 2);
-		private readonly Pen goldArrowVeryDimPen = new(Color.FromArgb(96, 218, 165, 32), 2);
+		private readonly Pen goldArrowVeryDimPen = new(Color.FromArgb(LowOpacity, 218, 165, 32), 2);
 		private readonly Pen purpleArrowPen = new(Color.FromArgb(165, 138, 219), 2);
 		private readonly Pen purpleArrowMediumDimPen = new(Color.FromArgb(175, 165, 138, 219), 2);
-		private readonly Pen purpleArrowVeryDimPen = new(Color.FromArgb(96, 165, 138, 219), 2);
+		private readonly Pen purpleArrowVeryDimPen = new(Color.FromArgb(LowOpacity, 165, 138, 219), 2);
 		private readonly Pen inactiveArrowPen = new(Color.FromArgb(85, 0, 0, 0), 2) { DashStyle = DashStyle.Dash };
 		private readonly Pen unstyledGrayPen = new(Color.FromArgb(0xDD, 0xDD, 0xDD), 2);
 		private readonly Pen unstyledGrayDimPen = new(Color.FromArgb(164, 0xDD, 0xDD, 0xDD), 2);
@@ -1400,7 +1400,7 @@ namespace Zenbera.Views {
 				if (!cut) {
 					IntPoint p1 = p + tileOrigin;
 					writeableBitmapRef.DrawDownLeftArrowhead(
-							p1.X, p1.Y, 4, GanttControl2.SecondaryArrowheadColor
+							p1.X, p1.Y, ArrowheadNumRows, GanttControl2.SecondaryArrowheadColor
 					);
 				}
 			}
@@ -1409,7 +1409,7 @@ namespace Zenbera.Views {
 				if (!cut) {
 					IntPoint p1 = p + tileOrigin;
 					writeableBitmapRef.DrawDownRightArrowhead(
-							p1.X, p1.Y, 4, GanttControl2.SecondaryArrowheadColor
+							p1.X, p1.Y, ArrowheadNumRows, GanttControl2.SecondaryArrowheadColor
 					);
 				}
 			}
@@ -1418,7 +1418,7 @@ namespace Zenbera.Views {
 				if (!cut) {
 					IntPoint p1 = p + tileOrigin;
 					writeableBitmapRef.DrawUpLeftArrowhead(
-							p1.X, p1.Y, 4, GanttControl2.SecondaryArrowheadColor
+							p1.X, p1.Y, ArrowheadNumRows, GanttControl2.SecondaryArrowheadColor
 					);
 				}
 			}
@@ -1427,7 +1427,7 @@ namespace Zenbera.Views {
 				if (!cut) {
 					IntPoint p1 = p + tileOrigin;
 					writeableBitmapRef.DrawUpRightArrowhead(
-							p1.X, p1.Y, 4, GanttControl2.SecondaryArrowheadColor
+							p1.X, p1.Y, ArrowheadNumRows, GanttControl2.SecondaryArrowheadColor
 					);
 				}
 			}
@@ -1454,7 +1454,7 @@ namespace Zenbera.Views {
 				if (cut) {
 					IntPoint p1 = p + tileOrigin;
 					writeableBitmapRef.DrawDownLeftArrowhead(
-							p1.X, p1.Y, 4, GanttControl2.ArrowheadColor
+							p1.X, p1.Y, ArrowheadNumRows, GanttControl2.ArrowheadColor
 					);
 				}
 			}
@@ -1463,7 +1463,7 @@ namespace Zenbera.Views {
 				if (cut) {
 					IntPoint p1 = p + tileOrigin;
 					writeableBitmapRef.DrawDownRightArrowhead(
-							p1.X, p1.Y, 4, GanttControl2.ArrowheadColor
+							p1.X, p1.Y, ArrowheadNumRows, GanttControl2.ArrowheadColor
 					);
 				}
 			}
@@ -1472,7 +1472,7 @@ namespace Zenbera.Views {
 				if (cut) {
 					IntPoint p1 = p + tileOrigin;
 					writeableBitmapRef.DrawUpLeftArrowhead(
-							p1.X, p1.Y, 4, GanttControl2.ArrowheadColor
+							p1.X, p1.Y, ArrowheadNumRows, GanttControl2.ArrowheadColor
 					);
 				}
 			}
@@ -1481,7 +1481,7 @@ namespace Zenbera.Views {
 				if (cut) {
 					IntPoint p1 = p + tileOrigin;
 					writeableBitmapRef.DrawUpRightArrowhead(
-							p1.X, p1.Y, 4, GanttControl2.ArrowheadColor
+							p1.X, p1.Y, ArrowheadNumRows, GanttControl2.ArrowheadColor
 					);
 				}
 			}

@@ -200,7 +200,7 @@ public static partial class GanttControlGeometry
         // Holds the next column boundary still to be crossed, starting at the left edge of the
         // first tile.
         var currentTileRight = columnBoundary(currentShadedIntervalsColumnStartIdxsCount);
-        var shadedIntervalsColumnStartIdxs = (List<int>)shadingGeom.ShadedIntervalsColumnStartIdxs;
+        var shadedIntervalsColumnStartIdxs = shadingGeom.ShadedIntervalsColumnStartIdxs;
 
         // When a day spans more than 4 render pixels, the per-day patterns are expanded. Narrower
         // days use only the large exceptional intervals.

@@ -99,8 +99,7 @@ public static partial class GanttControlRendering {
         foreach (var row in request.TileRows) {
             foreach (var gridTile in row.Tiles) {
                 var tileGeometry = tileGeometryByTileId[gridTile.Tile.Resources.Id];
-                var excel = false;
-                DrawTile(gridTile, tileGeometry, request.ISToRS, showBarHistory, showExceptionLines, excel, renderRes);
+                DrawTile(gridTile, tileGeometry, request.ISToRS, showBarHistory, showExceptionLines, excel: false, renderRes);
             }
         }
         renderResourcesPool.Push(renderRes);
@@ -319,10 +318,9 @@ public static partial class GanttControlRendering {
         var period = strokeSize + spaceSize;
         // Compute the dash phase at drawStartY so the pattern is consistent across tiles.
         // The global Y coordinate is startY + tileYOffset, so we adjust accordingly.
-        var globalStartY = drawStartY;
         // The double modulo keeps the phase within [0, period) even when the offset is negative.
         // For example, with period 5 and a sum of -7, the phase is 3.
-        var phase = ((tileYOffset + globalStartY) % period + period) % period;
+        var phase = ((tileYOffset + drawStartY) % period + period) % period;
 
         var curY = drawStartY;
         var rowPtr = (byte*)wb.BackBuffer.ToPointer() + curY * strideBytes + (4 * x);
@@ -371,10 +369,9 @@ public static partial class GanttControlRendering {
         var period = strokeSize + spaceSize;
         // Compute the dash phase at drawStartX so the pattern is consistent across tiles.
         // The global X coordinate is startX + tileXOffset, so we adjust accordingly.
-        var globalStartX = drawStartX;
         // Same phase rule as the vertical line: dashes stay aligned with the global X position, so
         // lines that cross tile edges join up seamlessly.
-        var phase = ((tileXOffset + globalStartX) % period + period) % period;
+        var phase = ((tileXOffset + drawStartX) % period + period) % period;
 
         var curX = drawStartX;
         var rowPtr = (int*)((byte*)wb.BackBuffer.ToPointer() + y * wb.BackBufferStride);

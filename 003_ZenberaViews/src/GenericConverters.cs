@@ -100,11 +100,8 @@ namespace Zenbera.Views
         {
             if (value is SuperListBoxItemSelectionState vm)
             {
-                Brush res;
                 // Only PrimarySelected gets the highlight; every other state shares the gray.
-                if (vm == SuperListBoxItemSelectionState.PrimarySelected) res = selectedBrush;
-                else res = grayBrush;
-                return res;
+                return vm == SuperListBoxItemSelectionState.PrimarySelected ? selectedBrush : grayBrush;
             }
             return null;
         }

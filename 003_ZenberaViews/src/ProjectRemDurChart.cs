@@ -698,7 +698,6 @@ public partial class ProjectRemDurChart : UserControl
                 }
             }
 
-            Pen pen3 = cumLinePen;
             double yStart = transformYLeft(values.cumStart);
             // Value before the period's secondary changes were applied. Example: cumFinish 100 d
             // with 10 d of positive secondary change gives yMid at 90 d, then a dotted step at x2
@@ -709,7 +708,7 @@ public partial class ProjectRemDurChart : UserControl
             // on the line. Default mode instead shows it as a dotted extension of the bars.
             if (SeriesMode == CurCumChartSeriesMode.HighFrequency)
             {
-                dc.DrawLine(pen3, new Point(x1, yStart), new Point(x2, yMid));
+                dc.DrawLine(cumLinePen, new Point(x1, yStart), new Point(x2, yMid));
                 if (values.curPositiveDelta.secondary + values.curNegativeDelta.secondary != 0)
                 {
                     // When both kinds of secondary change are non-zero, the positive pen wins.
@@ -719,7 +718,7 @@ public partial class ProjectRemDurChart : UserControl
             }
             else
             {
-                dc.DrawLine(pen3, new Point(x1, yStart), new Point(x2, yFinish));
+                dc.DrawLine(cumLinePen, new Point(x1, yStart), new Point(x2, yFinish));
             }
 
             if (XAxisMode == CurCumChartXAxisMode.Numbers)

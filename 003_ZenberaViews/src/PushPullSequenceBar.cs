@@ -65,7 +65,7 @@ class PushPullSequenceBar : FrameworkElement
     if (PushPullSequence == null)
       return;
 
-    dc.DrawRoundedRectangle(trackBrush, (Pen)null,
+    dc.DrawRoundedRectangle(trackBrush, null,
       new Rect(0, 2, ActualWidth, ActualHeight - 4), 4, 4);
 
     foreach ((CoordinateInterval ci, PushPullType type) in PushPullSequence.intervals)

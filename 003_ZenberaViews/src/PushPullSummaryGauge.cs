@@ -260,20 +260,19 @@ public class PushPullSummaryGauge : Canvas
     if (info.net < 0)
     {
       dc.DrawRectangle(pullBrush, null, new Rect(middle - netWidth, 3, netWidth, 11));
-      // Redraws the left arrow head in the pull colour to mark the winning direction; the offsets
-      // 7 and 8 match ArrowWidth and ScaleHeight / 2.
-      dc.DrawLine(pullPen, new Point(7 + 0.5, 0 + 0.5), new Point(0 + 0.5, 8 + 0.5));
-      dc.DrawLine(pullPen, new Point(0 + 0.5, 8 + 0.5), new Point(7 + 0.5, 16 + 0.5));
+      // Redraws the left arrow head in the pull colour to mark the winning direction.
+      dc.DrawLine(pullPen, new Point(ArrowWidth + 0.5, 0 + 0.5), new Point(0 + 0.5, ScaleHeight / 2 + 0.5));
+      dc.DrawLine(pullPen, new Point(0 + 0.5, ScaleHeight / 2 + 0.5), new Point(ArrowWidth + 0.5, ScaleHeight + 0.5));
     }
     else if (info.net > 0)
     {
       dc.DrawRectangle(pushBrush, null, new Rect(middle, 3, netWidth, 11));
       // Same for the right arrow head; the 0.5 is subtracted here so the line stays inside the
       // right edge.
-      dc.DrawLine(pushPen, new Point(ActualWidth - 7 - 0.5, 0 + 0.5),
-                           new Point(ActualWidth - 0 - 0.5, 8 + 0.5));
-      dc.DrawLine(pushPen, new Point(ActualWidth - 0 - 0.5, 8 + 0.5),
-                           new Point(ActualWidth - 7 - 0.5, 16 + 0.5));
+      dc.DrawLine(pushPen, new Point(ActualWidth - ArrowWidth - 0.5, 0 + 0.5),
+                           new Point(ActualWidth - 0 - 0.5, ScaleHeight / 2 + 0.5));
+      dc.DrawLine(pushPen, new Point(ActualWidth - 0 - 0.5, ScaleHeight / 2 + 0.5),
+                           new Point(ActualWidth - ArrowWidth - 0.5, ScaleHeight + 0.5));
     }
   }
 

@@ -21,7 +21,7 @@ public partial class ReportPeriodProgressOverTimeControl : UserControl
             // Members resolve at runtime, so a missing entryId or a non-numeric value throws, and
             // the catch makes the click do nothing.
             dynamic entryId = ((dynamic)((FrameworkElement)sender).DataContext).entryId;
-            dynamic vm = (dynamic)RootControl.DataContext;
+            dynamic vm = RootControl.DataContext;
             ICommand forwardPassMode;
             // Ids -2 and -1 are reserved entries that switch the scheduling mode instead of
             // selecting an activity.

@@ -283,7 +283,7 @@ namespace Zenbera.Views
                 case ProgressIntervalDescription props:
                     generateProgressDescription(props: props, inlines: inl);
                     break;
-                case StructureChangedDescription props:
+                case StructureChangedDescription:
                     inl.Add("The following activities and relationships were added to/removed from the schedule. ");
                     break;
                 case CalendarEditedDescription props:
@@ -709,9 +709,9 @@ namespace Zenbera.Views
                         }
                         else
                         {
-                            // The pattern binds afterDate, but the text is built with casts. Both
-                            // casts succeed on this path because both dates are non-null here.
-                            if (props.afterDate is DateTime eja)
+                            // The text is built with casts. Both casts succeed on this path because
+                            // both dates are non-null here.
+                            if (props.afterDate is DateTime)
                             {
                                 inl.Add("The following activity's actual start was overwritten from ");
                                 inl.Add(getRun(p6DateTime((DateTime)props.beforeDate)));
@@ -734,7 +734,7 @@ namespace Zenbera.Views
                         // else branch.
                         if (props.beforeDate == null)
                         {
-                            if (props.afterDate is DateTime eja)
+                            if (props.afterDate is DateTime)
                             {
                                 inl.Add("The following activity's actual finish was set to ");
                                 inl.Add(getRun(p6DateTime((DateTime)props.afterDate)));
@@ -758,7 +758,7 @@ namespace Zenbera.Views
                         }
                         else
                         {
-                            if (props.afterDate is DateTime eja)
+                            if (props.afterDate is DateTime)
                             {
                                 inl.Add("The following activity's actual finish was overwritten from ");
                                 inl.Add(getRun(p6DateTime((DateTime)props.beforeDate)));

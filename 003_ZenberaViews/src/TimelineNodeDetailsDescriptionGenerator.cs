@@ -104,13 +104,13 @@ internal class TimelineNodeDetailsDescriptionGenerator
                 textBlock.Inlines.Add($"Scheduling Mode Changed To {mode}");
                 break;
             
-            case NetworkRevisedGroupDetails networkRevisedBasicGroup:
+            case NetworkRevisedGroupDetails:
                 textBlock.Inlines.Add("Network Revised");
                 break;
 
             // This caption is not the same as the one built for NetworkRevisedDetails below, which
             // reads "Network Revision with Inversion".
-            case NetworkRevisedWithInversionGroupDetails networkRevisedInvertedGroup:
+            case NetworkRevisedWithInversionGroupDetails:
                 textBlock.Inlines.Add("Network Revised with Inversion");
                 break;
 

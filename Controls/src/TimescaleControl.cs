@@ -88,7 +88,7 @@ public class TimescaleControl : FrameworkElement {
 			double x = (t - r.Start).TotalMinutes * pxPerMinute;
 			double xAfter = (after - r.Start).TotalMinutes * pxPerMinute;
 			dc.DrawLine(linePen, new Point(x, top), new Point(x, top + BandHeight));
-			bool isOutside = r.ChartRange is (DateTime Start, DateTime Finish) chart && (after <= chart.Start || t >= chart.Finish);
+			bool isOutside = r.ChartRange is { } chart && (after <= chart.Start || t >= chart.Finish);
 			var text = new FormattedText(label(t, unit, top == 0), CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
 					typeface, 11, this.fadeLabelsOutsideRange && isOutside ? fadedLabelBrush : labelBrush, pixelsPerDip);
 			// A period cut by the left edge keeps its label in view while it fits.
