@@ -1038,7 +1038,7 @@ CREATE PROCEDURE hy2005_cashier_p_GetCancelationReason
 	@mp_type tinyint
 AS
 BEGIN
-	SELECT reason FROM cancelreason WHERE type = @mp_type
+	SELECT reason FROM cancelreason WHERE @mp_type IS NULL OR type = @mp_type
 END
 GO
 -- GetAuthorListDA:DataSet

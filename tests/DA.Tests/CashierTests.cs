@@ -295,6 +295,7 @@ namespace DA.Tests
 			Assert.AreEqual("0", da.IfCorectPassWordDA("C4", "nope"));
 			Assert.AreEqual("Audit", da.GetAuthorListDA("1").Tables[0].Rows[0]["name"].ToString());
 			Assert.AreEqual("Wrong posting", da.GetCancelationReasonDA("1").Tables[0].Rows[0]["reason"].ToString());
+			Assert.AreEqual("Wrong posting", da.GetCancelationReasonDA("").Tables[0].Rows[0]["reason"].ToString(), "an empty type lists every reason");
 		}
 
 		[Test]

@@ -95,6 +95,23 @@ namespace DA.Tests
 			setter.Type = "MySQL";
 			AppConfig.SetAppConfig(setter);
 			Assert.Throws<Exception>(() => DBOperatorFactory.GetDbOperator());
+
+			// the pool is built once, so a fresh domain is needed to build it with a negative size
+			AppDomain domain = AppDomain.CreateDomain("negative pool", null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				domain.DoCallBack(NegativePoolSizeTurnsPoolingOff);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+
+		static void NegativePoolSizeTurnsPoolingOff()
+		{
+			AppConfig.SetAppConfig(new Setter { Conn = AppConfig.DBConnectionString, Type = "SQL SERVER", Pool = -1 });
+			Assert.AreNotSame(DBOperator.Instance(), DBOperator.Instance());
 		}
 
 		[Test]
@@ -114,6 +131,12 @@ namespace DA.Tests
 			for (int i = 0; i < 8; i++)
 				seen.Add(DBOperator.Instance());
 			Assert.Less(seen.Count, 8);
+			System.Threading.Tasks.Parallel.For(0, 8, t =>
+			{
+				for (int i = 0; i < 1000000; i++)
+					DBOperator.Instance();
+			});
+			Assert.Contains(DBOperator.Instance(), new List<DBOperator>(seen), "threads calling at once stay inside the pool");
 		}
 
 		[Test]

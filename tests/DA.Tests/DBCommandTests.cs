@@ -40,6 +40,8 @@ END");
 SELECT id, name FROM da_item WHERE name LIKE @name ORDER BY id");
 			db.ExecQry(@"CREATE PROCEDURE da_item_name @id int, @name varchar(20) OUTPUT AS
 SELECT @name = name FROM da_item WHERE id = @id");
+			db.ExecQry("CREATE PROCEDURE da_item_blob @data image AS SELECT @data");
+			db.ExecQry("CREATE PROCEDURE da_item_ids_twice AS SELECT id, id FROM da_item");
 		}
 
 		int Count(string where)
@@ -101,6 +103,7 @@ SELECT @name = name FROM da_item WHERE id = @id");
 			StringAssert.Contains("select * from no_such_table", e.Message);
 			Assert.Throws<DBException>(() => db.QueryScalar("select nothing from"));
 			Assert.Throws<DBException>(() => db.GetFieldValue("select * from no_such_table", 0));
+			Assert.Throws<DBException>(() => db.GetFieldValue("select 1", 5), "the reader is closed after a bad index too");
 			Assert.AreEqual(1, Convert.ToInt32(db.QueryScalar("select 1")));
 		}
 
@@ -156,6 +159,8 @@ SELECT @name = name FROM da_item WHERE id = @id");
 			name.DBParamSize = 20;
 			Assert.AreEqual("s2", db.StoValue("da_item_name", new[] { Param("@id", DBParameterType.Int, DBParameterDirection.Input, 32), name }));
 			Assert.Throws<DBException>(() => db.ExecSto("no_such_procedure", null));
+			byte[] data = { 0, 1, 254 };
+			CollectionAssert.AreEqual(data, (byte[])db.StoTable("da_item_blob", new[] { Param("@data", DBParameterType.Blob, DBParameterDirection.Input, data) }).Rows[0][0]);
 		}
 
 		[Test]
@@ -209,6 +214,8 @@ SELECT @name = name FROM da_item WHERE id = @id");
 			db.ExecSpRecord(new Hashtable { { "name", "none%" } }, "da_item_find", out ok, out rows);
 			Assert.IsFalse(ok);
 			Assert.AreEqual(0, rows.Columns.Count);
+			Assert.Throws<DuplicateNameException>(() => db.ExecSpRecord(new Hashtable(), "da_item_ids_twice", out ok, out rows));
+			Assert.AreEqual(1, Convert.ToInt32(db.QueryScalar("select 1")), "the reader is closed when reading throws");
 		}
 
 		[Test]

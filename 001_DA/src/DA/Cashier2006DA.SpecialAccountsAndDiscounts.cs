@@ -62,7 +62,7 @@ namespace DA
 			comm.CommandText="hy2005_cashier_p_GetCancelationReason";
 			comm.CommandType=CommandType.StoredProcedure;
 			comm.Parameters.Add(new SqlParameter("@mp_type",SqlDbType.TinyInt));
-			comm.Parameters["@mp_type"].Value=strType;
+			comm.Parameters["@mp_type"].Value=strType==""?(object)DBNull.Value:strType;
 		
 			this.commandAdp.SelectCommand=comm;
 			DataSet dataset=new DataSet();

@@ -215,7 +215,7 @@ namespace DA
         public void ExecSpRecord(Hashtable commandParams, string StoredProcedure, out bool IsSuccess,
 		out System.Data.DataTable dtRes)
 		{
-            System.Data.SqlClient.SqlDataReader dr;
+            System.Data.SqlClient.SqlDataReader dr = null;
 
             int i = 0;
             dtRes = new System.Data.DataTable();
@@ -251,11 +251,15 @@ namespace DA
                 {
                     IsSuccess = false;
                 }
-                dr.Close();
             }
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                if (dr != null)
+                    dr.Close();
             }
 		}
 

@@ -15,8 +15,8 @@ namespace DA
         //连接池为单态实例
         private static DBOperator[] ConnectionPool;
         /// <summary>
-        /// Index of the last handed-out slot; starts at -1 so the first call uses slot 0. Not
-        /// synchronized between threads.
+        /// Index of the last handed-out slot; starts at -1 so the first call uses slot 0. Changed
+        /// only under a lock on ConnectionPool, so threads take the slots in turn.
         /// </summary>
         private static int CurrentPosition = -1;
         /// <summary>
@@ -26,7 +26,7 @@ namespace DA
         static DBOperator()
         {
             //初始化连接池
-            ConnectionPool = new DBOperator[AppConfig.PooledConnectionCount];
+            ConnectionPool = new DBOperator[Math.Max(0, AppConfig.PooledConnectionCount)];
             for (int i = 0; i < AppConfig.PooledConnectionCount; i++)
             {
                 // These initial entries are not marked Pooled, unlike slots refilled in
@@ -51,22 +51,25 @@ namespace DA
             if (AppConfig.PooledConnectionCount < 1 || ConnectionPool.Length < 1)
                 return CreateNewDBOperator();
 
-            CurrentPosition++;
-            // Wraps around, e.g. with 4 slots positions go 0,1,2,3,0.
-            if (CurrentPosition == ConnectionPool.Length)
-                CurrentPosition = 0;
-
-            if (ConnectionPool[CurrentPosition] == null)
+            lock (ConnectionPool)
             {
-                ConnectionPool[CurrentPosition] = CreateNewDBOperator();
-                ConnectionPool[CurrentPosition].Pooled = true;
-            }
+                CurrentPosition++;
+                // Wraps around, e.g. with 4 slots positions go 0,1,2,3,0.
+                if (CurrentPosition == ConnectionPool.Length)
+                    CurrentPosition = 0;
 
-            // An operator inside a transaction is not handed out; the caller gets a fresh operator
-            // instead, and the slot is not advanced past.
-            if (ConnectionPool[CurrentPosition].InTransaction)
-                return CreateNewDBOperator();
-            return ConnectionPool[CurrentPosition];
+                if (ConnectionPool[CurrentPosition] == null)
+                {
+                    ConnectionPool[CurrentPosition] = CreateNewDBOperator();
+                    ConnectionPool[CurrentPosition].Pooled = true;
+                }
+
+                // An operator inside a transaction is not handed out; the caller gets a fresh operator
+                // instead, and the slot is not advanced past.
+                if (ConnectionPool[CurrentPosition].InTransaction)
+                    return CreateNewDBOperator();
+                return ConnectionPool[CurrentPosition];
+            }
         }
 
         /// <summary>
@@ -168,10 +171,11 @@ namespace DA
             string str = "";
             try
             {
-                IDataReader rdr = QueryReader(sSQL);
-                if (rdr.Read())
-                    str = rdr[iIndex].ToString();
-                rdr.Close();
+                using (IDataReader rdr = QueryReader(sSQL))
+                {
+                    if (rdr.Read())
+                        str = rdr[iIndex].ToString();
+                }
             }
             catch (Exception exp)
             {

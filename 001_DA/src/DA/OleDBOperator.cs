@@ -37,12 +37,9 @@ namespace DA
 
 		}
 
-		/// <summary>
-		/// Only the command gets this connection; conn stays null, so State, Connection, Open,
-		/// Close and BeginTrans throw on an instance built this way.
-		/// </summary>
 		public OleDBOperator(OleDbConnection Oleconn)
 		{
+			conn = Oleconn;
 			oleCmd.Connection = Oleconn;
 		}
 		#endregion
@@ -753,11 +750,11 @@ namespace DA
 						para.OleDbType = OleDbType.LongVarChar;
 						para.Value= Convert.ToString(sqlPara.DBParamValue);
 						break;
-					// Blob parameters get a type but no value, and Cursor parameters get neither;
-					// their values are never sent.
 					case DBParameterType.Blob:
 						para.OleDbType = OleDbType.VarBinary; 
+						para.Value= sqlPara.DBParamValue;
 						break;
+					// Cursor parameters get neither a type nor a value.
 					case DBParameterType.Cursor:
 						break;
 				}

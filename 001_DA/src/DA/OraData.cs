@@ -148,9 +148,8 @@ namespace DA
 		
 					catch
 		{
-			// An empty string here cannot be told apart from a procedure that returned an empty or
-			// null output.
-			return "";
+			// The original error is passed on to the caller when the procedure fails.
+			throw;
 		}
 		finally
 		{

@@ -808,10 +808,11 @@ namespace DA
 						myParameter.Value = Convert.ToString(cmdParam.DBParamValue);
 						break ;
 					case DBParameterType.Blob :
-						// Blob and Cursor set no Value, so for Input direction the parameter is
-						// sent without a value.
 						myParameter.SqlDbType = SqlDbType.Image;
+						myParameter.Value = cmdParam.DBParamValue;
 						break ;
+					// Cursor sets no Value, so for Input direction the parameter is sent without
+					// a value.
 					case DBParameterType.Cursor :
 						break ;
 
