@@ -610,6 +610,25 @@ public class ActivityTimelineControl : FrameworkElement
                     }
                 }
                     break;
+                case ActivityEventType.Acceleration:
+                {
+                    // The mirror of a delay band: the head points left at x00 and the tail sits
+                    // at x11. Acceleration has no two-tone form, so Recovery draws as NonCritical.
+                    var (pen, brush) = criticality == ActivityEventCriticality.Critical
+                        ? (accelerationPen, accelerationBrush)
+                        : (accelerationNonCriticalPen, accelerationNonCriticalBrush);
+
+                    dc.PushTransform(new TranslateTransform(x00, lineY));
+                    dc.DrawGeometry(brush, null, accelerationHeadGeometry);
+                    dc.Pop();
+
+                    dc.PushTransform(new TranslateTransform(x11, lineY));
+                    dc.DrawGeometry(brush, null, accelerationTailGeometry);
+                    dc.Pop();
+
+                    dc.DrawLine(pen, new(x00 + DelayAccelSkew, lineY), new(x11, lineY));
+                }
+                    break;
                 case ActivityEventType.OutOfSequenceExecution:
                 {
                     dc.DrawLine(outOfSequenceExecutionPen, new(x00, lineY - 1), new(x11, lineY - 1));
