@@ -136,7 +136,7 @@ namespace DA.Tests
 				for (int i = 0; i < 1000000; i++)
 					DBOperator.Instance();
 			});
-			Assert.Contains(DBOperator.Instance(), new List<DBOperator>(seen), "threads calling at once stay inside the pool");
+			CollectionAssert.Contains(seen, DBOperator.Instance(), "threads calling at once stay inside the pool");
 		}
 
 		[Test]
